@@ -13,7 +13,7 @@ namespace RE5Arsenal
         public const double Leon = 180;
         public const int CallSound = 101;
 
-        public static readonly (string Name, string Stands, string Model, string Folder)[] All =
+        public static readonly (string name, string alias, string remake, string body)[] All =
             new[]
             {
                 ("Chris", "Leon", "uPl00ChrisNormal", "chris"),
