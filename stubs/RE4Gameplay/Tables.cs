@@ -44,7 +44,7 @@ public partial class WeaponSpec
             ("Rocket Launcher", 1, 30000, 30000, 1, 1f, 0f, "Rockets", 8, 2, "launcher", 200f, "rocket"),
             ("Rocket Launcher Special", 1, 30000, 1000000, 1, 1f, 0f, "None", 8, 2, "launcher", 200f, "rocket"),
             ("Mine Thrower", 5, 1000, 28000, 1, 1.6f, 2.5f, "Mine darts", 9, 2, "launcher", 60f, "mine"),
-            ("Krauser Bow", 1, 700, 0, 1, 1.2f, 1f, "Arrows", 7, 3, "bow", 80f, "arrow"),
+            ("Krauser Bow", 1, 700, 50000, 1, 1.2f, 1f, "Arrows", 7, 3, "bow", 80f, "arrow"),
         };
         for (var i = 0; i < rows.Length; i++)
         {
@@ -114,7 +114,7 @@ public static partial class ShopRules
     static ShopRules()
     {
         prices = new int[17];
-        // The shop sells at the original purchase prices; the Krauser Bow is not sold.
+        // The shop sells at the original purchase prices.
         for (var i = 0; i < 17; i++) prices[i] = OriginalShop.Purchase[i];
     }
 }
