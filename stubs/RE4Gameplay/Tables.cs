@@ -17,7 +17,9 @@ public partial class WeaponSpec
     public bool Infinite;
     public int Width;
     public int Height;
-    public string Motion;
+    // The motion set the weapon is held and fired with: 0 pistol, 1 shotgun, 2 machine gun, 3 rifle,
+    // 4 launcher, 5 bow.
+    public int Motion;
     public float Range;
     public string Mode;
 
@@ -26,25 +28,25 @@ public partial class WeaponSpec
     static WeaponSpec()
     {
         All = new WeaponSpec[17];
-        var rows = new (string Name, int Capacity, int Power, int Price, int Pellets, float Interval, float Reload, string Ammo, int Width, int Height, string Motion, float Range, string Mode)[]
+        var rows = new (string Name, int Capacity, int Power, int Price, int Pellets, float Interval, float Reload, string Ammo, int Width, int Height, int Motion, float Range, string Mode)[]
         {
-            ("Handgun", 10, 100, 8000, 1, 0.47f, 1.73f, "Handgun ammo", 3, 2, "pistol", 30f, "bullet"),
-            ("Punisher", 10, 90, 20000, 1, 0.47f, 1.7f, "Handgun ammo", 3, 2, "pistol", 30f, "bullet"),
-            ("Blacktail", 15, 160, 24000, 1, 0.4f, 1.7f, "Handgun ammo", 3, 2, "pistol", 30f, "bullet"),
-            ("Matilda", 15, 75, 70000, 1, 0.17f, 1.73f, "Handgun ammo", 4, 2, "pistol", 30f, "bullet"),
-            ("Shotgun", 6, 400, 20000, 6, 1.53f, 3f, "Shotgun shells", 8, 2, "shotgun", 15f, "pellets"),
-            ("Riot Gun", 7, 500, 32000, 6, 1.53f, 3f, "Shotgun shells", 8, 2, "shotgun", 15f, "pellets"),
-            ("Striker", 12, 600, 43000, 6, 0.7f, 3f, "Shotgun shells", 7, 2, "shotgun", 15f, "pellets"),
-            ("TMP", 30, 40, 15000, 1, 0.1f, 1.5f, "TMP ammo", 4, 2, "smg", 25f, "bullet"),
-            ("Rifle", 5, 400, 12000, 1, 2.73f, 4f, "Rifle ammo", 9, 2, "rifle", 100f, "bullet"),
-            ("Semi-auto Rifle", 10, 450, 35000, 1, 0.8f, 2.33f, "Rifle ammo", 9, 2, "rifle", 100f, "bullet"),
-            ("Broken Butterfly", 6, 1300, 38000, 1, 0.7f, 3.67f, "Magnum ammo", 6, 2, "pistol", 40f, "bullet"),
-            ("Killer7", 7, 2500, 77700, 1, 0.7f, 1.83f, "Magnum ammo", 5, 2, "pistol", 40f, "bullet"),
-            ("Chicago Typewriter", 100, 1000, 1000000, 1, 0.1f, 1f, "None", 9, 3, "smg", 30f, "bullet"),
-            ("Rocket Launcher", 1, 30000, 30000, 1, 1f, 0f, "Rockets", 8, 2, "launcher", 200f, "rocket"),
-            ("Rocket Launcher Special", 1, 30000, 1000000, 1, 1f, 0f, "None", 8, 2, "launcher", 200f, "rocket"),
-            ("Mine Thrower", 5, 1000, 28000, 1, 1.6f, 2.5f, "Mine darts", 9, 2, "launcher", 60f, "mine"),
-            ("Krauser Bow", 1, 700, 50000, 1, 1.2f, 1f, "Arrows", 7, 3, "bow", 80f, "arrow"),
+            ("Handgun", 10, 100, 8000, 1, 0.47f, 1.73f, "Handgun ammo", 3, 2, 0, 30f, "bullet"),
+            ("Punisher", 10, 90, 20000, 1, 0.47f, 1.7f, "Handgun ammo", 3, 2, 0, 30f, "bullet"),
+            ("Blacktail", 15, 160, 24000, 1, 0.4f, 1.7f, "Handgun ammo", 3, 2, 0, 30f, "bullet"),
+            ("Matilda", 15, 75, 70000, 1, 0.17f, 1.73f, "Handgun ammo", 4, 2, 0, 30f, "bullet"),
+            ("Shotgun", 6, 400, 20000, 6, 1.53f, 3f, "Shotgun shells", 8, 2, 1, 15f, "pellets"),
+            ("Riot Gun", 7, 500, 32000, 6, 1.53f, 3f, "Shotgun shells", 8, 2, 1, 15f, "pellets"),
+            ("Striker", 12, 600, 43000, 6, 0.7f, 3f, "Shotgun shells", 7, 2, 1, 15f, "pellets"),
+            ("TMP", 30, 40, 15000, 1, 0.1f, 1.5f, "TMP ammo", 4, 2, 2, 25f, "bullet"),
+            ("Rifle", 5, 400, 12000, 1, 2.73f, 4f, "Rifle ammo", 9, 2, 3, 100f, "bullet"),
+            ("Semi-auto Rifle", 10, 450, 35000, 1, 0.8f, 2.33f, "Rifle ammo", 9, 2, 3, 100f, "bullet"),
+            ("Broken Butterfly", 6, 1300, 38000, 1, 0.7f, 3.67f, "Magnum ammo", 6, 2, 0, 40f, "bullet"),
+            ("Killer7", 7, 2500, 77700, 1, 0.7f, 1.83f, "Magnum ammo", 5, 2, 0, 40f, "bullet"),
+            ("Chicago Typewriter", 100, 1000, 1000000, 1, 0.1f, 1f, "None", 9, 3, 2, 30f, "bullet"),
+            ("Rocket Launcher", 1, 30000, 30000, 1, 1f, 0f, "Rockets", 8, 2, 4, 200f, "rocket"),
+            ("Rocket Launcher Special", 1, 30000, 1000000, 1, 1f, 0f, "None", 8, 2, 4, 200f, "rocket"),
+            ("Mine Thrower", 5, 1000, 28000, 1, 1.6f, 2.5f, "Mine darts", 9, 2, 4, 60f, "mine"),
+            ("Krauser Bow", 1, 700, 50000, 1, 1.2f, 1f, "Arrows", 7, 3, 5, 80f, "arrow"),
         };
         for (var i = 0; i < rows.Length; i++)
         {
