@@ -16,7 +16,7 @@ public static class Cast
     /// Each character and costume with the original character it replaces, its
     /// model and its key.
     /// </summary>
-    public static readonly (string Name, string Replaces, string Model, string Key)[] All =
+    public static readonly (string Name, string Suit, string Model, string Key)[] All =
     {
         ("Chris", "Leon", "uPl00ChrisNormal", "chris"),
         ("Sheva", "Ada", "uPl01ShebaNormal", "sheva"),
@@ -54,7 +54,7 @@ public static class Cast
     /// <summary>
     /// Menu sound identifiers of the cardinal directions.
     /// </summary>
-    public static readonly (string Direction, int Id)[] Calls =
+    public static readonly (string label, int Id)[] Calls =
     {
         ("Up", 16),
         ("Down", 27),

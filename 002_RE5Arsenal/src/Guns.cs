@@ -8,7 +8,7 @@ namespace RE5Arsenal;
 public static class Guns
 {
     // Width and Height are the gun's size in the case; 0 keeps the game's own.
-    public static readonly (string Name, string Role, int Capacity, int Price, string Art, int Width, int Height)[] All =
+    public static readonly (string Name, string Like, int Capacity, int Price, string Id, int Width, int Height)[] All =
     {
         ("M92F", "Handgun", 10, 28, "02", 0, 0),
         ("H&K P8", "Punisher", 9, 34, "10", 0, 0),
@@ -107,10 +107,10 @@ public static class Guns
     public const double SwingHeight = 1.5;
 
     // Rounds for the Grenade Launcher. Each acts differently on impact.
-    public static readonly (string Name, float Power, float Stun, bool Shock, string Tracer, string Cue, int Price)[] Rounds =
+    public static readonly (string Name, float Scale, float Stun, bool Explosive, string Ball, string Cue, int Price)[] Rounds =
     {
-        // Power: burst strength.
-        // Stun: seconds held in place; Shock: jolts instead of freezing.
+        // Scale: burst strength.
+        // Stun: seconds held in place; Explosive: jolts instead of freezing.
         ("Explosive rounds", 1f, 0f, false, null, "Bursts on impact.", 4800),
         ("Acid rounds", 1.5f, 0f, false, null, "Bursts on impact with the strongest blast.", 2400),
         ("Nitrogen rounds", 0.25f, 8f, false, null, "A weak blast that freezes enemies in place for 8 seconds.", 4800),
@@ -120,7 +120,7 @@ public static class Guns
     };
 
     // Visual colors of the rounds.
-    public static readonly (string Round, string ShellColor, float R, float G, float B)[] RoundLooks =
+    public static readonly (string Weapon, string Model, float R, float G, float B)[] RoundLooks =
     {
         ("Explosive rounds", "0206", 0.92f, 0.5f, 0.12f),
         ("Acid rounds", "0207", 0.45f, 0.72f, 0.2f),
@@ -137,7 +137,7 @@ public static class Guns
     };
 
     // (Gun, tier, value, price)
-    public static readonly (string Gun, int Tier, float Range, int Price)[] OwnUpgrades =
+    public static readonly (string Weapon, int Stat, float Value, int Price)[] OwnUpgrades =
     {
         ("RPG-7 NVS", 0, 2400, 20000),
         ("RPG-7 NVS", 0, 2800, 35000),
@@ -155,9 +155,9 @@ public static class Guns
     /// <summary>
     /// Reach and Arc bound InSwing. Arc is the full angle, split evenly to each side.
     /// </summary>
-    public static readonly (string Name, float Power, float Reach, float Arc) Rod = ("Stun Rod", 4f, 2.2f, 140f);
+    public static readonly (string Name, float jolt, float Reach, float Arc) Rod = ("Stun Rod", 4f, 2.2f, 140f);
 
-    public static readonly (string Name, float ArmIn, float GripOut, float Radius) Bomb = ("Proximity Bomb", 2.5f, 2f, 2.5f);
+    public static readonly (string Name, float life, float reach, float scope) Bomb = ("Proximity Bomb", 2.5f, 2f, 2.5f);
 
     public static readonly (string Name, int[] Options) Carried = ("Flamethrower", new[] { 20 });
     public static readonly (string Name, int[] Itemsets) Tanks = ("Flamethrower", new[] { 1 });
@@ -166,7 +166,7 @@ public static class Guns
     public static readonly (double HoseX, double HoseY, double Across) HoseInlet = (0d, 0.021, -0.105);
 
     // Pose families per gun.
-    public static readonly (string Gun, string Family)[] Poses =
+    public static readonly (string Weapon, string Pose)[] Poses =
     {
         ("Flamethrower", "Striker"),
         ("Grenade Launcher", "Striker"),
@@ -242,7 +242,7 @@ public static class Guns
     public static readonly string[] LaidIcons = { "Stun Rod" };
     public static readonly string[] Uncounted = { "Stun Rod" };
     public static readonly string[] Hip = { "Gatling Gun" };
-    public static readonly (string Gun, float Degrees)[] Kicks =
+    public static readonly (string Gun, float Angle)[] Kicks =
     {
         ("M93R", 5f),
         ("H&K MP5", 2.5f),
@@ -270,7 +270,7 @@ public static class Guns
     public static readonly (string Gun, int Rounds)[] Bursts = { ("M93R", 3) };
 
     // Shop prices of the guns.
-    public static readonly (string Gun, int Price)[] Prices =
+    public static readonly (string Weapon, int Price)[] Prices =
     {
         ("Grenade Launcher", 50000),
         ("RPG-7 NVS", 75000),

@@ -130,11 +130,11 @@ public sealed partial class Plugin : BaseUnityPlugin
 
     private static readonly List<(GameObject Tip, Transform Nock, Transform Gripped, LineRenderer R)> bows = [];
 
-    private static readonly Dictionary<int, (int Left, int Got)> bursts = [];
+    private static readonly Dictionary<int, (int rounds, int last)> bursts = [];
 
-    private static readonly Dictionary<ulong, (float At, float Amount)> pulls = [];
+    private static readonly Dictionary<ulong, (float start, float stamp)> pulls = [];
 
-    private static readonly Dictionary<int, (float At, int Seq)> kicks = [];
+    private static readonly Dictionary<int, (float Angle, int Rounds)> kicks = [];
 
     private static readonly Dictionary<float, int> kickRounds = [];
 
@@ -251,7 +251,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 
     private static int rpgIndex = -1;
 
-    private static readonly List<(GameObject Shell, SkinnedMeshRenderer R, Mesh M)> rpgs = [];
+    private static readonly List<(GameObject weapon, SkinnedMeshRenderer hull, Mesh loaded)> rpgs = [];
 
     private static readonly Dictionary<string, Sprite> grenadeSprites = [];
 
@@ -261,7 +261,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 
     private static int ltd = -1;
 
-    private static readonly List<(Vector3 At, ulong From, int W, WeaponShot Shot, float At2)> strikes = [];
+    private static readonly List<(Vector3 Point, ulong Client, int Power, WeaponShot Shot, float When)> strikes = [];
 
     private static float lockToldAt = -10f;
 

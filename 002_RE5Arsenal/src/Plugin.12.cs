@@ -31,7 +31,7 @@ namespace RE5Arsenal
             // While the actor is airborne the supporting arm eases off the gun over 0.15s,
             // and back onto it on landing: the arm's bones are saved before the rig pins them
             // and blended back towards that pose afterwards.
-            private static void LetGoBefore(Re4Rig rig, ActorPose pose, out LetGo __state)
+            public static void LetGoBefore(Re4Rig rig, ActorPose pose, out LetGo __state)
             {
                 __state = null;
                 // Guns without a holds entry keep both hands on in a jump.
@@ -83,7 +83,7 @@ namespace RE5Arsenal
                 }
             }
 
-            private static void LetGoAfter(LetGo __state)
+            public static void LetGoAfter(LetGo __state)
             {
                 if (__state != null)
                 {

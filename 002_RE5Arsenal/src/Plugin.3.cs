@@ -120,6 +120,33 @@ namespace RE5Arsenal
             return flare.GetComponent<ParticleSystem>();
         }
 
+        static void SeeFire(Packet p)               // every Arsenal sees the shots and the blaze
+        {
+            // PlayLoops keeps the Flamethrower's stream sounding while its shots keep coming.
+            if (p.Op == "shot" && flame >= 0 && p.Index == flame) lastShot[p.Client] = Time.time;
+            if (p.Op != BurnCall && fires.Count == 0) return;
+            try
+            {
+                float now = Time.time;
+                // A blaze goes out when its time is up or its body is gone.
+                foreach (var id in fires.Keys.ToList())
+                {
+                    var (system, until) = fires[id];
+                    if (system != null && now < until) continue;
+                    if (system != null) UnityEngine.Object.Destroy(system.gameObject);
+                    fires.Remove(id);
+                }
+                if (p.Op != BurnCall) return;
+                // Client carries the burning enemy's network id and Amount the milliseconds left.
+                var enemy = UnityEngine.Object.FindObjectsOfType<EnemyAI>()
+                    .FirstOrDefault(e => e != null && e.NetworkObjectId == p.Client);
+                if (enemy == null || enemy.isEnemyDead) return;
+                var lit = fires.TryGetValue(p.Client, out var was) ? was.Item1 : OnFire(enemy);
+                fires[p.Client] = (lit, now + p.Amount / 1000f);
+            }
+            catch (Exception e) { log.LogWarning("Burning not shown: " + e.Message); }
+        }
+
         static void RelayCall(Session __instance, ulong client, Packet request)
         {
             if (request.Op != Call) return;

@@ -12,8 +12,6 @@ using UnityEngine;
 
 namespace RE5Arsenal;
 
-[BepInPlugin("evnonor.re5gameplay", "RE5Gameplay", "0.5.0")]
-[BepInDependency("re4company.overhaul", "0.35.0")]
 public sealed partial class Plugin : BaseUnityPlugin
 {
 	private static void AddBarrels(int index, GameObject __result)
@@ -188,7 +186,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 		}
 		templates = Guns.All.Select((g) => Array.FindIndex(all, (WeaponSpec w) => w.Name == g.Item2)).ToArray();
 		// Pose source per gun: the first matching entry in Guns.Poses, else the template.
-		poses = Guns.All.Select((g, int i) => Guns.Poses
+		poses = Guns.All.Select((g, i) => Guns.Poses
 			.Where((p) => p.Item1 == g.Item1)
 			.Select((p) => Array.FindIndex(all, (WeaponSpec w) => w.Name == p.Item2))
 			.DefaultIfEmpty(templates[i])

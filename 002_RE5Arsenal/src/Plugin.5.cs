@@ -275,6 +275,197 @@ namespace RE5Arsenal
                 prefix: new HarmonyMethod(typeof(Plugin), nameof(OwnReloadSound)));
         }
 
+        /// <summary>The stock weapon an RE5 gun takes its poses from; any
+        /// other weapon is its own.</summary>
+        static int Posed(int weapon) =>
+            weapon >= baseCount && weapon < baseCount + poses.Length ? poses[weapon - baseCount] : weapon;
+
+        static void RemapWeapon(ref int weapon) => weapon = Posed(weapon);
+
+        static void RemapIndex(ref int index) => index = Posed(index);
+
+        /// <summary>A gun with a borrowed scope answers as that scope's
+        /// weapon, any other as its template.</summary>
+        static void RemapScope(ref int weapon) =>
+            weapon = scopes.TryGetValue(weapon, out int scope) ? scope : Template(weapon);
+
+        /// <summary>Asks for the profile of the weapon the gun is posed like;
+        /// __state keeps the gun for OwnForeEnd.</summary>
+        static void CopiedProfile(ref int weapon, out int __state)
+        {
+            __state = weapon;
+            weapon = Posed(weapon);
+        }
+
+        /// <summary>Puts the gun's own fore-end (Guns.Holds) on a copy of
+        /// that profile, so the stock weapon keeps its own.</summary>
+        static void OwnForeEnd(int __state, ref HeldWeaponProfile __result)
+        {
+            if (__result == null || !holds.TryGetValue(__state, out System.Numerics.Vector3 hold))
+            {
+                return;
+            }
+            __result = (HeldWeaponProfile)(clone ??= AccessTools.Method(typeof(object), "MemberwiseClone")).Invoke(__result, null);
+            __result.ForeEnd = hold;
+        }
+
+        /// <summary>A gun with its own fore-end always brings the support
+        /// hand to it.</summary>
+        static void ReachForeEnd(int weapon, ref bool __result)
+        {
+            if (holds.ContainsKey(weapon))
+            {
+                __result = true;
+            }
+        }
+
+        /// <summary>Where the support hand was before Support pinned it, for
+        /// ReportHand.</summary>
+        static void HandBefore(Re4Rig rig, ActorPose pose, out Vector3? __state)
+        {
+            __state = null;
+            Transform hand = rig != null && pose != null && holds.ContainsKey(pose.Weapon)
+                ? rig.Bone(HeldWeaponRules.For(pose.Weapon).GripBone == 16 ? 10 : 16) : null;
+            if (hand != null)
+            {
+                __state = hand.position;
+            }
+        }
+
+        /// <summary>Logs once per gun, view and aim how far Support moved the
+        /// hand and how far from the gun's fore-end it ended.</summary>
+        static void ReportHand(Re4Rig rig, GameObject weapon, ActorPose pose, Vector3? __state)
+        {
+            if (!__state.HasValue || weapon == null || !holds.TryGetValue(pose.Weapon, out var hold))
+            {
+                return;
+            }
+            bool firstPerson = rig.transform.parent != null && rig.transform.parent.GetComponent<Camera>() != null;
+            Transform hand = rig.Bone(HeldWeaponRules.For(pose.Weapon).GripBone == 16 ? 10 : 16);
+            if (hand == null || !handsReported.Add((pose.Weapon, firstPerson, pose.Aiming)))
+            {
+                return;
+            }
+            Vector3 foreEnd = weapon.transform.TransformPoint(new Vector3(hold.X, hold.Y, hold.Z));
+            log.LogInfo($"{WeaponSpec.All[pose.Weapon].Name} support hand ({(firstPerson ? "first" : "third")} person, "
+                        + $"{(pose.Aiming ? "aimed" : "lowered")}): moved {Vector3.Distance(__state.Value, hand.position) * 100f:0.0} cm, "
+                        + $"{Vector3.Distance(hand.position, foreEnd) * 100f:0.0} cm from the fore-end");
+        }
+
+        /// <summary>Every new case gets the RE5 starter gun, loaded, when
+        /// there is room for it.</summary>
+        static void GrantStarter(Loadout __instance)
+        {
+            int starter = baseCount + Array.FindIndex(Guns.All, g => g.Item1 == Guns.Starter);
+            if (starter < baseCount || __instance.Owns(starter) || !__instance.Add(Guns.Starter, 1))
+            {
+                return;
+            }
+            __instance.Loaded[starter] = __instance.Capacity(starter);
+        }
+
+        static void ReloadBefore(Loadout __instance, int weapon, out int __state)
+        {
+            __state = weapon >= 0 && weapon < __instance.Loaded.Length ? __instance.Loaded[weapon] : -1;
+        }
+
+        /// <summary>Logs the first 20 reloads of RE5 guns: the magazine before
+        /// and after, and the ammunition left in the case.</summary>
+        static void ReloadLog(Loadout __instance, int weapon, int __state)
+        {
+            if (__state < 0 || weapon < baseCount || weapon >= baseCount + Guns.All.Length || reloadsLogged++ >= 20)
+            {
+                return;
+            }
+            var spec = WeaponSpec.All[weapon];
+            log.LogInfo($"{spec.Name} reloaded: {__state} to {__instance.Loaded[weapon]} of {__instance.Capacity(weapon)}, "
+                        + $"{__instance.Count(spec.Ammo)} {spec.Ammo} left");
+        }
+
+        // Where KeepSightsInView left the view model last frame, and by how much it had moved it.
+        static (Vector3 Placed, Vector3 Shift) sightsMoved;
+
+        /// <summary>While aiming in first person, moves the view model so the
+        /// gun's top sits SightClearance under the line of sight (a sighted
+        /// gun's top is set so the line runs through the sight), then drops
+        /// and pulls back the guns in Guns.AimDrops.</summary>
+        static void KeepSightsInView()
+        {
+            if (!(firstPersonRoot.GetValue(null) is GameObject root) || root == null)
+            {
+                return;
+            }
+            // A view model that Tick did not pose again this frame still carries the last move,
+            // which is taken back first so it does not add up.
+            if (root.transform.localPosition == sightsMoved.Placed)
+            {
+                root.transform.localPosition -= sightsMoved.Shift;
+            }
+            sightsMoved = (root.transform.localPosition, Vector3.zero);
+            Controller control = Controller.Instance;
+            Camera camera = Controller.Player?.gameplayCamera;
+            if (control == null || camera == null || !control.Armed || !control.Aiming
+                || !(firstPersonWeapon.GetValue(null) is GameObject weapon) || weapon == null
+                || !(firstPersonIndex.GetValue(null) is int index) || !tops.TryGetValue(index, out float top))
+            {
+                return;
+            }
+            Transform view = camera.transform;
+            float above = view.InverseTransformPoint(weapon.transform.TransformPoint(new Vector3(0f, top, 0f))).y;
+            aimDrops.TryGetValue(index, out Vector2 drop);
+            Vector3 was = root.transform.localPosition;
+            root.transform.position -= view.up * (above + SightClearance + drop.x) + view.forward * drop.y;
+            sightsMoved = (root.transform.localPosition, root.transform.localPosition - was);
+        }
+
+        /// <summary>Keeps the first-person red dot where the line of sight
+        /// crosses the sight's glass, so it marks the aim; off the glass it is
+        /// hidden.</summary>
+        static void ProjectDot()
+        {
+            Camera camera = Controller.Player?.gameplayCamera;
+            if (dots.Count == 0 || camera == null
+                || !(firstPersonWeapon.GetValue(null) is GameObject weapon) || weapon == null)
+            {
+                return;
+            }
+            int index = (int)firstPersonIndex.GetValue(null);
+            Transform pip = weapon.transform.Find(DotName);
+            if (pip == null || !dots.TryGetValue(index, out Vector3 dot) || !openings.TryGetValue(index, out Vector2 opening))
+            {
+                return;
+            }
+            // The eye and the look in the gun's own frame, measured from the glass at the dot.
+            Vector3 eye = weapon.transform.InverseTransformPoint(camera.transform.position) - dot;
+            Vector3 look = weapon.transform.InverseTransformDirection(camera.transform.forward);
+            var glass = Guns.OnGlass(eye.x, eye.y, eye.z, look.x, look.y, look.z, opening.x, opening.y);
+            pip.gameObject.SetActive(glass.HasValue);
+            if (glass.HasValue)
+            {
+                pip.localPosition = dot + new Vector3((float)glass.Value.X, (float)glass.Value.Y, 0f);
+            }
+        }
+
+        /// <summary>Logs once per gun and view where the eye sits over an
+        /// aimed RE5 gun's top, as RE4Gameplay aims it.</summary>
+        static void ReportAimView(Re4Rig rig, GameObject weapon, ActorPose pose)
+        {
+            if (rig == null || weapon == null || pose == null || !pose.Aiming || !tops.TryGetValue(pose.Weapon, out float top))
+            {
+                return;
+            }
+            Camera camera = rig.transform.parent != null ? rig.transform.parent.GetComponent<Camera>() : null;
+            // Third person has no eye, so the neck stands in.
+            Transform eye = camera != null ? camera.transform : rig.Bone(4);
+            if (eye == null || !viewsReported.Add((pose.Weapon, camera != null)))
+            {
+                return;
+            }
+            Vector3 seen = weapon.transform.InverseTransformPoint(eye.position);
+            log.LogInfo($"{WeaponSpec.All[pose.Weapon].Name} aimed ({(camera != null ? "first" : "third")} person): "
+                        + $"eye {(seen.y - top) * 100f:0.0} cm over the top, {seen.x * 100f:0.0} cm across");
+        }
+
         /// <summary>Notes whether the packet being applied is a reload or a
         /// shot, and how many rounds a shot fires.</summary>
         static void ReloadBegins(Packet p)

@@ -117,7 +117,7 @@ public sealed partial class Plugin
 			// known, so those stay too. Only extra ammo and RE5 guns past the client's count are
 			// dropped.
 			copy.Items = packet.State.Items.Where(i => i.IsNative || (!Guns.IsExtraAmmo(i.Kind)
-				&& Array.FindIndex(Guns.All, g => g.Kind == i.Kind) < known)).ToList();
+				&& Array.FindIndex(Guns.All, g => g.Name == i.Kind) < known)).ToList();
 			if (copy.Weapon >= edge) copy.Weapon = Template(copy.Weapon);
 			packet.State = copy;
 		}
@@ -343,6 +343,17 @@ public sealed partial class Plugin
 			return true;
 		}
 	}
+	/// <summary>
+	/// A Proximity Bomb being laid: the ArsenalCombat.Projectile that LayBomb fills field by field.
+	/// </summary>
+	private struct BombRound
+	{
+		public object round;
+	}
+	private static void SetRound(string field, object value, ref BombRound shot)
+	{
+		AccessTools.Field(projectile, field).SetValue(shot.round, value);
+	}
 	private static Vector3 BombSpot(Vector3 origin, Vector3 direction)
 	{
 		Vector3 spot = origin + direction * Guns.Bomb.reach;
@@ -486,6 +497,29 @@ public sealed partial class Plugin
 		catch (Exception e)
 		{
 			flame = -1;
+			log.LogWarning("Flamethrower fire not shown: " + e.Message);
+		}
+	}
+	/// <summary>
+	/// Each Flamethrower shot puffs fire from the jets of the Flamethrowers within 3 m of the
+	/// shooter, the first-person one included.
+	/// </summary>
+	private static void FeedJets(ulong client, string action)
+	{
+		if (action != "fire" || flame < 0 || jets.Count == 0) return;
+		try
+		{
+			ActorPose them = Presentation.Get(client);
+			if (!them.Armed || them.Weapon != flame) return;
+			Component player = findPlayer.Invoke(null, new object[] { client }) as Component;
+			if (player == null) return;
+			foreach ((GameObject gun, ParticleSystem fire) in jets)
+				if (gun != null && fire != null && (gun.transform.position - player.transform.position).sqrMagnitude < 9f)
+					fire.Emit(8);
+		}
+		catch (Exception e)
+		{
+			jets.Clear();
 			log.LogWarning("Flamethrower fire not shown: " + e.Message);
 		}
 	}

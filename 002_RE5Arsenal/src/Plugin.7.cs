@@ -16,12 +16,58 @@ namespace RE5Arsenal
 {
     public sealed partial class Plugin : BaseUnityPlugin
     {
+        private void RoundPatches()
+        {
+            launcherIndex = Array.FindIndex(WeaponSpec.All, w => w.Ammo == Guns.RoundsAmmo);
+            if (launcherIndex < 0)
+                throw new MissingMemberException("no weapon uses Grenade rounds");
+            launcher = WeaponSpec.All[launcherIndex];
+            // Only the RPG-7 NVS takes RPG rockets until Re4Launchers gives them to RE4's launchers too.
+            rpgIndex = Array.FindIndex(WeaponSpec.All, w => w.Ammo == Guns.Rockets);
+            rpg = rpgIndex < 0 ? null : WeaponSpec.All[rpgIndex];
+            if (rpg != null) Re4Launchers();
+
+            FieldInfo Shot(string name) => AccessTools.Field(projectile, name)
+                ?? throw new MissingFieldException("ArsenalCombat.Projectile", name);
+            flying = (IList)shots.GetValue(null);
+            (shotClient, shotMode, shotPower, shotPosition, shotVelocity, shotExpires, shotFuse) =
+                (Shot("Client"), Shot("Mode"), Shot("Power"), Shot("Position"), Shot("Velocity"), Shot("Expires"), Shot("Fuse"));
+            burst = AccessTools.Method(typeof(ArsenalCombat), "Burst")
+                ?? throw new MissingMethodException("ArsenalCombat", "Burst");
+
+            var items = new (MethodBase method, string prefix, string postfix, string finalizer)[]
+            {
+                (AccessTools.Method(typeof(ItemNames), nameof(ItemNames.Describe)), null, nameof(RoundText), null),
+                (AccessTools.Method(typeof(Loadout), nameof(Loadout.Count)), nameof(LoadedKind), null, null),
+                (AccessTools.Method(typeof(Loadout), nameof(Loadout.Take)), nameof(LoadedKind), null, null),
+                (AccessTools.Method(typeof(Supplies), nameof(Supplies.AmmoKinds)), null, nameof(RoundsSupplied), null),
+                (AccessTools.Method(typeof(Supplies), nameof(Supplies.OnSale)), null, nameof(RoundsOnSale), null),
+                (AccessTools.Method(typeof(Supplies), nameof(Supplies.Stack)), null, nameof(RoundsSold), null),
+                (AccessTools.Method(typeof(Supplies), nameof(Supplies.Price)), null, nameof(RoundsPrice), null),
+                // The crate rolls with the launchers on RE4's rockets, so it never drops a generic
+                // "Grenade rounds" or RPG rockets by itself; RoundsInCrate decides those.
+                (AccessTools.Method(typeof(CrateLoot), nameof(CrateLoot.Roll)), nameof(HideRounds), nameof(RoundsInCrate), nameof(ShowRounds)),
+                (AccessTools.Method(typeof(Session), nameof(Session.Process)), null, nameof(SayRound), null),
+                (AccessTools.Method(typeof(ArsenalCombat), nameof(ArsenalCombat.Fire)), null, nameof(TagRound), null),
+                (AccessTools.Method(typeof(ArsenalCombat), nameof(ArsenalCombat.Tick)), nameof(FlyRounds), null, nameof(ReturnRounds)),
+                (burst, nameof(RoundBurst), null, null)
+            };
+            // Every target is resolved before the first patch, as in SlotPatches.
+            if (items.Any(t => t.method == null))
+                throw new MissingMethodException("RE4Gameplay's ammunition code changed");
+            foreach (var (method, prefix, postfix, finalizer) in items)
+                Patcher.Patch(method,
+                    prefix: prefix == null ? null : new HarmonyMethod(typeof(Plugin), prefix),
+                    postfix: postfix == null ? null : new HarmonyMethod(typeof(Plugin), postfix),
+                    finalizer: finalizer == null ? null : new HarmonyMethod(typeof(Plugin), finalizer));
+        }
+
         private static void RoundText(string kind, int count, ref string __result)
         {
-            // Array.Find returns the default tuple when no kind matches, which is why Type is
+            // Array.Find returns the default tuple when no kind matches, which is why Name is
             // tested for null.
-            var r = Array.Find(Guns.Rounds, x => x.Type == kind);
-            if (r.Type != null)
+            var r = Array.Find(Guns.Rounds, x => x.Name == kind);
+            if (r.Name != null)
                 __result = $"{count} rounds for the {launcher.Name}. {r.Item6} " +
                     "Reload a full launcher to change the kind loaded.";
             else if (kind == "RPG rockets" && rpg != null)
@@ -38,7 +84,7 @@ namespace RE5Arsenal
 
         private static void RoundsSupplied(ref string[] __result)
             => __result = __result.Where(k => k != "Grenade rounds")
-                .Concat(Guns.Rounds.Select(r => r.Type)).ToArray();
+                .Concat(Guns.Rounds.Select(r => r.Name)).ToArray();
 
         private static void RoundsOnSale(Loadout state, string kind, ref bool __result)
         {
@@ -58,7 +104,7 @@ namespace RE5Arsenal
         private static void RoundsPrice(string kind, ref int __result)
         {
             if (Guns.IsRound(kind))
-                __result = Array.Find(Guns.Rounds, x => x.Type == kind).Price;
+                __result = Array.Find(Guns.Rounds, x => x.Name == kind).Price;
             else if (kind == "RPG rockets")
                 __result = 5000;
         }
@@ -66,7 +112,7 @@ namespace RE5Arsenal
         private static void RoundsInCrate(int roll, ref (string kind, int count) __result)
         {
             if (Guns.RoundsInCrate(roll))
-                __result = (Guns.Rounds[UnityEngine.Random.Range(0, Guns.Rounds.Length)].Type, 12);
+                __result = (Guns.Rounds[UnityEngine.Random.Range(0, Guns.Rounds.Length)].Name, 12);
             else if (rpg != null && Guns.RocketsInCrate(roll))
                 __result = ("RPG rockets", 1);
         }
@@ -126,6 +172,8 @@ namespace RE5Arsenal
                 postfix: new HarmonyMethod(typeof(Plugin), nameof(TrackRpg)));
             Patcher.Patch(AccessTools.Method(typeof(Re4Rig), "Player"),
                 postfix: new HarmonyMethod(typeof(Plugin), nameof(ShowRpgLoaded)));
+            Patcher.Patch(AccessTools.Method(typeof(UiArt), nameof(UiArt.Item)),
+                postfix: new HarmonyMethod(typeof(Plugin), nameof(EmptyRpgArt)));
         }
 
         private static void TrackRpg(int index, GameObject __result)
@@ -232,7 +280,7 @@ namespace RE5Arsenal
                 foreach (var shot in flying.Cast<object>().ToArray())
                 {
                     var mode = (string)shotMode.GetValue(shot);
-                    if (!Array.Exists(Guns.Rounds, r => mode == "rocket " + r.Type)
+                    if (!Array.Exists(Guns.Rounds, r => mode == "rocket " + r.Name)
                         || (float)shotFuse.GetValue(shot) > 0f) continue; // not ours, or still armed
                     var from = (Vector3)shotPosition.GetValue(shot);
                     var motion = (Vector3)shotVelocity.GetValue(shot) * step;
@@ -295,8 +343,8 @@ namespace RE5Arsenal
             try
             {
                 var mode = (string)shotMode.GetValue(shot);
-                var r = Array.Find(Guns.Rounds, x => mode == "rocket " + x.Type);
-                if (r.Type == null) return true;
+                var r = Array.Find(Guns.Rounds, x => mode == "rocket " + x.Name);
+                if (r.Name == null) return true;
 
                 var at = (Vector3)shotPosition.GetValue(shot);
 

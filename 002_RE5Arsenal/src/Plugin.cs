@@ -212,7 +212,7 @@ public sealed partial class Plugin : BaseUnityPlugin
     static Image grenadeIcon;
     static bool grenadeHudBroken;
 
-    static (ulong SteamId64, string Name)? roundNote;
+    static (ulong client, string message)? roundNote;
     static int roundsLogged;
     static bool roundsBroken;
 
@@ -265,8 +265,8 @@ public sealed partial class Plugin : BaseUnityPlugin
     const float Reach = 5f, Tile = 34f;
     static float nextPeek;
 
-    static (ulong Asker, string AskerName, List<(string Name, int Kind, int Suit, int Slot,
-                              bool Loaded, bool Intact, bool Challenged)> Items)? partner;
+    static (ulong Asker, string AskerName, List<(string Kind, int Count, int Suit, int Slot,
+                              bool Loaded, bool Fresh, bool Challenged)> Items)? partner;
     static string partnerShown;
 
     static RectTransform partnerRoot, partnerLabel;
@@ -415,6 +415,10 @@ public sealed partial class Plugin : BaseUnityPlugin
                                    / (float)Math.Max(1, WeaponSpec.All[template].Power);
         shot.ReferenceWeapon = template;
     }
+
+    // The stock weapon an RE5 gun copies; any other weapon is its own template.
+    static int Template(int weapon) =>
+        weapon >= baseCount && weapon < baseCount + templates.Length ? templates[weapon - baseCount] : weapon;
 
     static void GrowGrunts(int kind, int template)
     {

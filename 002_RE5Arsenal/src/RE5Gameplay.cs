@@ -22,7 +22,7 @@ var wristFrom=value.InverseTransformPoint(wrist.position);var elbowFrom=value.In
 // The weapon's rotation is set before its position because TransformVector reads the new rotation.
 // The point HandHold along the weapon's local x ends up at handWorld.
 var targetWrist=Quaternion.LookRotation(backWorld,sideWorld)*Quaternion.Inverse(Quaternion.LookRotation(Vector3.back,Vector3.up));var targetGrip=Quaternion.LookRotation(backWorld,-sideWorld)*Quaternion.Inverse(Quaternion.LookRotation(LeftFistBar,Vector3.up));var grippedRay=Vector3.Lerp(value.TransformPoint(relaxedWrist),gripWorld+sideWorld*(width+RingLift*scale)+upWorld*(.03f*scale),ease);var target=Vector3.Lerp(RelaxedElbow,ActiveElbow,ease);__instance.Arm(true,value.InverseTransformPoint(grippedRay),wristFrom+(side*target.x+up*target.y+back*target.z)*forearm,targetWrist);var handWorld=Vector3.Lerp(wristend.position-upWorld*(width+RingWidth*scale)-sideWorld*(.02f*scale),gripWorld,ease);weapon.transform.rotation=targetRotation;weapon.transform.position=handWorld-weapon.transform.TransformVector(new Vector3(HandHold,0,0));var thin=Vector3.Lerp(value.TransformPoint(elbowFrom+(-up*.92f+back*FadeOut-side*RecoverAhead)*forearm),handWorld-sideWorld*(width+RingLift*scale)+upWorld*(.03f*scale),ease);__instance.Arm(false,value.InverseTransformPoint(thin),elbowFrom+(-up*.5f-side*.3f-back*.6f)*forearm,Quaternion.Slerp(clavicle.rotation,targetGrip,ease));}catch(Exception f){discBroken=true;log.LogWarning("Proximity Bomb held as RE4Gameplay holds a pistol: "+f.Message);}}
-void BowPatches(){longbow=baseCount+Array.FindIndex(Guns.All,g=>g.Name==Guns.Bow.Name);var h=Patcher;
+void BowPatches(){longbow=baseCount+Array.FindIndex(Guns.All,g=>g.Name==Guns.Bow.Gun);var h=Patcher;
 h.Patch(AccessTools.Method(typeof(Assets),nameof(Assets.Weapon),null,null),null,new((typeof(Plugin).GetMethod(nameof(StringBow),BindingFlags.NonPublic|BindingFlags.Static))));
 h.Patch(AccessTools.Method(typeof(Re4Rig),nameof(Re4Rig.Player),null,null),null,new((typeof(Plugin).GetMethod(nameof(DrawBow),BindingFlags.NonPublic|BindingFlags.Static))));
 laserBeam=AccessTools.Field(typeof(AimLaser),"beam");
@@ -70,6 +70,11 @@ if(kicks.Count>0)h.Patch(AccessTools.Method(typeof(SourceGripAim),nameof(SourceG
 /// Shot times key the round count, and the table is cleared outright past 32 entries.
 /// </summary>
 static void KickRounds(float stamp,int rounds){if(kickRounds.Count>32)kickRounds.Clear();kickRounds[stamp]=rounds;}
+/// <summary>
+/// A shot from a gun that kicks moves the shooter's ShotAt below ShotStamp, so RE4Gameplay plays no
+/// recoil of its own and Kick reads the shot's time and rounds from the stamp.
+/// </summary>
+static void NoKick(Packet p){if(p.Op!="shot"||!kicks.ContainsKey(p.Index))return;var pose=Presentation.Get(p.Client);if(pose==null||pose.ShotAt<=ShotStamp)return;pose.ShotAt=ShotStamp-pose.ShotAt;KickRounds(pose.ShotAt,RoundsFired(p));}
 static void Kick(Re4Rig rig,GameObject weapon,ActorPose pose){if(kickBroken||weapon==null||pose==null||pose.ShotAt>ShotStamp||!kicks.TryGetValue(pose.Weapon,out var kick))return;
 // The weapon, grip bone and other hand all turn by the same rotation about the grip's position, so
 // the hands stay on the gun. Grip bone 16 pairs with hand 10 and wrist 8; any other grip bone

@@ -78,7 +78,7 @@ public static class Slots
         return parsed;
     }
 
-    public static readonly (string prefix, string file)[] HudTextures =
+    public static readonly (string Name, string Entry)[] HudTextures =
     {
         ("items", "id\\jpn\\cockpit\\cp05_360_NOMIP_BM"),
         ("frames", "id\\jpn\\cockpit\\cp02_360_NOMIP_BM"),
@@ -108,7 +108,7 @@ public static class Slots
     /// <summary>
     /// Samurai Edge and Samurai Edge (Barry) share one icon position.
     /// </summary>
-    public static readonly (string label, int page, int index)[] Icons =
+    public static readonly (string kind, int row, int column)[] Icons =
     {
         ("M92F", 0, 4), ("H&K P8", 0, 8), ("SIG P226", 1, 8), ("M93R", 5, 1), ("Ithaca M37", 0, 5),
         ("M3", 3, 8), ("Jail Breaker", 1, 9), ("Hydra", 3, 9), ("VZ61", 2, 8), ("H&K MP5", 2, 9),
@@ -127,7 +127,7 @@ public static class Slots
     /// These round names also appear in Icons at other positions, so the result depends on which
     /// list is searched.
     /// </summary>
-    public static readonly (string label, int page, int index)[] LauncherIcons =
+    public static readonly (string launcher, int row, int column)[] LauncherIcons =
     {
         ("Explosive rounds", 1, 2), ("Acid rounds", 1, 3), ("Nitrogen rounds", 2, 0),
         ("Flame rounds", 2, 5), ("Flash rounds", 3, 2), ("Electric rounds", 3, 7),

@@ -22,7 +22,7 @@ public static class Tables
     /// <summary>
     /// The gun is padded to two digits: gun 7 of "S&amp;W M500" gives "re5gameplay:w07.s_w_m500".
     /// </summary>
-    public static string WeaponId(int gun) => $"{Module}:w{gun:00}.{Slug(Guns.All[gun].Weapon)}";
+    public static string WeaponId(int gun) => $"{Module}:w{gun:00}.{Slug(Guns.All[gun].Name)}";
     public static string CharacterId(int member) => $"{Module}:c{member}.{Slug(Cast.All[member].Model)}";
     public static bool Ours(string id) => id != null && id.StartsWith(Module + ":", StringComparison.Ordinal);
 
@@ -39,7 +39,7 @@ public static class Tables
     }
     public static int Like(int gun) => Find(Guns.All[gun].Like);
     public static int Pose(int gun)
-        => Guns.Poses.Where(p => p.Weapon == Guns.All[gun].Weapon).Select(p => p.Pose).Cast<string>().FirstOrDefault() is { } pose ? Find(pose) : Like(gun);
+        => Guns.Poses.Where(p => p.Weapon == Guns.All[gun].Name).Select(p => p.Pose).Cast<string>().FirstOrDefault() is { } pose ? Find(pose) : Like(gun);
 
     public static WeaponSpec Row(int gun)
     {

@@ -53,11 +53,11 @@ namespace RE5Arsenal.Re5
             {
                 try
                 {
-                    var cell = cells(gun.Weapon);
+                    var cell = cells(gun.Name);
                     // A weapon with no burst entry fires one round. Runs of 2 or more add "_x" and
                     // the count to the sound file base, so changing a burst size gives new file
                     // names and misses the old cache.
-                    int burst = Guns.Bursts.Where(b => b.Weapon == gun.Weapon).Select(b => b.Rounds).DefaultIfEmpty(1).First();
+                    int burst = Guns.Bursts.Where(b => b.Gun == gun.Name).Select(b => b.Rounds).DefaultIfEmpty(1).First();
                     var files = new Files
                     {
                         Model = Path.Combine(models, "wp" + gun.Id),
@@ -74,15 +74,15 @@ namespace RE5Arsenal.Re5
                         if (archives == null)
                             continue;   // nothing is here to build from, and no cached files: the RE4 stand-in keeps playing
                         Convert(Path.Combine(archives, "uWp" + gun.Id + ".arc"), gun.Id, files, textures,
-                            cell.X, cell.Y, gun.Weapon == Guns.Bow.Weapon, burst);
+                            cell.X, cell.Y, gun.Name == Guns.Bow.Gun, burst);
                     }
                     // Reached only when the files were already cached or Convert returned without
                     // throwing.
-                    result[gun.Weapon] = files;
+                    result[gun.Name] = files;
                 }
                 catch (Exception e)
                 {
-                    warn($"{gun.Weapon}: not converted from RE5, keeping the RE4 stand-in ({e.Message})");
+                    warn($"{gun.Name}: not converted from RE5, keeping the RE4 stand-in ({e.Message})");
                 }
             }
 
@@ -500,7 +500,7 @@ namespace RE5Arsenal.Re5
 
         /// <summary>The archive number of a gun</summary>
         static string Wp(string gun)
-            => Guns.All.First(g => g.Weapon == gun).Id;
+            => Guns.All.First(g => g.Name == gun).Id;
 
         /// <summary>A shot layered into a burst of the given rounds, 60 ms apart, clipped to 16 bits</summary>
         public static short[] Burst(short[] shot, int rate, int rounds)
@@ -570,13 +570,13 @@ namespace RE5Arsenal.Re5
                 }
                 else
                 {
-                    var whole = Cues.Whole(cues, loop.Item2);
+                    var wholeCue = Cues.Whole(cues, loop.Item2);
                     var parts = new[] { loop.Item3, loop.Item4, loop.Item5 };
                     for (int part = 0; part < 3; part++)
                     {
                         // Indexes past the end of the whole cue are dropped. A part left with
                         // nothing is not written.
-                        var layers = parts[part].Where(index => index < whole.Count).Select(index => whole[index]).ToList();
+                        var layers = parts[part].Where(index => index < wholeCue.Count).Select(index => wholeCue[index]).ToList();
                         if (layers.Count == 0)
                             continue;
                         var mixed = Cues.Mix(bank, layers, out int loopRate);
