@@ -151,7 +151,9 @@ public static partial class RetailTune
         {
             var w = WeaponSpec.All[i];
             var tuned = WeaponTunes.Tunable(i);
-            Maximum[i] = [tuned ? 5 : 1];
+            // One maximum level for each upgradable stat: power, speed, reload and capacity.
+            var most = tuned ? 5 : 1;
+            Maximum[i] = [most, most, most, most];
             Capacity[i] = new int[5];
             Power[i] = new double[5];
             Interval[i] = new double[5];
