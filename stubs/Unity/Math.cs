@@ -1,4 +1,5 @@
-// Stand-in for Unity's value types: the arithmetic is real (same formulas as UnityEngine's).
+// Stand-in for Unity's value types (vectors, quaternions, colours, Mathf): the arithmetic is real
+// vector and rotation maths, with the documented meaning of each member.
 using System;
 using System.Globalization;
 
