@@ -319,13 +319,18 @@ namespace RE5Arsenal
             }
         }
 
+        /// <summary>The hand that does not hold the grip: 10 when the grip is
+        /// on bone 16, else 16.</summary>
+        static Transform SupportHand(Re4Rig rig, int weapon) =>
+            rig.Bone(HeldWeaponRules.For(weapon).GripBone == 16 ? 10 : 16);
+
         /// <summary>Where the support hand was before Support pinned it, for
         /// ReportHand.</summary>
         static void HandBefore(Re4Rig rig, ActorPose pose, out Vector3? __state)
         {
             __state = null;
             Transform hand = rig != null && pose != null && holds.ContainsKey(pose.Weapon)
-                ? rig.Bone(HeldWeaponRules.For(pose.Weapon).GripBone == 16 ? 10 : 16) : null;
+                ? SupportHand(rig, pose.Weapon) : null;
             if (hand != null)
             {
                 __state = hand.position;
@@ -341,7 +346,7 @@ namespace RE5Arsenal
                 return;
             }
             bool firstPerson = rig.transform.parent != null && rig.transform.parent.GetComponent<Camera>() != null;
-            Transform hand = rig.Bone(HeldWeaponRules.For(pose.Weapon).GripBone == 16 ? 10 : 16);
+            Transform hand = SupportHand(rig, pose.Weapon);
             if (hand == null || !handsReported.Add((pose.Weapon, firstPerson, pose.Aiming)))
             {
                 return;
