@@ -344,11 +344,12 @@ namespace RE5Arsenal
         static bool LoadLoops()
         {
             if (loops.Count > 0) return true;
-            foreach (var (name, _, starts, holds, stops) in Guns.Loops)
+            foreach (var (name, _, _, _, _) in Guns.Loops)
             {
                 int weapon = baseCount + Array.FindIndex(Guns.All, g => g.Item1 == name);
                 string bank = WeaponSpec.All[weapon].Sound;
-                AudioClip Clip(int part) => Sound(bank, part == 0 ? starts : part == 1 ? holds : stops);
+                // The converter writes the start, hum and end as entries LoopSound + part (LoopFile).
+                AudioClip Clip(int part) => Sound(bank, new[] { Re5.Converter.LoopSound + part });
                 var loop = new Loop
                 {
                     Weapon = weapon,

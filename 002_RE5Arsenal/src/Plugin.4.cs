@@ -508,7 +508,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 		foreach (var member in Cast.All)
 		{
 			string who = member.Item1;
-			PlayableCharacter playableCharacter = Array.Find(PlayableCharacters.All, (PlayableCharacter x) => x.Key == who);
+			PlayableCharacter playableCharacter = Array.Find(PlayableCharacters.All, (PlayableCharacter x) => x.Name == who);
 			if (playableCharacter == null)
 			{
 				continue;

@@ -475,7 +475,7 @@ namespace RE5Arsenal
         /// shot, and how many rounds a shot fires.</summary>
         static void ReloadBegins(Packet p)
         {
-            reloading = p.Op == "reload";
+            reloading = p.Op == "anim" && p.Text == "reload";
             // The bounds check must come first, because RoundsFired indexes WeaponSpec.All with
             // p.Index.
             shotRounds = p.Op == "shot" && p.Index >= 0 && p.Index < WeaponSpec.All.Length

@@ -410,6 +410,10 @@ public sealed partial class Plugin
 		{
 			HostChecked(p);
 		}
+		else if (p.Op == LobbyNote)
+		{
+			Controller.Instance?.Toast(p.Text);
+		}
 		else if (p.Op == Shock)
 		{
 			try

@@ -3,7 +3,7 @@
 // menus' sprites, images, rects and texts), WeaponEffects, OriginalMotion and FcvClip (RE4's motion
 // clips), UiDataJson, and the weapon hand bindings (WeaponHands, WeaponHandCatalog). Loading is
 // plain: a model is an empty GameObject named after its file, a weapon a holder with the weapon's
-// model as its first child, a sound bank whatever clips were put into it.
+// model as its first child, a sound bank whatever clips were put into it or lie on disk as its WAV files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -104,11 +104,23 @@ public static partial class Assets
         if (root != null) root.transform.localScale = Vector3.one;
     }
 
-    /// <summary>A sound bank; null when nothing of it is loaded.</summary>
+    /// <summary>A sound bank; null when nothing of it is loaded. Its "{bank}_{index:000}.wav" files on
+    /// disk (as Play finds them) are loaded into it first.</summary>
     public static SoundBank Clips(string bank)
     {
         if (bank == null) return null;
         var prefix = bank + "_";
+        var folder = Path.GetDirectoryName(Path.GetFullPath(prefix));
+        if (Directory.Exists(folder))
+            foreach (var file in Directory.GetFiles(folder, Path.GetFileName(prefix) + "*.wav"))
+            {
+                var key = Path.Combine(Path.GetDirectoryName(prefix), Path.GetFileNameWithoutExtension(file));
+                if (sounds.ContainsKey(key) || !int.TryParse(key.Substring(prefix.Length), out _)) continue;
+                using var load = UnityEngine.Networking.UnityWebRequestMultimedia.GetAudioClip(new Uri(file).AbsoluteUri, AudioType.WAV);
+                load.SendWebRequest();
+                if (load.result == UnityEngine.Networking.UnityWebRequest.Result.Success)
+                    sounds[key] = UnityEngine.Networking.DownloadHandlerAudioClip.GetContent(load);
+            }
         var entries = sounds.Where(s => s.Key.StartsWith(prefix, StringComparison.Ordinal)
                                         && int.TryParse(s.Key.Substring(prefix.Length), out _))
             .Select(s => new SoundEntry { Index = int.Parse(s.Key.Substring(prefix.Length)), Entrie = s.Value })
