@@ -534,7 +534,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 			string clasp = (File.Exists(value2.GripClasp + ".r4m") ? value2.GripClasp : text);
 			weaponHands[playableCharacter.Kind] = (value2.GripRight, value2.GripLeft, text, clasp);
 			leftHands[value2.Body] = new string[3] { value2.GripLeft, text, clasp };
-			// Key becomes the body name here, so the who lookup above matches once per member.
+			// Key becomes the body name here, the name leftHands and the hand swaps know the body by.
 			playableCharacter.GetType().GetField("Key").SetValue(playableCharacter, value2.Body);
 			playableCharacter.GetType().GetField("Parts").SetValue(playableCharacter, value2.Parts);
 			playableCharacter.GetType().GetField("Bank").SetValue(playableCharacter, value2.Voice);

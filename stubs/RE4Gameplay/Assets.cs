@@ -2,7 +2,7 @@
 // banks), ItemCatalog and CaseArtwork (the item models and case pictures by item kind), UiArt (the
 // menus' sprites, images, rects and texts), WeaponEffects, OriginalMotion and FcvClip (RE4's motion
 // clips), UiDataJson, and the weapon hand bindings (WeaponHands, WeaponHandCatalog). Loading is
-// plain: a model is an empty GameObject named after its file, a weapon a holder with the weapon's
+// plain: a model is a GameObject named after its file with the file's vertices, a weapon a holder with the weapon's
 // model as its first child, a sound bank whatever clips were put into it or lie on disk as its WAV files.
 using System;
 using System.Collections.Generic;
@@ -40,7 +40,9 @@ public static partial class Assets
     /// <summary>Every sound played, newest last: bank, index, where, volume, local.</summary>
     public static readonly List<(string Bank, int Index, Vector3 At, float Volume, bool Local)> Played = new();
 
-    /// <summary>Loads a model file (path without ".r4m"): a GameObject named after the file.</summary>
+    /// <summary>Loads a model file (path without ".r4m"): a GameObject named after the file, its mesh
+    /// holding the file's vertices ("R4M1", vertex count, bone count, group count, 20-byte bones,
+    /// then 56-byte vertices that start with the position).</summary>
     public static GameObject Model(string path)
     {
         if (string.IsNullOrEmpty(path)) throw new ArgumentException("No model path.", nameof(path));
@@ -49,6 +51,20 @@ public static partial class Assets
         mesh.transform.SetParent(root.transform, false);
         var skin = mesh.AddComponent<SkinnedMeshRenderer>();
         skin.sharedMesh = new Mesh { name = Path.GetFileName(path) };
+        var file = path + ".r4m";
+        if (!File.Exists(file)) return root;
+        using var read = new BinaryReader(File.OpenRead(file));
+        if (read.BaseStream.Length < 16 || new string(read.ReadChars(4)) != "R4M1") return root;
+        var vertices = new Vector3[read.ReadInt32()];
+        int bones = read.ReadInt32();
+        read.ReadInt32();
+        read.BaseStream.Seek(16 + 20L * bones, SeekOrigin.Begin);
+        for (int v = 0; v < vertices.Length; v++)
+        {
+            vertices[v] = new Vector3(read.ReadSingle(), read.ReadSingle(), read.ReadSingle());
+            read.BaseStream.Seek(44, SeekOrigin.Current);
+        }
+        skin.sharedMesh.vertices = vertices;
         return root;
     }
 
@@ -81,24 +97,22 @@ public static partial class Assets
         return model;
     }
 
-    /// <summary>Builds a character's body: a root with the character's parts and its rig.</summary>
+    /// <summary>Builds a character's body: a root with the character's parts, the rig on the root
+    /// itself (so the rig's parent is what the body is put under, the camera in first person).</summary>
     public static GameObject Character(PlayableCharacter character)
     {
         if (character == null) throw new ArgumentNullException(nameof(character));
         var root = new GameObject(character.Name ?? character.Key ?? "character");
         foreach (var part in character.Parts ?? Array.Empty<string>())
             if (!string.IsNullOrEmpty(part)) Attach(root, part);
-        var body = new GameObject("rig");
-        body.transform.SetParent(root.transform, false);
-        var rig = body.AddComponent<Re4Rig>();
+        var rig = root.AddComponent<Re4Rig>();
         rig.MotionBank = character.Bank;
         rig.Build();
         root.AddComponent<WeaponHands>().character = character.Key;
-        SizeCharacter(root);
         return root;
     }
 
-    /// <summary>Scales a character to RE4's height.</summary>
+    /// <summary>Scales a character to RE4's height; the body's builder calls it once the body is made.</summary>
     public static void SizeCharacter(GameObject root)
     {
         if (root != null) root.transform.localScale = Vector3.one;

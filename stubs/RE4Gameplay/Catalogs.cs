@@ -150,7 +150,7 @@ public static partial class HeldWeaponRules
         var twoHanded = WeaponRigRules.Parent(weapon) == "both hands";
         return new HeldWeaponProfile
         {
-            GripBone = 10,
+            GripBone = WeaponRigRules.Parent(weapon) == "left hand" ? 16 : 10,
             Yaw = twoHanded ? 0f : 5f,
             Length = length,
             TwoHanded = twoHanded,

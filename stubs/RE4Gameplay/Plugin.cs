@@ -1,7 +1,9 @@
 // Stand-in for RE4Gameplay's own BepInEx plugin class (RE4Company.Plugin, GUID re4company.overhaul,
-// version 0.35.1): whether it started (its Awake ran), and where its assets lie.
+// version 0.35.1): whether it started (its Awake ran), where its assets lie, and the work it runs
+// each frame (its Update).
 using System.IO;
 using BepInEx;
+using UnityEngine;
 
 namespace RE4Company;
 
@@ -38,5 +40,17 @@ public partial class Plugin : BaseUnityPlugin
         Active = true;
         AddonCatalogs.Rebuild();
         Logger.LogInfo("RE4Gameplay " + Version + " (stand-in) started.");
+    }
+
+    /// <summary>Each frame: actions and shots move on, the local player's first-person body and the
+    /// other players' bodies are posed, and the scope follows the aim.</summary>
+    void Update()
+    {
+        Presentation.Tick(Time.deltaTime);
+        ArsenalCombat.Tick();
+        var camera = Controller.Player?.gameplayCamera;
+        if (camera != null) FirstPersonViewModel.Tick(Controller.Instance, camera);
+        PlayerBodies.Tick();
+        ScopeView.Tick();
     }
 }

@@ -2,8 +2,9 @@
 // body, posed each frame by Player), ActorPose and Presentation (what every player's body is
 // doing), SourceGripAim, HeldWeaponPlacement, AimLaser, the first-person view model and scope
 // (FirstPersonViewModel, ScopeView), ExplorationAim, and the per-weapon rules ScopeRules and
-// MotionRules. The posing is plain: the weapon is put in the grip hand and the supporting hand
-// left as it is.
+// MotionRules, and PlayerBodies (the other players' bodies, in third person). The posing is plain:
+// the weapon is put in the grip hand and aimed, the supporting hand pinned to a two-handed weapon,
+// and an aimed bow's drawing hand brought back behind the nock.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -138,8 +139,15 @@ public partial class Re4Rig : MonoBehaviour
         if (!pose.Armed) return;
         var grip = Bone(HeldWeaponRules.For(pose.Weapon).GripBone);
         if (grip != null) weapon.transform.SetPositionAndRotation(grip.position, grip.rotation);
-        HeldWeaponPlacement.Support(this, weapon, pose);
         SourceGripAim.Actor(this, weapon, pose);
+        HeldWeaponPlacement.Support(this, weapon, pose);
+        // The bow's aim motion draws the string: the right hand comes back behind the nock.
+        if (pose.Aiming && WeaponSpec.All[WeaponSpec.Stock(pose.Weapon)].Motion == 5)
+        {
+            var elbow = Bone(8);
+            Arm(true, transform.InverseTransformPoint(weapon.transform.TransformPoint(new Vector3(-0.5f, 0f, 0f))),
+                elbow != null ? transform.InverseTransformPoint(elbow.position) : Vector3.zero, weapon.transform.rotation);
+        }
     }
 
     /// <summary>
@@ -293,6 +301,7 @@ internal static class FirstPersonViewModel
     {
         if (root != null) UnityEngine.Object.Destroy(root);
         root = who == null ? null : Assets.Character(who);
+        if (root != null) Assets.SizeCharacter(root);
         character = who?.Key ?? "";
         weaponIndex = -1;
         weapon = null;
@@ -318,10 +327,50 @@ internal static class FirstPersonViewModel
             weaponIndex = wanted;
             if (weapon != null && root != null) weapon.transform.SetParent(root.transform, false);
         }
-        if (root == null) return;
-        var rig = root.GetComponentInChildren<Re4Rig>();
-        if (rig != null && weapon != null && Controller.Player != null)
-            rig.Player(Presentation.Get(Controller.Player.actualClientId), weapon, 0f);
+        if (root == null || Controller.Player == null) return;
+        var pose = Presentation.Get(Controller.Player.actualClientId);
+        WeaponHands.Apply(root, who.Key, pose);
+        var rig = root.GetComponent<Re4Rig>();
+        if (rig != null && weapon != null) rig.Player(pose, weapon, 0f);
+    }
+}
+
+/// <summary>The other players' bodies, seen in third person: each built from its character under
+/// the player, holding its pose's weapon, and posed every frame.</summary>
+internal static class PlayerBodies
+{
+    sealed class Body { public GameObject Root; public string Character; public GameObject Weapon; public int Index = -1; }
+
+    static readonly Dictionary<ulong, Body> bodies = new();
+
+    public static void Tick()
+    {
+        foreach (var player in StartOfRound.Instance?.allPlayerScripts ?? Array.Empty<GameNetcodeStuff.PlayerControllerB>())
+        {
+            var who = player == null || player == Controller.Player ? null : PlayableCharacters.For(player);
+            if (who == null) continue;
+            if (!bodies.TryGetValue(player.actualClientId, out var body)) bodies[player.actualClientId] = body = new Body();
+            if (body.Root == null || body.Character != who.Key)
+            {
+                if (body.Root != null) UnityEngine.Object.Destroy(body.Root);
+                body.Root = Assets.Character(who);
+                body.Root.transform.SetParent(player.transform, false);
+                Assets.SizeCharacter(body.Root);
+                body.Character = who.Key;
+                body.Index = -1;
+            }
+            var pose = Presentation.Get(player.actualClientId);
+            int wanted = pose.Armed ? pose.Weapon : -1;
+            if (wanted != body.Index)
+            {
+                if (body.Weapon != null) UnityEngine.Object.Destroy(body.Weapon);
+                body.Weapon = wanted >= 0 ? Assets.Weapon(wanted) : null;
+                body.Index = wanted;
+                if (body.Weapon != null) body.Weapon.transform.SetParent(body.Root.transform, false);
+            }
+            WeaponHands.Apply(body.Root, who.Key, pose);
+            if (body.Weapon != null) body.Root.GetComponent<Re4Rig>().Player(pose, body.Weapon, 0f);
+        }
     }
 }
 
@@ -354,9 +403,9 @@ public static partial class ScopeRules
     public static float Maximum(int weapon)
     {
         if (weapon < 0 || weapon >= WeaponSpec.All.Length) return 1f;
-        // The stock rifles carry the scope.
+        // The stock rifles and the Mine Thrower carry a scope.
         var name = WeaponSpec.All[WeaponSpec.Stock(weapon)].Name;
-        return name == "Rifle" || name == "Semi-auto Rifle" ? 4f : 1f;
+        return name == "Rifle" || name == "Semi-auto Rifle" ? 4f : name == "Mine Thrower" ? 2f : 1f;
     }
 }
 

@@ -53,7 +53,7 @@ public partial class WeaponSpec
             var r = rows[i];
             All[i] = new WeaponSpec
             {
-                Name = r.Name, Capacity = r.Capacity, Power = r.Power, Price = r.Price, Pellets = r.Pellets, Burst = 1,
+                Name = r.Name, Capacity = r.Capacity, Power = r.Power, Price = r.Price, Pellets = r.Pellets, Burst = r.Name == "Matilda" ? 3 : 1,
                 Interval = r.Interval, Reload = r.Reload, Ammo = r.Ammo, Infinite = r.Ammo == "None", Width = r.Width,
                 Height = r.Height, Motion = r.Motion, Range = r.Range, Mode = r.Mode,
             };
@@ -73,7 +73,7 @@ public static partial class WeaponRigRules
         for (var i = 0; i < 17; i++)
         {
             Banks[i] = "wp" + i.ToString("x2");
-            Parents[i] = i == 4 || i == 5 || i == 6 || i >= 8 ? "both hands" : "right hand";
+            Parents[i] = i == 16 ? "left hand" : i == 4 || i == 5 || i == 6 || i >= 8 ? "both hands" : "right hand";
         }
     }
 }

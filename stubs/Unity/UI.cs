@@ -113,6 +113,7 @@ namespace UnityEngine
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
