@@ -38,6 +38,12 @@ public class EnemyAI : Unity.Netcode.NetworkBehaviour
         if (destroy) Object.Destroy(gameObject);
     }
 
+    /// <summary>Each frame the stun runs down.</summary>
+    public virtual void Update()
+    {
+        if (stunNormalizedTimer > 0f) stunNormalizedTimer = Mathf.Max(0f, stunNormalizedTimer - Time.deltaTime);
+    }
+
     public void SetEnemyStunned(bool setToStunned, float setToStunTime = 1f, PlayerControllerB setStunnedByPlayer = null)
     {
         if (isEnemyDead) return;

@@ -247,14 +247,19 @@ public partial class Director
     }
 }
 
-/// <summary>A breakable RE4 crate.</summary>
+/// <summary>A breakable RE4 crate: broken, it drops what CrateLoot rolls into the host's world.</summary>
 public partial class Re4CrateTarget : MonoBehaviour
 {
     public bool Broken;
 
     public void Break()
     {
+        if (Broken) return;
         Broken = true;
+        var (kind, count) = CrateLoot.Roll(UnityEngine.Random.Range(0, 100));
+        var director = Director.Instance;
+        if (kind != null && count > 0 && director != null)
+            director.World.Loot.Add(new LootFrame { Id = director.NextId(), Kind = kind, Count = count, Position = transform.position });
         gameObject.SetActive(false);
     }
 }

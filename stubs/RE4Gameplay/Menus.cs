@@ -10,15 +10,15 @@ using UnityEngine;
 
 namespace RE4Company;
 
-/// <summary>One Merchant offer: buy a weapon, refill it, tune it up…</summary>
+/// <summary>One Merchant offer: buy a weapon, refill it, tune it up, buy ammo…</summary>
 public sealed class ShopOffer
 {
-    /// <summary>"buy", "refill", "upgrade", "sell" or "exclusive".</summary>
+    /// <summary>"buy", "refill", "upgrade", "sell", "exclusive" or "ammo".</summary>
     public string Action;
-    /// <summary>The weapon the offer is about.</summary>
+    /// <summary>The weapon the offer is about; for "ammo", the kind's place in Supplies.AmmoKinds().</summary>
     public int Index;
     public int Price;
-    /// <summary>Shown after the weapon's name.</summary>
+    /// <summary>Shown after the weapon's name; for "ammo", the stack's description.</summary>
     public string Suffix = "";
 }
 
@@ -155,13 +155,21 @@ public partial class NativeMenus
     {
         var offers = new List<ShopOffer>();
         var all = WeaponSpec.All;
+        // The ammo page: a stack of each kind sold to this player, then the refills of the weapons carried.
+        var kinds = shopPage == 2 ? Supplies.AmmoKinds() : Array.Empty<string>();
+        for (int k = 0; k < kinds.Length; k++)
+            if (Supplies.OnSale(state, kinds[k]))
+                offers.Add(new ShopOffer { Action = "ammo", Index = k, Price = Supplies.Price(kinds[k]), Suffix = ItemNames.Describe(kinds[k], Supplies.Stack(kinds[k])) });
         for (int i = 0; i < all.Length; i++)
         {
             if (shopPage == 0 && (state == null || !state.Owns(i)) && ShopRules.Price(i) > 0)
                 offers.Add(new ShopOffer { Action = "buy", Index = i, Price = ShopRules.Price(i) });
             else if (shopPage == 2 && state != null && state.Owns(i) && !all[i].Infinite)
                 offers.Add(new ShopOffer { Action = "refill", Index = i, Price = ShopRules.Price(i) / 10 });
-            else if (shopPage == 1 && state != null && state.Owns(i) && WeaponTunes.ExclusivePrice(i) > 0)
+            // The exclusive upgrade: for a weapon every stat of which is at its maximum, until bought.
+            else if (shopPage == 1 && state != null && state.Owns(i) && WeaponTunes.ExclusivePrice(i) > 0
+                     && i < state.Levels.Length && Enumerable.Range(0, 4).All(c => state.Levels[i][c] >= WeaponTunes.Maximum(i, c))
+                     && !(i < state.Exclusive.Length && state.Exclusive[i]))
                 offers.Add(new ShopOffer { Action = "exclusive", Index = i, Price = WeaponTunes.ExclusivePrice(i), Suffix = " " + WeaponTunes.ExclusiveDescription(i) });
         }
         return offers;

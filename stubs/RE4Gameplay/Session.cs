@@ -148,7 +148,7 @@ public sealed class Loadout
         return weapon < RetailTune.Capacity.Length && level < RetailTune.Capacity[weapon].Length ? RetailTune.Capacity[weapon][level] : spec.Capacity;
     }
 
-    /// <summary>Whether the weapon fires without using rounds (infinite, or its exclusive bought).</summary>
+    /// <summary>Whether the weapon fires without using rounds: an infinite weapon (add-ons may widen it).</summary>
     public bool Unlimited(int index)
         => index >= 0 && index < WeaponSpec.All.Length && WeaponSpec.All[index].Infinite;
 
@@ -527,14 +527,20 @@ public partial class Session
                 break;
             case "buy":
             case "refill":
+            case "ammo":
             case "upgrade":
+            case "exclusive":
             case "sell":
                 Merchant(client, state, request);
                 break;
         }
     }
 
-    /// <summary>The Merchant answers a buy, refill, upgrade or sell request.</summary>
+    /// <summary>
+    /// The Merchant answers a buy, refill, ammo, upgrade, exclusive or sell request. Index is the
+    /// weapon; for "ammo" it is the kind's place in Supplies.AmmoKinds(), and for "upgrade" Text
+    /// names the stat (a WeaponUpgrade, by name or number).
+    /// </summary>
     public void Merchant(ulong client, Loadout s, Packet r)
     {
         if (s == null || r == null) return;
@@ -563,6 +569,47 @@ public partial class Session
                 s.Pesetas -= price;
                 s.Loaded[weapon] = s.Capacity(weapon);
                 Reply(client, "Refilled the " + WeaponSpec.All[weapon].Name);
+                return;
+            }
+            case "ammo":
+            {
+                var kinds = Supplies.AmmoKinds();
+                var kind = r.Index >= 0 && r.Index < kinds.Length ? kinds[r.Index] : null;
+                if (kind == null || !Supplies.OnSale(s, kind)) { Reply(client, "Not for sale"); return; }
+                int price = Supplies.Price(kind), count = Supplies.Stack(kind);
+                if (s.Pesetas < price) { Reply(client, "Not enough pesetas"); return; }
+                if (!s.Add(kind, count)) { Reply(client, "No room in your case"); return; }
+                s.Pesetas -= price;
+                Reply(client, $"Bought {count} {ItemNames.Display(kind)}");
+                return;
+            }
+            case "upgrade":
+            {
+                if (!known || !s.Owns(weapon) || !Enum.TryParse<ResidentEvil.API.WeaponUpgrade>(r.Text, true, out var stat)
+                    || !Enum.IsDefined(stat)) { Reply(client, "Nothing to upgrade"); return; }
+                int category = (int)stat, level = s.Levels[weapon][category];
+                if (level >= WeaponTunes.Maximum(weapon, category)) { Reply(client, "It can't be upgraded any further"); return; }
+                // An add-on weapon's steps carry their own prices; a stock weapon's come from the retail tables.
+                var addon = WeaponSpec.All[weapon].Addon;
+                int price = addon != null ? addon.Upgrades.Where(u => u.Stat == stat).ElementAt(level).Price
+                    : WeaponTunes.Price(weapon, category, level);
+                if (s.Pesetas < price) { Reply(client, "Not enough pesetas"); return; }
+                s.Pesetas -= price;
+                s.Levels[weapon][category] = level + 1;
+                Reply(client, $"Tuned up the {WeaponSpec.All[weapon].Name}: {stat} level {level + 1}");
+                return;
+            }
+            case "exclusive":
+            {
+                int price = known ? WeaponTunes.ExclusivePrice(weapon) : 0;
+                if (!known || !s.Owns(weapon) || price <= 0) { Reply(client, "Not for sale"); return; }
+                if (s.Exclusive[weapon]) { Reply(client, "You already have it"); return; }
+                if (!Enumerable.Range(0, 4).All(c => s.Levels[weapon][c] >= WeaponTunes.Maximum(weapon, c)))
+                { Reply(client, "Tune it up fully first"); return; }
+                if (s.Pesetas < price) { Reply(client, "Not enough pesetas"); return; }
+                s.Pesetas -= price;
+                s.Exclusive[weapon] = true;
+                Reply(client, $"Exclusive upgrade for the {WeaponSpec.All[weapon].Name}: {WeaponTunes.ExclusiveDescription(weapon)}");
                 return;
             }
             default:
@@ -608,10 +655,24 @@ public partial class Session
             case "shot":
                 Presentation.Act(p.Client, "fire");
                 Presentation.Get(p.Client).Loaded = p.Loaded;
+                if (p.Index >= 0 && p.Index < WeaponSpec.All.Length)
+                    PlayAtPlayer(p, WeaponSpec.All[p.Index].Sound, WeaponSpec.All[p.Index].ShotSound);
+                break;
+            case "weaponammo":
+                Presentation.Get(p.Client).Loaded = p.Loaded;
                 break;
             case "anim":
                 Presentation.Act(p.Client, p.Text);
+                if (p.Text == "reload" && p.Index >= 0 && p.Index < WeaponSpec.All.Length)
+                    PlayAtPlayer(p, WeaponSpec.All[p.Index].MotionBank, WeaponSpec.All[p.Index].ReloadWave);
                 break;
+            case "nativestun":
+            {
+                // Client is the enemy's network object id, Amount the stun in milliseconds.
+                var enemy = UnityEngine.Object.FindObjectsOfType<EnemyAI>().FirstOrDefault(e => e.NetworkObjectId == p.Client);
+                if (enemy != null) enemy.SetEnemyStunned(true, p.Amount / 1000f);
+                break;
+            }
             case "pose":
             {
                 var pose = Presentation.Get(p.Client);
@@ -620,6 +681,13 @@ public partial class Session
                 break;
             }
         }
+    }
+
+    /// <summary>Plays a sound of a bank at the packet's player (at its Point when the player has no body).</summary>
+    void PlayAtPlayer(Packet p, string bank, int index)
+    {
+        var body = FindPlayer(p.Client);
+        Assets.Play(bank, index, body != null ? body.transform.position : p.Point, 1f, p.Client == Local);
     }
 
     /// <summary>Leaves the session.</summary>
