@@ -1,8 +1,11 @@
 // Does the mod loader's part for the plugin: sets BepInEx's folders, starts the RE4Gameplay
-// stand-in with its asset folder and lists it among the loaded plugins, creates a GameObject with
-// the real Plugin component so Unity's Awake runs, then runs a few frames of the stand-in game loop.
+// stand-in with its asset folder and lists it among the loaded plugins, loads every .dll in
+// <run folder>/plugins (as BepInEx loads its plugins folder; the Wesley's Moons stand-in goes there),
+// creates a GameObject with the real Plugin component so Unity's Awake runs, then runs a few frames
+// of the stand-in game loop.
 using System;
 using System.IO;
+using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
 using ResidentEvil.API;
@@ -20,6 +23,13 @@ Chainloader.PluginInfos["re4company.overhaul"] = new PluginInfo
     Metadata = new BepInPlugin("re4company.overhaul", "RE4Gameplay", "0.35.1"),
     Location = typeof(RE4Company.Plugin).Assembly.Location,
 };
+var plugins = Path.Combine(run, "plugins");
+if (Directory.Exists(plugins))
+    foreach (var dll in Directory.GetFiles(plugins, "*.dll"))
+    {
+        Console.WriteLine("Loading " + dll);
+        Assembly.LoadFrom(dll);
+    }
 new GameObject("RE4Gameplay").AddComponent<RE4Company.Plugin>();
 new GameObject("RE5Gameplay").AddComponent<RE5Arsenal.Plugin>();
 HostLoop.Frames(5);
