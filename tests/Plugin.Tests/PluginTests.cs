@@ -13,13 +13,7 @@ namespace RE5Arsenal.Tests;
 
 public class PluginTests
 {
-    // Chris's converted model is in the cache; no other member's is.
-    static void Lay(string run)
-    {
-        Directory.CreateDirectory(Path.Combine(run, "cache", "RE5Gameplay", "models"));
-        File.WriteAllBytes(Path.Combine(run, "cache", "RE5Gameplay", "models", "chris.r4m"), []);
-    }
-
+    // Chris's converted files are in the cache (CastTests.Lay); no other member's are.
     public PluginTests() => Start.Plugin();
 
     [Fact]
