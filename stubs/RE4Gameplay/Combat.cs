@@ -179,7 +179,8 @@ public static partial class ArsenalCombat
                 }
                 shot.Position += motion;
             }
-            if (Time.time >= shot.Expires && shot.Detonate == float.MaxValue) Burst(shot);
+            // A shot in flight bursts in the air when it expires; one laid at rest waits for its Detonate.
+            if (Time.time >= shot.Expires && shot.Detonate == float.MaxValue && shot.Velocity.sqrMagnitude > 0f) Burst(shot);
         }
     }
 

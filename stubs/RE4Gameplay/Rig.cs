@@ -4,7 +4,7 @@
 // (FirstPersonViewModel, ScopeView), ExplorationAim, and the per-weapon rules ScopeRules and
 // MotionRules, and PlayerBodies (the other players' bodies, in third person). The posing is plain:
 // the weapon is put in the grip hand and aimed, the supporting hand pinned to a two-handed weapon,
-// and an aimed bow's drawing hand brought back behind the nock.
+// and an aimed bow's drawing hand brought back behind the nock (at the hip when lowered or just fired).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -141,12 +141,14 @@ public partial class Re4Rig : MonoBehaviour
         if (grip != null) weapon.transform.SetPositionAndRotation(grip.position, grip.rotation);
         SourceGripAim.Actor(this, weapon, pose);
         HeldWeaponPlacement.Support(this, weapon, pose);
-        // The bow's aim motion draws the string: the right hand comes back behind the nock.
-        if (pose.Aiming && WeaponSpec.All[WeaponSpec.Stock(pose.Weapon)].Motion == 5)
+        // The bow's aim motion draws the string: the right hand comes back behind the nock. Lowered,
+        // or while its fire motion runs (the weapon's interval after a shot), the hand hangs at the hip.
+        if (WeaponSpec.All[WeaponSpec.Stock(pose.Weapon)].Motion == 5)
         {
             var elbow = Bone(8);
-            Arm(true, transform.InverseTransformPoint(weapon.transform.TransformPoint(new Vector3(-0.5f, 0f, 0f))),
-                elbow != null ? transform.InverseTransformPoint(elbow.position) : Vector3.zero, weapon.transform.rotation);
+            bool drawn = pose.Aiming && Time.time - pose.ShotAt >= WeaponSpec.All[pose.Weapon].Interval;
+            Arm(true, drawn ? transform.InverseTransformPoint(weapon.transform.TransformPoint(new Vector3(-0.5f, 0f, 0f))) : new Vector3(-0.2f, 0.9f, 0.1f),
+                elbow != null ? transform.InverseTransformPoint(elbow.position) : Vector3.zero, drawn ? weapon.transform.rotation : transform.rotation);
         }
     }
 

@@ -13,10 +13,14 @@ static class Game
 {
     public static PlayerControllerB Me, Partner;
 
-    /// <summary>A fresh round: new session, controller, director and players; the plugin started.</summary>
+    /// <summary>A fresh round: new session, controller, director and players, and no enemies, walls
+    /// or shots left from another; the plugin started.</summary>
     public static Session Round(int character = 0)
     {
         Start.Plugin();
+        foreach (var left in UnityEngine.Object.FindObjectsOfType<Collider>()) UnityEngine.Object.Destroy(left.gameObject);
+        foreach (var left in UnityEngine.Object.FindObjectsOfType<EnemyAI>()) UnityEngine.Object.Destroy(left.gameObject);
+        ArsenalCombat.Clear();
         if (StartOfRound.Instance != null) UnityEngine.Object.Destroy(StartOfRound.Instance.gameObject);
         if (Me != null) UnityEngine.Object.Destroy(Me.gameObject);
         if (Partner != null) UnityEngine.Object.Destroy(Partner.gameObject);
@@ -67,10 +71,11 @@ static class Game
         return state;
     }
 
-    /// <summary>An enemy standing at a point, hit by shots and blasts through its collider.</summary>
+    /// <summary>An enemy standing at a point, hit by shots and blasts through its collider, on the
+    /// game's "Enemies" layer (19), which is no wall to shots and sights.</summary>
     public static EnemyAI Enemy(Vector3 at)
     {
-        var body = new GameObject("enemy");
+        var body = new GameObject("enemy") { layer = 19 };
         body.transform.position = at;
         body.AddComponent<NetworkObject>();
         var box = body.AddComponent<BoxCollider>();

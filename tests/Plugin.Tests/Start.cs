@@ -15,7 +15,7 @@ namespace RE5Arsenal.Tests;
 /// <summary>The plugin's start, as start/Plugin does the mod loader's part: once for the whole test
 /// run, since its Harmony patches stay for the life of the process. Before it, every test class's
 /// <c>static void Lay(string run)</c> puts what the run folder holds at the start (a cache as a
-/// conversion leaves it, the plugins folder's dlls).</summary>
+/// conversion leaves it, the plugins folder's dlls); a nested class's runs after every top-level one's.</summary>
 static class Start
 {
     public static readonly List<string> Log = [];
@@ -29,7 +29,7 @@ static class Start
         Paths.ConfigPath = Path.Combine(Run, "config");
         Paths.GameRootPath = Path.Combine(Run, "game");
         Directory.CreateDirectory(Cache);
-        foreach (var lay in typeof(Start).Assembly.GetTypes().Select(t => t.GetMethod("Lay", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, [typeof(string)])).Where(m => m != null))
+        foreach (var lay in typeof(Start).Assembly.GetTypes().OrderBy(t => t.IsNested).ThenBy(t => t.FullName).Select(t => t.GetMethod("Lay", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, [typeof(string)])).Where(m => m != null))
             lay.Invoke(null, [Run]);
         BepInEx.Logging.Logger.Listeners.Add((_, source, text) => { if (source == "RE5Gameplay") Log.Add(text); });
 
