@@ -21,38 +21,14 @@ public class CastTests
     // private Stamp: a cache without it is converted again and Chris's body deleted).
     static void Lay(string run)
     {
-        string cache = Path.Combine(run, "cache", "RE5Gameplay"), models = Path.Combine(cache, "models");
-        foreach (string folder in new[] { "models", "icons", "audio" })
-            Directory.CreateDirectory(Path.Combine(cache, folder));
-        File.WriteAllText(Path.Combine(cache, "stamp.txt"), "RE5Gameplay cache v27");
+        string cache = Converted.Cache(Path.Combine(run, "cache"));
         foreach (string part in new[] { "", "_head", "_right_hand", "_left_hand", "_grip_right", "_grip_left", "_grip_wrap", "_grip_clasp" })
-            File.WriteAllBytes(Path.Combine(models, "chris" + part + ".r4m"), Model());
+            File.WriteAllBytes(Path.Combine(cache, "models", "chris" + part + ".r4m"), Converted.Model(1, 0));
         foreach (string call in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data"), "chris_*.ogg"))
             File.Copy(call, Path.Combine(cache, "audio", Path.GetFileName(call)), true);
-        var gun = new Converter.Files
-        {
-            Model = Path.Combine(models, "wp" + Gun.Id), Case = Path.Combine(models, "wp" + Gun.Id + "_case"),
-            Icon = Path.Combine(cache, "icons", $"wp{Gun.Id}_{Gun.Width}x{Gun.Height}.png"), Sound = Path.Combine(cache, "audio", "wp" + Gun.Id),
-        };
-        File.WriteAllBytes(gun.Model + ".r4m", Model());
-        File.WriteAllBytes(gun.Case + ".r4m", Model());
-        File.WriteAllBytes(gun.Icon, Png.Encode(1, 1, new byte[4]));
-        foreach (string sound in new[] { Converter.ShotFile(gun), Converter.LoopFile(gun, 0), Converter.LoopFile(gun, 1), Converter.LoopFile(gun, 2) })
-            File.WriteAllBytes(sound, Spac.Wav(new short[400], 8000));
-    }
-
-    // An R4M1 model: one vertex on one bone, one part holding it.
-    static byte[] Model()
-    {
-        var bytes = new MemoryStream();
-        using (var write = new BinaryWriter(bytes))
-        {
-            write.Write("R4M1"u8);
-            write.Write(1); write.Write(1); write.Write(1);
-            write.Write(new byte[20 + 56]);
-            write.Write(0); write.Write(1); write.Write(0);
-        }
-        return bytes.ToArray();
+        var gun = Converted.Gun(cache, Gun.Id, $"{Gun.Width}x{Gun.Height}", Converted.Model(1, 0));
+        foreach (int part in new[] { 0, 1, 2 })
+            File.WriteAllBytes(Converter.LoopFile(gun, part), Spac.Wav(new short[400], 8000));
     }
 
     static PlayableCharacter Chris => Array.Find(PlayableCharacters.All, c => c.Name == "Chris");

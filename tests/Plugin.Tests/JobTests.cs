@@ -28,19 +28,12 @@ public class JobTests
     {
         static void Lay(string run)
         {
-            string packed = Path.Combine(run, "elsewhere", "RE5Gameplay"), plugins = Path.Combine(run, "plugins");
-            foreach (var folder in new[] { "models", "icons", "audio" })
-                Directory.CreateDirectory(Path.Combine(packed, folder));
+            string packed = Converted.Cache(Path.Combine(run, "elsewhere")), plugins = Path.Combine(run, "plugins");
             Directory.CreateDirectory(plugins);
-            File.WriteAllText(Path.Combine(packed, "stamp.txt"), "RE5Gameplay cache v27");
-            // "R4M1", one vertex on one bone, one part holding it
-            var model = new MemoryStream();
-            using (var w = new BinaryWriter(model)) { w.Write("R4M1"u8); w.Write(1); w.Write(1); w.Write(1); w.Write(new byte[76]); w.Write(0); w.Write(1); w.Write(0); }
-            foreach (var file in new[] { "chris", "wp21", "wp21_case", "wp21_tanks" })
-                File.WriteAllBytes(Path.Combine(packed, "models", file + ".r4m"), model.ToArray());
+            var model = Converted.Gun(packed, "21", "8x2", Converted.Model(1, 0)).Model;
+            foreach (var file in new[] { "chris", "wp21_tanks" })
+                File.Copy(model + ".r4m", Path.Combine(packed, "models", file + ".r4m"));
             File.WriteAllText(Path.Combine(packed, "models", "chris.json"), Manifest(packed));
-            File.WriteAllBytes(Path.Combine(packed, "icons", "wp21_8x2.png"), Png.Encode(1, 1, [0, 0, 0, 255]));
-            File.WriteAllBytes(Path.Combine(packed, "audio", "wp21_001.wav"), Spac.Wav([1, -1], 22050));
             Bundle.Pack(packed, Path.Combine(plugins, Bundle.FileName));
             Chainloader.PluginInfos[BepInPlugin.FromType(typeof(Plugin)).GUID] = new PluginInfo { Location = Path.Combine(plugins, "RE5Gameplay.dll") };
             File.Delete(Path.Combine(run, "cache", "RE5Gameplay", "stamp.txt"));

@@ -17,21 +17,16 @@ public class RulePatchTests
     // The M92F converted with its reload, the M93R with its shortened bursts, as the converter leaves them
     static void Lay(string run)
     {
-        string cache = Path.Combine(run, "cache", "RE5Gameplay");
-        foreach (var folder in new[] { "models", "icons", "audio" })
-            Directory.CreateDirectory(Path.Combine(cache, folder));
-        File.WriteAllText(Path.Combine(cache, "stamp.txt"), "RE5Gameplay cache v27");
+        string cache = Converted.Cache(Path.Combine(run, "cache"));
         // "R4M1", one vertex on one bone, one part of it: the top 3 cm up
         var model = new BinaryWriter(new MemoryStream());
         foreach (int i in new[] { 0x314D3452, 1, 1, 1, 900, -1, 0, 0, 0 }) model.Write(i);
         foreach (float f in new[] { 0f, 0f, -0.03f, 0f, 1f, 0f, 0f, 0f }) model.Write(f);
         foreach (int i in new[] { 900, 900, 900, 0x3F800000, 0, 0, 0, 1, 0 }) model.Write(i);
         var r4m = ((MemoryStream)model.BaseStream).ToArray();
-        foreach (var (id, cells, bank, sounds) in new[] { ("02", "3x2", "wp02", new[] { 1, 2 }), ("1e", "4x2", "wp1e_x3", new[] { 1, 201, 202 }) })
+        foreach (var (id, cells, bank, sounds) in new[] { ("02", "3x2", "wp02", new[] { 2 }), ("1e", "4x2", "wp1e_x3", new[] { 201, 202 }) })
         {
-            File.WriteAllBytes(Path.Combine(cache, "models", $"wp{id}.r4m"), r4m);
-            File.WriteAllBytes(Path.Combine(cache, "models", $"wp{id}_case.r4m"), r4m);
-            File.WriteAllBytes(Path.Combine(cache, "icons", $"wp{id}_{cells}.png"), Png.Encode(1, 1, [0, 0, 0, 255]));
+            Converted.Gun(cache, id, cells, r4m, bank);
             foreach (int sound in sounds)
                 File.WriteAllBytes(Path.Combine(cache, "audio", $"{bank}_{sound:000}.wav"), Spac.Wav([1, -1], 22050));
         }

@@ -17,30 +17,11 @@ public class WeaponTests
     // triangle gone) and the Longbow (with its arrow) as the converter leaves them
     static void Lay(string run)
     {
-        string cache = Path.Combine(run, "cache", "RE5Gameplay"), models = Path.Combine(cache, "models");
-        foreach (var folder in new[] { "models", "icons", "audio" })
-            Directory.CreateDirectory(Path.Combine(cache, folder));
-        File.WriteAllText(Path.Combine(cache, "stamp.txt"), "RE5Gameplay cache v27");
+        string cache = Converted.Cache(Path.Combine(run, "cache")), models = Path.Combine(cache, "models");
         foreach (var (id, cells) in new[] { ("22", "6x1"), ("35", "8x2"), ("0f", "7x3") })
-        {
-            File.WriteAllBytes(Path.Combine(models, $"wp{id}.r4m"), Model(6, 0, 1, 2, 3, 4, 5));
-            File.WriteAllBytes(Path.Combine(models, $"wp{id}_case.r4m"), Model(6, 0, 1, 2, 3, 4, 5));
-            File.WriteAllBytes(Path.Combine(cache, "icons", $"wp{id}_{cells}.png"), Png.Encode(1, 1, [0, 0, 0, 255]));
-            File.WriteAllBytes(Path.Combine(cache, "audio", $"wp{id}_001.wav"), Spac.Wav([1, -1], 22050));
-        }
-        File.WriteAllBytes(Path.Combine(models, "wp35_empty.r4m"), Model(6, 0, 1, 2));
-        File.WriteAllBytes(Path.Combine(models, "wp0f_arrow.r4m"), Model(3, 0, 1, 2));
-    }
-
-    // "R4M1", the vertex, bone and part counts, one bone, the vertices at the origin on it, one part of triangles
-    static byte[] Model(int vertices, params int[] triangles)
-    {
-        var write = new BinaryWriter(new MemoryStream());
-        foreach (int i in new[] { 0x314D3452, vertices, 1, 1, 900, -1, 0, 0, 0 }) write.Write(i);
-        for (int v = 0; v < vertices; v++)
-            foreach (int i in new[] { 0, 0, 0, 0, 0, 0, 0, 0, 900, 900, 900, 0x3F800000, 0, 0 }) write.Write(i);
-        foreach (int i in new[] { 0, triangles.Length }.Concat(triangles)) write.Write(i);
-        return ((MemoryStream)write.BaseStream).ToArray();
+            Converted.Gun(cache, id, cells, Converted.Model(6, 0, 1, 2, 3, 4, 5));
+        File.WriteAllBytes(Path.Combine(models, "wp35_empty.r4m"), Converted.Model(6, 0, 1, 2));
+        File.WriteAllBytes(Path.Combine(models, "wp0f_arrow.r4m"), Converted.Model(3, 0, 1, 2));
     }
 
     static void Aim(bool aiming)
