@@ -321,14 +321,7 @@ internal static class FirstPersonViewModel
         var who = PlayableCharacters.For(Controller.Player);
         if (who == null) return;
         if (root == null || character != who.Key) Create(who);
-        int wanted = controller != null && controller.Armed ? controller.State.Weapon : -1;
-        if (wanted != weaponIndex)
-        {
-            if (weapon != null) UnityEngine.Object.Destroy(weapon);
-            weapon = wanted >= 0 ? Assets.Weapon(wanted) : null;
-            weaponIndex = wanted;
-            if (weapon != null && root != null) weapon.transform.SetParent(root.transform, false);
-        }
+        PlayerBodies.Hold(root, ref weapon, ref weaponIndex, controller != null && controller.Armed ? controller.State.Weapon : -1);
         if (root == null || Controller.Player == null) return;
         var pose = Presentation.Get(Controller.Player.actualClientId);
         WeaponHands.Apply(root, who.Key, pose);
@@ -362,17 +355,20 @@ internal static class PlayerBodies
                 body.Index = -1;
             }
             var pose = Presentation.Get(player.actualClientId);
-            int wanted = pose.Armed ? pose.Weapon : -1;
-            if (wanted != body.Index)
-            {
-                if (body.Weapon != null) UnityEngine.Object.Destroy(body.Weapon);
-                body.Weapon = wanted >= 0 ? Assets.Weapon(wanted) : null;
-                body.Index = wanted;
-                if (body.Weapon != null) body.Weapon.transform.SetParent(body.Root.transform, false);
-            }
+            Hold(body.Root, ref body.Weapon, ref body.Index, pose.Armed ? pose.Weapon : -1);
             WeaponHands.Apply(body.Root, who.Key, pose);
             if (body.Weapon != null) body.Root.GetComponent<Re4Rig>().Player(pose, body.Weapon, 0f);
         }
+    }
+
+    /// <summary>Puts the wanted weapon (-1 none) in a body's hands when it is not the one held.</summary>
+    internal static void Hold(GameObject root, ref GameObject weapon, ref int index, int wanted)
+    {
+        if (wanted == index) return;
+        if (weapon != null) UnityEngine.Object.Destroy(weapon);
+        weapon = wanted >= 0 ? Assets.Weapon(wanted) : null;
+        index = wanted;
+        if (weapon != null && root != null) weapon.transform.SetParent(root.transform, false);
     }
 }
 
