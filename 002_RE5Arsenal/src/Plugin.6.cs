@@ -327,7 +327,7 @@ public sealed partial class Plugin
 			SetRound("Shot", WeaponShots.Current, ref shot);
 			SetRound("Mode", "mine", ref shot);
 			// Set to never go off on a timer. WatchBombs sets Detonate to the current time when an
-			// enemy is in range.
+			// enemy is in range before the bomb's life (Expires) ends.
 			SetRound("Detonate", float.MaxValue, ref shot);
 			SetRound("Expires", Time.time + Guns.Bomb.life, ref shot);
 			((System.Collections.IList)shots.GetValue(null)).Add(shot.round);
@@ -387,7 +387,7 @@ public sealed partial class Plugin
 			laid.RemoveAll(b => !live.Contains(b));
 			foreach (object each in laid)
 			{
-				if (Time.time < (float)AccessTools.Field(projectile, "Expires").GetValue(each)) continue;
+				if (Time.time >= (float)AccessTools.Field(projectile, "Expires").GetValue(each)) continue;
 				foreach (Collider hit in Physics.OverlapSphere((Vector3)AccessTools.Field(projectile, "Position").GetValue(each), Guns.Bomb.scope, -1, QueryTriggerInteraction.Collide))
 				{
 					Component near = hit.GetComponentInParent(enemy);

@@ -118,7 +118,7 @@ public static partial class ArsenalCombat
         public WeaponShot Shot;
         /// <summary>"rocket", "mine", "arrow", …</summary>
         public string Mode = "rocket";
-        /// <summary>When the shot bursts in the air (Time.time).</summary>
+        /// <summary>When the shot bursts where it is, in the air or laid (Time.time).</summary>
         public float Expires;
         /// <summary>When a laid shot goes off (Time.time); +infinity until set.</summary>
         public float Detonate = float.MaxValue;
@@ -179,8 +179,7 @@ public static partial class ArsenalCombat
                 }
                 shot.Position += motion;
             }
-            // A shot in flight bursts in the air when it expires; one laid at rest waits for its Detonate.
-            if (Time.time >= shot.Expires && shot.Detonate == float.MaxValue && shot.Velocity.sqrMagnitude > 0f) Burst(shot);
+            if (Time.time >= shot.Expires && shot.Detonate == float.MaxValue) Burst(shot);
         }
     }
 

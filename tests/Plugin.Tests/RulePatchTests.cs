@@ -139,10 +139,10 @@ public class RulePatchTests
         Assert.Equal(new Vector3(0f, 0f, 2f), laid);
         string disc = Path.GetFileName(WeaponSpec.All[bomb].Model);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == disc && t.position == laid);
-        HostLoop.RunFor(3f);
+        HostLoop.RunFor(0.5f);
         Assert.Equal(blasts, ArsenalCombat.Blasts.Count);
 
-        var enemy = Game.Enemy(new Vector3(0f, 0f, 4f));
+        var enemy = Game.Enemy(new Vector3(0f, 0f, 4f));   // well within the bomb's 2.5 s life
         HostLoop.RunFor(0.5f);
         Assert.InRange(Vector3.Distance(laid, ArsenalCombat.Blasts.Skip(blasts).Single().Point), 0f, 0.1f);
         Assert.Contains(DamageScale.Hits, h => h.Enemy == enemy);
