@@ -19,13 +19,16 @@ public class Re5Tests
     public void RunWritesTheGunsModelCaseIconAndShot()
     {
         var vertices = Quad.Select(p => (p, 0, 0.0, 0.1)).ToArray();   // v counts down from the top: all red
-        string run = Armory("02", Model(0, [@"pawn\wp\wp02\model\wp0200_BM"], (1, 0, vertices, [0, 1, 3, 2]))), cache = Path.Combine(run, "cache");
+        string run = Armory("02", Model(0, [@"pawn\wp\wp02\model\wp0200_BM"], (1, 0, vertices, [0, 1, 3, 2]))), cache = Converted.Cache(run);
+        File.WriteAllText(Path.Combine(cache, "stamp.txt"), "RE5Gameplay cache v26");
+        Converted.Gun(cache, "10", "2x1", Converted.Model(0));   // an older build's H&K P8, whose archive is gone now
         var warnings = new List<string>();
 
         var files = Converter.Run(Path.Combine(run, "arc"), cache, _ => (2, 1), warnings.Add);
 
         Assert.Equal(["M92F"], files.Keys);
         Assert.Contains(warnings, w => w.StartsWith("M93R:"));
+        Assert.Equal(["M92F"], Converter.Run(Path.Combine(run, "arc"), cache, _ => (2, 1), _ => { }).Keys);
         // Up is -z: the quad's top is RE5's 5 cm; the case model lies on its back, so its top is the lean's 2 cm
         Assert.Equal(0.05f, Converter.Top(files["M92F"].Model + ".r4m"), 4);
         Assert.Equal(0.02f, Converter.Top(files["M92F"].Case + ".r4m"), 4);

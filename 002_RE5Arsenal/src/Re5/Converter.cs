@@ -73,6 +73,9 @@ namespace RE5Arsenal.Re5
                         // which is returned without them.
                         if (archives == null)
                             continue;   // nothing is here to build from, and no cached files: the RE4 stand-in keeps playing
+                        if (!current)   // an older build's files are not trusted next time, should this conversion fail
+                            foreach (string old in new[] { files.Model + ".r4m", files.Case + ".r4m", files.Icon, ShotFile(files) })
+                                File.Delete(old);
                         Convert(Path.Combine(archives, "uWp" + gun.Id + ".arc"), gun.Id, files, textures,
                             cell.X, cell.Y, gun.Name == Guns.Bow.Gun, burst);
                     }
@@ -98,6 +101,9 @@ namespace RE5Arsenal.Re5
                         continue;   // nothing to build from: the box keeps its RE4 stand-in
                     try
                     {
+                        if (!current)
+                            foreach (string old in new[] { files.Model + ".r4m", files.Case + ".r4m", files.Icon })
+                                File.Delete(old);
                         ConvertBox(Path.Combine(archives, "uIt" + look.Model + ".arc"), look.Model, files, textures);
                     }
                     catch (Exception e)
@@ -118,6 +124,8 @@ namespace RE5Arsenal.Re5
                     if (archives != null)
                         try
                         {
+                        if (!current)
+                            File.Delete(file);
                         var arc = new Arc(Path.Combine(archives, "GameResource_e.arc"));
                         var bitmap = Tex.Decode(arc.Read(arc.Find(606035435, piece.Entry)));
                         Save(file, Png.Encode(bitmap.Width, bitmap.Height, bitmap.Rgba));
