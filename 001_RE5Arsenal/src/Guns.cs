@@ -40,9 +40,10 @@ namespace RE5Arsenal
         public static string Next(string loaded, Func<string, int> carried)
         {
             // Walks the Rounds order from the kind after the loaded one, wrapping round. The
-            // loaded kind itself is never returned, and null means no other kind is carried.
+            // loaded kind itself is never returned, and null means no other kind is carried. When
+            // loaded is no kind, every kind is tried from the first.
             int at = Array.FindIndex(Rounds, r => r.Kind == loaded);
-            for (int step = 1; step < Rounds.Length; step++)
+            for (int step = 1; step < Rounds.Length + (at < 0 ? 1 : 0); step++)
                 if (carried(Rounds[(at + step) % Rounds.Length].Kind) > 0)
                     return Rounds[(at + step) % Rounds.Length].Kind;
             return null;

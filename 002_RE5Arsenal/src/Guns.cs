@@ -347,8 +347,9 @@ public static class Guns
     {
         // When loaded is not a round, at is -1 and the search starts from the first round.
         int at = Array.FindIndex(Rounds, round => round.Name == loaded);
-        // Stepping stops one short of a full cycle, so the loaded round itself is never returned.
-        for (int step = 1; step < Rounds.Length; step++)
+        // Stepping stops one short of a full cycle, so the loaded round itself is never returned;
+        // from -1 it takes the full cycle, so the last round is tried too.
+        for (int step = 1; step < Rounds.Length + (at < 0 ? 1 : 0); step++)
         {
             string name = Rounds[(at + step) % Rounds.Length].Name;
             if (carried(name) > 0) return name;
