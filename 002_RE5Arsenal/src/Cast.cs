@@ -16,7 +16,7 @@ public static class Cast
     /// Each character and costume with the original character it replaces, its
     /// model and its key.
     /// </summary>
-    public static readonly (string Name, string Suit, string Model, string Key)[] All =
+    public static readonly (string Name, string Like, string Model, string Key)[] All =
     {
         ("Chris", "Leon", "uPl00ChrisNormal", "chris"),
         ("Sheva", "Ada", "uPl01ShebaNormal", "sheva"),
@@ -27,7 +27,7 @@ public static class Cast
     /// <summary>
     /// The costumes and the character who wears each one.
     /// </summary>
-    public static readonly (string Clone, string Name)[] Costumes =
+    public static readonly (string Costume, string Wearer)[] Costumes =
     {
         ("Chris (Heavy Metal)", "Chris"),
         ("Sheva (Fairy Tale)", "Sheva"),
@@ -69,7 +69,7 @@ public static class Cast
     {
         // Names that are not costumes, including unknown ones, come back unchanged. "Sheva (Fairy
         // Tale)" gives "Sheva".
-        return Costumes.Where(c => c.Clone == name).Select(c => c.Name).DefaultIfEmpty(name).First();
+        return Costumes.Where(c => c.Costume == name).Select(c => c.Wearer).DefaultIfEmpty(name).First();
     }
 
     /// <summary>

@@ -8,7 +8,7 @@ namespace RE5Arsenal;
 public static class Guns
 {
     // Width and Height are the gun's size in the case; 0 keeps the game's own.
-    public static readonly (string Name, string Like, int Capacity, int Price, string Id, int Width, int Height)[] All =
+    public static readonly (string Name, string Like, int Capacity, int Power, string Id, int Width, int Height)[] All =
     {
         ("M92F", "Handgun", 10, 28, "02", 0, 0),
         ("H&K P8", "Punisher", 9, 34, "10", 0, 0),
@@ -160,7 +160,7 @@ public static class Guns
     public static readonly (string Name, float life, float reach, float scope) Bomb = ("Proximity Bomb", 2.5f, 2f, 2.5f);
 
     public static readonly (string Name, int[] Options) Carried = ("Flamethrower", new[] { 20 });
-    public static readonly (string Name, int[] Itemsets) Tanks = ("Flamethrower", new[] { 1 });
+    public static readonly (string Name, int[] Groups) Tanks = ("Flamethrower", new[] { 1 });
 
     public static readonly (double Pole, double AlongOut, double AlongIn) TankOutlet = (0d, 1.565, -0.105);
     public static readonly (double HoseX, double HoseY, double Across) HoseInlet = (0d, 0.021, -0.105);
@@ -176,7 +176,7 @@ public static class Guns
         ("SIG 556", "Striker"),
     };
 
-    public static readonly (string Gun, float Power, float Stun, float Range, float Radius) Strike = ("L.T.D.", 20f, 1f, 300f, 2.5f);
+    public static readonly (string Gun, float Radius, float Delay, float Reach, float LockTime) Strike = ("L.T.D.", 20f, 1f, 300f, 2.5f);
 
     // Where the gun rests in the hand.
     public static readonly (string Gun, double X, double Y, double Z)[] Holds =
@@ -231,7 +231,7 @@ public static class Guns
     public static readonly (string Gun, double X, double Y, double Z)[] GripShifts = { ("Flamethrower", -0.02, 0d, 0.01) };
     public static readonly string[] Clasps = { "VZ61" };
     public static readonly string[] Steady = { "Flamethrower", "M93R", "Gatling Gun", "H&K MP5", "AK-74", "SIG 556" };
-    public static readonly (string Gun, float Damage, float Interval, int Count) Burn = ("Flamethrower", 5f, 0.5f, 12);
+    public static readonly (string Gun, float Duration, float Interval, int Damage) Burn = ("Flamethrower", 5f, 0.5f, 12);
     public static readonly string[] Charged = { "Flamethrower" };
     public static readonly (string Gun, double Down, double Back)[] AimDrops =
     {
@@ -252,7 +252,7 @@ public static class Guns
 
     public static readonly (string Gun, string Part, double Below, string Instead, double Until) Removed = ("RPG-7 NVS", "wp0d01", 0.05, "wp3500", 5d);
 
-    public static readonly (string Gun, int Layer, int[] Start, int[] Loop, int[] End)[] Loops =
+    public static readonly (string Gun, int Sound, int[] Start, int[] Loop, int[] End)[] Loops =
     {
         ("Gatling Gun", 3, new[] { 0 }, new[] { 1 }, new[] { 2 }),
         ("Flamethrower", 1, new[] { 0, 1 }, new[] { 2, 3 }, new[] { 4, 5 }),
@@ -260,13 +260,13 @@ public static class Guns
     public static readonly (string Gun, float SpinUp) Gatling = ("Gatling Gun", 1f);
     public static readonly string[] MadeLoops = { "Gatling Gun", "Flamethrower" };
 
-    public static readonly (string Gun, int Sound, int[] Frames)[] Cues =
+    public static readonly (string Gun, int Sound, int[] Requests)[] Cues =
     {
         ("Stun Rod", 302, new[] { 60 }),
         ("Proximity Bomb", 301, new[] { 40 }),
     };
     public static readonly (string Gun, int Sound) Whoosh = ("Stun Rod", 301);
-    public static readonly (string Gun, int Sound) Spinning = ("Gatling Gun", 22);
+    public static readonly (string Gun, int Group) Spinning = ("Gatling Gun", 22);
     public static readonly (string Gun, int Rounds)[] Bursts = { ("M93R", 3) };
 
     // Shop prices of the guns.
@@ -299,7 +299,7 @@ public static class Guns
     public static readonly (double X, double Y, double Z) BowBottom = (-0.1153, -0.0136, 0.5349);
     public static readonly (double X, double Y, double Z) BowNock = (-0.1173, -0.0174, -0.1172);
 
-    public static readonly (string Gun, double Back, double Front, double Height, double Across, double HalfWide, double HalfHigh)[] Sights =
+    public static readonly (string Gun, double Back, double Front, double Across, double Height, double HalfWide, double HalfHigh)[] Sights =
     {
         ("SIG 556", 0.13, 0.139, -0.0215, 0.189, 0.015, 0.0135),
         ("H&K MP5", 0.199, 0.202, -0.024, 0.2035, 0.0115, 0.009),

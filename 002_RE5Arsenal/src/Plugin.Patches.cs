@@ -262,7 +262,7 @@ namespace RE5Arsenal
             harmony.Patch(AccessTools.Method(typeof(UiArt), "Sprite"),
                 prefix: new HarmonyMethod(typeof(Plugin), nameof(BorrowedScopeArt)));
             Type scopeView = Internal("ScopeView");
-            @scoped = AccessTools.Property(scopeView, "Active")
+            scoped = AccessTools.Property(scopeView, "Active")
                       ?? throw new MissingMemberException("ScopeView", "Active");
             harmony.Patch(AccessTools.Method(scopeView, "Tick"),
                 finalizer: new HarmonyMethod(typeof(Plugin), nameof(NightSight)));

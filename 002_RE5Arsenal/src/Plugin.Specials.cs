@@ -132,7 +132,7 @@ public sealed partial class Plugin
 		}
 		else if (packet.Op == "leonsuit" && known == 0 && packet.Index >= 0 && packet.Index < PlayableCharacters.All.Length)
 		{
-			string like = Cast.All.FirstOrDefault(m => m.Name == PlayableCharacters.All[packet.Index].Name).Suit;
+			string like = Cast.All.FirstOrDefault(m => m.Name == PlayableCharacters.All[packet.Index].Name).Like;
 			PlayableCharacter vanilla = like == null ? null : Array.Find(PlayableCharacters.All, c => c.Name == like);
 			if (vanilla != null) packet.Index = vanilla.Kind;
 		}

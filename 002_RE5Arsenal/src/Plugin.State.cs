@@ -128,7 +128,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 
     private static int longbow = -1;
 
-    private static readonly List<(GameObject Tip, Transform Nock, Transform Gripped, LineRenderer R)> bows = [];
+    private static readonly List<(GameObject Weapon, Transform Holder, Transform Arrow, LineRenderer Line)> bows = [];
 
     private static readonly Dictionary<int, (int rounds, int last)> bursts = [];
 
@@ -179,17 +179,17 @@ public sealed partial class Plugin : BaseUnityPlugin
 
     private static float spunSince = -1f;
 
-    private static readonly List<(GameObject, Transform, float)> spinners = [];
+    private static readonly List<(GameObject Gun, Transform Pivot, float Speed)> spinners = [];
 
     private static readonly Dictionary<int, string> motions = [];
 
-    private static readonly Dictionary<int, (string FirstHip, string SecondHip, string FirstBack, string SecondBack)> weaponHands = [];
+    private static readonly Dictionary<int, (string Right, string Left, string Wrap, string Clasp)> weaponHands = [];
 
     private static readonly HashSet<int> clasps = [];
 
     private static readonly Dictionary<string, string[]> leftHands = [];
 
-    private static readonly Dictionary<int, (GameObject Shown, int Row)> clasped = [];
+    private static readonly Dictionary<int, (GameObject Glove, int Grip)> clasped = [];
 
     private static readonly HashSet<int> wraps = [];
 
@@ -207,7 +207,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 
     private static int flame = -1;
 
-    private static readonly List<(GameObject Jet, ParticleSystem Core)> jets = [];
+    private static readonly List<(GameObject Gun, ParticleSystem Fire)> jets = [];
 
     private static int bomb = -1;
 
@@ -217,7 +217,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 
     private static int rod = -1;
 
-    private static readonly List<(GameObject Mark, GameObject Orb)> knives = [];
+    private static readonly List<(GameObject Knife, GameObject Rod)> knives = [];
 
     private static float rodSwungAt = -10f;
 
@@ -386,8 +386,8 @@ public sealed partial class Plugin : BaseUnityPlugin
             float y = 22f + rows * 38f;
             if (list.Count > n) UiArt.Text(partnerRoot, $"+{list.Count - n} more", 0f, y, 110f, 16f, 12);
             string asking = partnerPick >= 0 ? list[partnerPick].Kind : null;
-            // Items marked Fresh are shown but can't be requested.
-            bool ok = asking != null && !list[partnerPick].Fresh;
+            // Locked items are shown but can't be requested.
+            bool ok = asking != null && !list[partnerPick].Locked;
             // The pick is copied so the request sends the item shown now, even if the pick changes
             // before the click. The payload is "kind|who".
             int index = partnerPick;

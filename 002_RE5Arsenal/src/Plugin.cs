@@ -185,7 +185,7 @@ public sealed partial class Plugin : BaseUnityPlugin
     static Material dotRed;
 
     static GameObject night;
-    static PropertyInfo @scoped;
+    static PropertyInfo scoped;
 
     static int shotRounds;
     const float NightGain = 1.5f, NightLift = 0.8f;
@@ -265,13 +265,13 @@ public sealed partial class Plugin : BaseUnityPlugin
     const float Reach = 5f, Tile = 34f;
     static float nextPeek;
 
-    static (ulong Asker, string AskerName, List<(string Kind, int Count, int Suit, int Slot,
-                              bool Loaded, bool Fresh, bool Challenged)> Items)? partner;
+    static (ulong Client, string Name, List<(string Kind, int Count, int X, int Y,
+                              bool Rotated, bool Locked, bool ThermalScope)> Items)? partner;
     static string partnerShown;
 
     static RectTransform partnerRoot, partnerLabel;
 
-    static (ulong Asker, int Kind, string AskerName, float At)? asked;
+    static (ulong Asker, int Index, string Kind, float Lapses)? asked;
 
     static NativeMenus partnerMenu;
     static MethodInfo menuButton;

@@ -43,21 +43,21 @@ public static class Slots
     /// Each slot becomes seven '|'-separated fields and slots are joined by ';', so an item name
     /// containing either character will not read back intact.
     /// </summary>
-    public static string Write(IEnumerable<(string item, int q, int col, int row, bool sell, bool lease, bool holding)> items)
+    public static string Write(IEnumerable<(string item, int quantity, int col, int row, bool rotated, bool locked, bool thermalScope)> items)
     {
         List<string> ledger = [];
-        foreach ((string slotItem, int slotQuantity, int slotCol, int slotRow, bool saleMode, bool leaseMode, bool holdingMode) in items) { ledger.Add(string.Join('|',
+        foreach ((string slotItem, int slotQuantity, int slotCol, int slotRow, bool rotated, bool locked, bool thermalScope) in items) { ledger.Add(string.Join('|',
             slotItem,
             slotQuantity.ToString(CultureInfo.InvariantCulture),
             slotCol.ToString(CultureInfo.InvariantCulture),
             slotRow.ToString(CultureInfo.InvariantCulture),
-            saleMode ? "1" : "0",
-            leaseMode ? "1" : "0",
-            holdingMode ? "1" : "0")); }
+            rotated ? "1" : "0",
+            locked ? "1" : "0",
+            thermalScope ? "1" : "0")); }
         return string.Join(';', ledger);
     }
 
-    public static List<(string item, int q, int col, int row, bool sell, bool lease, bool holding)> Read(string? text)
+    public static List<(string item, int quantity, int col, int row, bool rotated, bool locked, bool thermalScope)> Read(string? text)
     {
         List<(string, int, int, int, bool, bool, bool)> parsed = [];
         // Null or empty text yields an empty list.
@@ -65,15 +65,15 @@ public static class Slots
         {
             string[] fields = entry.Split('|');
             // Entries with the wrong field count, an empty name, a quantity of zero or less, or an
-            // unparsable column or row are dropped silently. Six-field entries read holding as
-            // false.
+            // unparsable column or row are dropped silently. Six-field entries read the thermal
+            // scope as false.
             if ((fields.Length == 6 || fields.Length == 7)
                 && fields[0].Length > 0
-                && int.TryParse(fields[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int item)
-                && item > 0
+                && int.TryParse(fields[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out int quantity)
+                && quantity > 0
                 && int.TryParse(fields[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out int col)
                 && int.TryParse(fields[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out int row))
-                parsed.Add((fields[0], item, col, row, fields[4] == "1", fields[5] == "1", fields.Length == 7 && fields[6] == "1"));
+                parsed.Add((fields[0], quantity, col, row, fields[4] == "1", fields[5] == "1", fields.Length == 7 && fields[6] == "1"));
         }
         return parsed;
     }

@@ -142,9 +142,9 @@ public class JobTests
 
         Session.Request("fire", flame, far.transform.position + Vector3.up - Controller.CombatOrigin(Game.Me));
         Session.Request("fire", flame, Vector3.forward);
-        HostLoop.RunFor(Guns.Burn.Damage + 1f);
-        // Burning lasts Burn.Damage seconds, a blow of Burn.Count every Burn.Interval after the first
-        Assert.Equal(Enumerable.Repeat((float)Guns.Burn.Count, (int)(Guns.Burn.Damage / Guns.Burn.Interval) - 1), Blows(near));
+        HostLoop.RunFor(Guns.Burn.Duration + 1f);
+        // Burning lasts Burn.Duration seconds, a blow of Burn.Damage every Burn.Interval after the first
+        Assert.Equal(Enumerable.Repeat((float)Guns.Burn.Damage, (int)(Guns.Burn.Duration / Guns.Burn.Interval) - 1), Blows(near));
         Assert.Empty(Blows(far));
 
         new GameObject("network").AddComponent<GameNetworkManager>().localPlayerController = Game.Me;

@@ -36,7 +36,7 @@ namespace RE5Arsenal.Re5
         /// bow: the groups of its Parts are moved its Draw back along x, from where the file holds them to the braced string<br/>
         /// removed: the triangles of the meshes whose texture is named with its Part, lying wholly lower than its Below (its Instead and Until are not read)<br/>
         /// kept: only the meshes of these groups (all when null); dropped: none of the meshes of these groups<br/>
-        /// sight: the glass between its Back and Front along y, within HalfWide of its Height across x and within HalfHigh of its Across up, is left out so the sight can be seen through<br/>
+        /// sight: the glass between its Back and Front along y, within HalfWide of its Across along x and within HalfHigh of its Height up, is left out so the sight can be seen through<br/>
         /// tanks: the model is set on the middle of its box, as the tanks are worn apart from the gun</summary>
         public static Mod Load(byte[] data, (string, int[], double)? bow, (string, string, double, string, double)? removed, int[] kept,
             (string, double, double, double, double, double, double)? sight, int[] dropped, bool tanks)
@@ -67,8 +67,8 @@ namespace RE5Arsenal.Re5
                     var corners = new[] { first + mesh.Triangles[t], first + mesh.Triangles[t + 1], first + mesh.Triangles[t + 2] };
                     if (cut && corners.All(c => -mod.Positions[3 * c + 2] < removed.Value.Item3))
                         continue;
-                    if (sight is var (_, back, front, height, across, halfWide, halfHigh) && corners.All(c =>
-                            Math.Abs(mod.Positions[3 * c] - height) <= halfWide && Math.Abs(-mod.Positions[3 * c + 2] - across) <= halfHigh
+                    if (sight is var (_, back, front, across, height, halfWide, halfHigh) && corners.All(c =>
+                            Math.Abs(mod.Positions[3 * c] - across) <= halfWide && Math.Abs(-mod.Positions[3 * c + 2] - height) <= halfHigh
                             && mod.Positions[3 * c + 1] >= back && mod.Positions[3 * c + 1] <= front))
                         continue;
                     part.Triangles.AddRange(corners);
