@@ -262,10 +262,10 @@ public static class Guns
 
     public static readonly (string Gun, int Sound, int[] Requests)[] Cues =
     {
-        ("Stun Rod", 302, new[] { 60 }),
-        ("Proximity Bomb", 301, new[] { 40 }),
+        ("Stun Rod", ShockSound, new[] { 60 }),
+        ("Proximity Bomb", SetSound, new[] { 40 }),
     };
-    public static readonly (string Gun, int Sound) Whoosh = ("Stun Rod", 301);
+    public static readonly (string Gun, int Sound) Whoosh = ("Stun Rod", SwingSound);
     public static readonly (string Gun, int Group) Spinning = ("Gatling Gun", 22);
     public static readonly (string Gun, int Rounds)[] Bursts = { ("M93R", 3) };
 
@@ -338,8 +338,8 @@ public static class Guns
     // The round the gun fires: the one she loads, falling back to the first round
     // when nothing valid was saved.
     public static string Loaded(IEnumerable<string> seen) =>
-        (seen?.LastOrDefault(round => round.StartsWith(RoundsLoaded, StringComparison.Ordinal)) is { } name
-            ? name[RoundsLoaded.Length..] : null)
+        (seen?.LastOrDefault(entry => entry.StartsWith(RoundsLoaded, StringComparison.Ordinal)) is { } tag
+            ? tag[RoundsLoaded.Length..] : null)
         is { } loaded && IsRound(loaded) ? loaded : Rounds[0].Name;
 
     // The round after `loaded`, cycling (skipping past rounds with none carried); null when no round follows.
