@@ -39,7 +39,7 @@ public static class Tables
     }
     public static int Like(int gun) => Find(Guns.All[gun].Like);
     public static int Pose(int gun)
-        => Guns.Poses.Where(p => p.Weapon == Guns.All[gun].Name).Select(p => p.Pose).Cast<string>().FirstOrDefault() is { } pose ? Find(pose) : Like(gun);
+        => Guns.Poses.Where(p => p.Weapon == Guns.All[gun].Name).Select(p => p.Pose).FirstOrDefault() is { } pose ? Find(pose) : Like(gun);
 
     public static WeaponSpec Row(int gun)
     {
@@ -101,7 +101,7 @@ public static class Tables
                     0 => row.Power * Ratio(RetailTune.Power[like], level),
                     1 => row.Interval * Ratio(RetailTune.Interval[like], level),
                     2 => row.Reload * Ratio(RetailTune.Reload[like], level),
-                    _ => (double)Magazine(RetailTune.Capacity[like][level], RetailTune.Capacity[like][0], row.Capacity),
+                    _ => Magazine(RetailTune.Capacity[like][level], RetailTune.Capacity[like][0], row.Capacity),
                 };
                 // Any failing check ends this stat's ladder, and its later levels are dropped too.
                 // The negated test also stops on NaN.
@@ -141,16 +141,16 @@ public static class Tables
         if (fixedPrice >= 0) return fixedPrice;
 
         var like = Like(gun);
-        var prices = WeaponSpec.All;
-        var copied = prices[like];
+        var rows = WeaponSpec.All;
+        var copied = rows[like];
         // Infinite stock weapons keep their listed price unscaled.
         if (copied.Infinite) return Listed(like);
 
         // Peers are the non-infinite stock weapons sharing the copied weapon's ammo, the copied
         // weapon included.
         var sameAmmo = Enumerable.Range(0, Builtins)
-            .Where(k => !prices[k].Infinite && prices[k].Ammo == copied.Ammo)
-            .Select(k => (Score: Score(prices[k]), Price: Listed(k))).ToArray();
+            .Where(k => !rows[k].Infinite && rows[k].Ammo == copied.Ammo)
+            .Select(k => (Score: Score(rows[k]), Price: Listed(k))).ToArray();
         var steepness = Steepness(sameAmmo);
         var score = Score(copied, power, capacity);
         return Price(Listed(like), score, Score(copied), steepness, Curve(sameAmmo, steepness, score));
@@ -211,14 +211,14 @@ public static class Tables
     public static double Curve(IEnumerable<(double Score, int Price)> sameAmmo, double steepness, double score)
     {
         var known = sameAmmo.Where(p => p.Price > 0 && p.Score > 0)
-            .Select(p => (X: Math.Log(p.Score), Y: Math.Log((double)p.Price))).ToArray();
+            .Select(p => (X: Math.Log(p.Score), Y: Math.Log(p.Price))).ToArray();
         // Average throws when no peer has both a positive price and a positive score.
         return Math.Exp(known.Average(p => p.Y) + steepness * (Math.Log(score) - known.Average(p => p.X)));
     }
 
     public static double Steepness(IEnumerable<(double Score, int Price)> sameAmmo)
     {
-        var known = sameAmmo.Where(p => p.Price > 0 && p.Score > 0).Select(p => (X: Math.Log(p.Score), Y: Math.Log((double)p.Price))).ToArray();
+        var known = sameAmmo.Where(p => p.Price > 0 && p.Score > 0).Select(p => (X: Math.Log(p.Score), Y: Math.Log(p.Price))).ToArray();
         // With fewer than two points or no spread in score, the slope is 1. Otherwise it is
         // clamped to 0.5..3.
         if (known.Length < 2) return 1;
