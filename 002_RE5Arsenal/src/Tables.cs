@@ -169,9 +169,9 @@ public static class Tables
         var lines = GameApi.Modules.Where(m => keeps(m.Id)).Select(m => $"{m.Id}@{m.Version}")
             .Concat(custom.Select(i => $"{i.Id}|{i.Width}|{i.Height}|{i.StackLimit}|{i.PurchasePrice}|{i.SellPrice}"))
             .Concat(GameApi.Weapons.Where(w => keeps(w.Id)).Select(w => string.Join("|", "weapon", w.Id, (int)w.Template,
-                w.AmmoId ?? "", w.Capacity, W(w.Damage), W(w.Interval), W(w.ReloadSeconds), W(w.Range), W(w.Spread), w.Pellets,
+                w.AmmoId ?? "", w.Capacity, Exact(w.Damage), Exact(w.Interval), Exact(w.ReloadSeconds), Exact(w.Range), Exact(w.Spread), w.Pellets,
                 w.Burst, w.Automatic, w.Infinite, Transform(w.HeldTransform), w.MuzzlePath,
-                string.Join(";", w.Upgrades.Select(u => $"{(int)u.Stat}:{W(u.Value)}:{u.Price}")))))
+                string.Join(";", w.Upgrades.Select(u => $"{(int)u.Stat}:{Exact(u.Value)}:{u.Price}")))))
             .Concat(GameApi.Characters.Where(c => keeps(c.Id)).Select(c => string.Join("|", "character", c.Id, c.Name,
                 (int)c.Template, Transform(c.ModelTransform), c.RightHandPath, c.HeadPath, c.ChestPath)));
         using var sha = System.Security.Cryptography.SHA256.Create();
@@ -229,7 +229,7 @@ public static class Tables
         return Math.Min(3, Math.Max(0.5, known.Sum(p => (p.X - mx) * (p.Y - my)) / sxx));
     }
 
-    internal static string W(float v) => v.ToString("R", CultureInfo.InvariantCulture);
+    internal static string Exact(float v) => v.ToString("R", CultureInfo.InvariantCulture);
     internal static string Transform(ModelTransform t) => string.Join(",", new[] { t.Offset.X, t.Offset.Y, t.Offset.Z,
-        t.EulerAngles.X, t.EulerAngles.Y, t.EulerAngles.Z, t.Scale }.Select(W));
+        t.EulerAngles.X, t.EulerAngles.Y, t.EulerAngles.Z, t.Scale }.Select(Exact));
 }
