@@ -27,7 +27,7 @@ public static class Bundle {
     /// Stands for the absolute cache path in the packaged .json files. It is
     /// written when packing and replaced by the actual cache path when extracting.
     /// </summary>
-    private const string Here = "{cache}";
+    private const string CacheToken = "{cache}";
 
     /// <summary>
     /// Doubles each backslash so the path matches its escaped form inside JSON strings. For
@@ -59,7 +59,7 @@ public static class Bundle {
                     // The extension test is case-sensitive, so .JSON files are stored without the
                     // token.
                     byte[] data = path.EndsWith(".json", StringComparison.Ordinal)
-                        ? Encoding.UTF8.GetBytes(File.ReadAllText(path).Replace(Quoted(cache), Here))
+                        ? Encoding.UTF8.GetBytes(File.ReadAllText(path).Replace(Quoted(cache), CacheToken))
                         : File.ReadAllBytes(path);
                     stream.Write(data, 0, data.Length);
                 }
@@ -117,7 +117,7 @@ public static class Bundle {
                 {
                     using (StreamReader reader = new StreamReader(entry.Open()))
                     {
-                        File.WriteAllText(target, reader.ReadToEnd().Replace(Here, Quoted(cache)));
+                        File.WriteAllText(target, reader.ReadToEnd().Replace(CacheToken, Quoted(cache)));
                     }
                 }
             }
