@@ -411,12 +411,12 @@ namespace RE5Arsenal.Re5
                     }
                     // First throws for a person with no voice entry. The catch then leaves the
                     // whole member out.
-                    string voice = Cast.Voices.First(v => v.Item1 == Cast.Person(name)).Item2;
+                    string voice = Cast.Voices.First(v => v.Name == Cast.Person(name)).Initial;
                     for (int call = 0; call < Cast.Calls.Length; call++)
                     {
                         // The call files live two folders above the archives folder.
                         string from = archives == null ? null
-                            : Path.Combine(archives, "..", "..", "sound", "bgm", "oto", "emo_voice", $"{voice}_{Cast.Calls[call].Item2}.sngw");
+                            : Path.Combine(archives, "..", "..", "sound", "bgm", "oto", "emo_voice", $"{voice}_{Cast.Calls[call].Id}.sngw");
                         // An existing call file is never overwritten. A missing source is skipped
                         // quietly.
                         if (!File.Exists(CallFile(suit, call)) && from != null && File.Exists(from))
@@ -460,7 +460,7 @@ namespace RE5Arsenal.Re5
             {
                 foreach (var group in part.Groups)
                 {
-                    string name = group.Item1;
+                    string name = group.Texture;
                     // A texture shared by several parts is decoded and saved once.
                     if (written.ContainsKey(name))
                         continue;
@@ -475,9 +475,9 @@ namespace RE5Arsenal.Re5
                     written[name] = (path, texture.HasAlpha);
                 }
                 Save(model + ".json", Encoding.UTF8.GetBytes("{\"textures\": ["
-                    + string.Join(", ", part.Groups.Select(g => Quote(written[g.Item1].Saved)))
+                    + string.Join(", ", part.Groups.Select(g => Quote(written[g.Texture].Saved)))
                     + "], \"opacityMasks\": ["
-                    + string.Join(", ", part.Groups.Select(g => Quote(written[g.Item1].Masked ? written[g.Item1].Saved : "")))
+                    + string.Join(", ", part.Groups.Select(g => Quote(written[g.Texture].Masked ? written[g.Texture].Saved : "")))
                     + "], \"source\": \"RE5 local installation\"}"));
                 Save(model + ".r4m", Body.R4m(template, part));
             }
@@ -556,30 +556,30 @@ namespace RE5Arsenal.Re5
             if (reload.Count > 0)
                 Save(ReloadFile(files), Spac.Wav(Cues.Mix(bank, reload, out int reloadRate), reloadRate));
 
-            foreach (var cue in Guns.Cues.Where(c => Wp(c.Item1) == wp))
+            foreach (var cue in Guns.Cues.Where(c => Wp(c.Gun) == wp))
             {
-                var layers = cue.Item3.Select(q => Cues.LayerOf(cues, q))
+                var layers = cue.Requests.Select(q => Cues.LayerOf(cues, q))
                     .Where(l => l.HasValue)
-                    .Select(l => new Cues.Layer(0, l.Value.Item1, l.Value.Item2, l.Value.Item3))
+                    .Select(l => new Cues.Layer(0, l.Value.wave, l.Value.volume, l.Value.cents))
                     .ToList();
                 if (layers.Count > 0)
-                    Save(CueFile(files, cue.Item2), Spac.Wav(Cues.Mix(bank, layers, out int cueRate), cueRate));
+                    Save(CueFile(files, cue.Sound), Spac.Wav(Cues.Mix(bank, layers, out int cueRate), cueRate));
             }
 
-            if (Wp(Guns.Whoosh.Item1) == wp)
-                Save(CueFile(files, Guns.Whoosh.Item2), Spac.Wav(Whoosh(WhooshRate), WhooshRate));
+            if (Wp(Guns.Whoosh.Gun) == wp)
+                Save(CueFile(files, Guns.Whoosh.Sound), Spac.Wav(Whoosh(WhooshRate), WhooshRate));
 
-            foreach (var loop in Guns.Loops.Where(l => Wp(l.Item1) == wp))
+            foreach (var loop in Guns.Loops.Where(l => Wp(l.Gun) == wp))
             {
-                if (Guns.MadeLoops.Contains(loop.Item1))
+                if (Guns.MadeLoops.Contains(loop.Gun))
                 {
                     for (int part = 0; part < 3; part++)
-                        Save(LoopFile(files, part), Spac.Wav(Made.Loop(loop.Item1, part), WhooshRate));
+                        Save(LoopFile(files, part), Spac.Wav(Made.Loop(loop.Gun, part), WhooshRate));
                 }
                 else
                 {
-                    var wholeCue = Cues.Whole(cues, loop.Item2);
-                    var parts = new[] { loop.Item3, loop.Item4, loop.Item5 };
+                    var wholeCue = Cues.Whole(cues, loop.Sound);
+                    var parts = new[] { loop.Start, loop.Loop, loop.End };
                     for (int part = 0; part < 3; part++)
                     {
                         // Indexes past the end of the whole cue are dropped. A part left with
@@ -602,26 +602,26 @@ namespace RE5Arsenal.Re5
 
             var arrows = bow ? Guns.Bow : default((string, int[], double)?);
             // Picked by the end of the model path, not by wp.
-            var removed = files.Model.EndsWith("wp" + Wp(Guns.Removed.Item1), StringComparison.Ordinal)
+            var removed = files.Model.EndsWith("wp" + Wp(Guns.Removed.Gun), StringComparison.Ordinal)
                 ? Guns.Removed : default((string, string, double, string, double)?);
-            int[] carried = wp == Wp(Guns.Carried.Item1) ? Guns.Carried.Item2 : null;
-            var sight = Array.Exists(Guns.Sights, s => Wp(s.Item1) == wp)
-                ? Array.Find(Guns.Sights, s => Wp(s.Item1) == wp)
+            int[] carried = wp == Wp(Guns.Carried.Name) ? Guns.Carried.Item2 : null;
+            var sight = Array.Exists(Guns.Sights, s => Wp(s.Gun) == wp)
+                ? Array.Find(Guns.Sights, s => Wp(s.Gun) == wp)
                 : default((string, double, double, double, double, double, double)?);
 
             var whole = Mod.Load(ReadModel(), arrows, removed, carried, sight, null, false);
             var shown = whole;
             Mod apart = null;
-            if (wp == Wp(Guns.Spinning.Item1))
+            if (wp == Wp(Guns.Spinning.Gun))
             {
                 byte[] data = ReadModel();
-                shown = Mod.Load(data, null, null, null, null, new[] { Guns.Spinning.Item2 }, false);
+                shown = Mod.Load(data, null, null, null, null, new[] { Guns.Spinning.Group }, false);
                 shown.KeepBox(whole);
-                apart = Mod.Load(data, null, null, new[] { Guns.Spinning.Item2 }, null, null, false);
+                apart = Mod.Load(data, null, null, new[] { Guns.Spinning.Group }, null, null, false);
             }
             Mod tanks = null;
-            if (wp == Wp(Guns.Tanks.Item1))
-                tanks = Mod.Load(ReadModel(), null, null, Guns.Tanks.Item2, null, null, true);
+            if (wp == Wp(Guns.Tanks.Name))
+                tanks = Mod.Load(ReadModel(), null, null, Guns.Tanks.Groups, null, null, true);
             if (bow)
             {
                 byte[] data = ReadModel();

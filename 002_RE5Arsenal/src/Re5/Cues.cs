@@ -115,9 +115,9 @@ public static class Cues
     /// </summary>
     public static (int wave, int volume, int cents)? LayerOf(Table t, int request)
     {
-        if (!t.Requests.TryGetValue(request, out var rq) || !t.Sounds.TryGetValue(rq.Item1, out var layers) || layers.Count == 0) return null;
-        var alts = t.Requests.Values.Where(q => q.Item1 == rq.Item1).Select(q => q.Item2).Distinct().OrderBy(e => e).ToList();
-        return layers[System.Math.Min(layers.Count - 1, alts.IndexOf(rq.Item2))];
+        if (!t.Requests.TryGetValue(request, out var rq) || !t.Sounds.TryGetValue(rq.sound, out var layers) || layers.Count == 0) return null;
+        var alts = t.Requests.Values.Where(q => q.sound == rq.sound).Select(q => q.alt).Distinct().OrderBy(e => e).ToList();
+        return layers[System.Math.Min(layers.Count - 1, alts.IndexOf(rq.alt))];
     }
 
     public static List<Layer> Shot(Table t)

@@ -65,7 +65,7 @@ public static class Made
 
     static double[] Spin(int part)
     {
-        double len = part switch { 0 => Guns.Gatling.Item2, 1 => 1.08, _ => 1.5 };
+        double len = part switch { 0 => Guns.Gatling.SpinUp, 1 => 1.08, _ => 1.5 };
         var b = new double[(int)(len * Rate)];
         var noise = new Noise((uint)(0x85EBCA6Bu + part));
         double phase = 0, car = 0, mod = 0, st = 0;
