@@ -127,7 +127,7 @@ namespace RE5Arsenal.Re5
                         if (!current)
                             File.Delete(file);
                         var arc = new Arc(Path.Combine(archives, "GameResource_e.arc"));
-                        var bitmap = Tex.Decode(arc.Read(arc.Find(606035435, piece.Entry)));
+                        var bitmap = Tex.Decode(arc.Read(arc.Find(Arc.Texture, piece.Entry)));
                         Save(file, Png.Encode(bitmap.Width, bitmap.Height, bitmap.Rgba));
                         }
                         catch (Exception e)
@@ -206,12 +206,12 @@ namespace RE5Arsenal.Re5
         static void ConvertBox(string archive, string it, Files files, string textures)
         {
             var arc = new Arc(archive);
-            var mod = Mod.Load(arc.Read(arc.FirstUnder(1486968918u, @"pawn\it\it" + it + @"\model\")), null, null, null, null, null, false);
+            var mod = Mod.Load(arc.Read(arc.FirstUnder(Arc.Model, @"pawn\it\it" + it + @"\model\")), null, null, null, null, null, false);
             var decoded = new List<Tex>();
             var paths = new List<string>();
             foreach (var part in mod.Parts)
             {
-                var texture = Tex.Decode(arc.Read(arc.Find(606035435u, part.Texture)));
+                var texture = Tex.Decode(arc.Read(arc.Find(Arc.Texture, part.Texture)));
                 // Every alpha byte is forced to 255, so these textures always come out opaque.
                 for (int i = 3; i < texture.Rgba.Length; i += 4)
                     texture.Rgba[i] = 255;
@@ -268,13 +268,13 @@ namespace RE5Arsenal.Re5
 
         /// <summary>Finds a gun's own sound bank</summary>
         public static byte[] Bank(Arc arc)
-            => arc.Read(arc.FirstUnder(2117312876u, @"sound\se\wp\se_wp"));
+            => arc.Read(arc.FirstUnder(Arc.Sounds, @"sound\se\wp\se_wp"));
 
         /// <summary>The reload's sound layers, motion 4<br/>
         /// A gun with none of its own that requests 9, 10 and 11 borrows the motion table of wp02</summary>
         static List<Cues.Layer> Reload(Cues.Table t, string archive)
         {
-            var reload = Cues.Motion(t, 4, 0);
+            var reload = Cues.Motion(t, Cues.ReloadMotion, 0);
             string db = Path.Combine(Path.GetDirectoryName(archive), "uWp02.arc");
             // The borrowing happens only when the gun has no reload layers of its own, requests 9,
             // 10 and 11 all exist, and uWp02.arc sits beside this archive.
@@ -286,8 +286,8 @@ namespace RE5Arsenal.Re5
                 t.MotionSe.Clear(); t.MotionSe.AddRange(other.MotionSe);
                 // If wp02 has no motion 4, the reload is left empty rather than keeping the gun's
                 // own.
-                t.Motions[4] = other.Motions.TryGetValue(4, out var motion02) ? motion02 : new List<(int, uint)>();
-                reload = Cues.Motion(t, 4, 0);
+                t.Motions[Cues.ReloadMotion] = other.Motions.TryGetValue(Cues.ReloadMotion, out var motion02) ? motion02 : new List<(int, uint)>();
+                reload = Cues.Motion(t, Cues.ReloadMotion, 0);
             }
             return reload;
         }
@@ -443,7 +443,7 @@ namespace RE5Arsenal.Re5
         static void ConvertBody(string archive, byte[] template, Suit suit, string textures, double[][] grip, int[] grunts)
         {
             var arc = new Arc(archive);
-            var raw = Raw.Read(arc.Read(arc.FirstUnder(1486968918u, @"pawn\pl\")));
+            var raw = Raw.Read(arc.Read(arc.FirstUnder(Arc.Model, @"pawn\pl\")));
             var relaxed = Body.Convert(raw, template, Body.Relaxed);
             var gripRight = Body.Convert(raw, template, grip)["right_hand"];
             var gripLeft = Body.Convert(raw, template, Body.Support)["left_hand"];
@@ -464,7 +464,7 @@ namespace RE5Arsenal.Re5
                     // A texture shared by several parts is decoded and saved once.
                     if (written.ContainsKey(name))
                         continue;
-                    var texture = Tex.Decode(arc.Read(arc.Find(606035435u, name)));
+                    var texture = Tex.Decode(arc.Read(arc.Find(Arc.Texture, name)));
                     // Textures without alpha are made opaque. Those with alpha keep it and are
                     // listed as opacity masks.
                     if (!texture.HasAlpha)
@@ -495,7 +495,7 @@ namespace RE5Arsenal.Re5
             // missing.
             if (!File.Exists(suit.Voice + "_001.wav") || !File.Exists(suit.Voice + "_002.wav"))
             {
-                byte[] bank = arc.Read(arc.FirstUnder(2117312876u, @"sound\se\pl\se_pl"));
+                byte[] bank = arc.Read(arc.FirstUnder(Arc.Sounds, @"sound\se\pl\se_pl"));
                 for (int k = 1; k <= 2; k++)
                 {
                     var pcm = Spac.Decode(bank, grunts[k - 1], out int rate);
@@ -537,12 +537,12 @@ namespace RE5Arsenal.Re5
         static void Convert(string archive, string wp, Files files, string textures, int wide, int high, bool bow, int rounds)
         {
             var arc = new Arc(archive);
-            var bankEntry = arc.FirstUnder(2117312876u, @"sound\se\wp\se_wp");
+            var bankEntry = arc.FirstUnder(Arc.Sounds, @"sound\se\wp\se_wp");
             byte[] bank = arc.Read(bankEntry);
             var cues = Cues.Read(arc, bankEntry.Name, wp);
 
             var shot = Cues.Shot(cues);
-            shot.AddRange(Cues.Motion(cues, 2, 0));
+            shot.AddRange(Cues.Motion(cues, Cues.CycleMotion, 0));
             int rate;
             // With no shot layers, the bank's sound 1 is used as the shot.
             short[] pcm = shot.Count > 0 ? Cues.Mix(bank, shot, out rate) : Spac.Decode(bank, 1, out rate);
@@ -574,7 +574,7 @@ namespace RE5Arsenal.Re5
                 if (Guns.MadeLoops.Contains(loop.Gun))
                 {
                     for (int part = 0; part < 3; part++)
-                        Save(LoopFile(files, part), Spac.Wav(Made.Loop(loop.Gun, part), WhooshRate));
+                        Save(LoopFile(files, part), Spac.Wav(Made.Loop(loop.Gun, part), Made.Rate));
                 }
                 else
                 {
@@ -594,7 +594,7 @@ namespace RE5Arsenal.Re5
                 }
             }
 
-            byte[] ReadModel() => arc.Read(arc.FirstUnder(1486968918u, @"pawn\wp\wp" + wp + @"\model\"));
+            byte[] ReadModel() => arc.Read(arc.FirstUnder(Arc.Model, @"pawn\wp\wp" + wp + @"\model\"));
 
             byte[] Manifest(Mod mod) => Encoding.UTF8.GetBytes("{\"textures\": ["
                 + string.Join(", ", mod.Parts.Select(p => Quote(Path.Combine(textures, p.Texture.Substring(p.Texture.LastIndexOf('\\') + 1).ToLowerInvariant()))))
@@ -634,7 +634,7 @@ namespace RE5Arsenal.Re5
             var paths = new List<string>();
             foreach (var part in whole.Parts)
             {
-                var texture = Tex.Decode(arc.Read(arc.Find(606035435u, part.Texture)));
+                var texture = Tex.Decode(arc.Read(arc.Find(Arc.Texture, part.Texture)));
                 for (int i = 3; i < texture.Rgba.Length; i += 4)
                     texture.Rgba[i] = 255;
                 string path = Path.Combine(textures, part.Texture.Substring(part.Texture.LastIndexOf('\\') + 1).ToLowerInvariant());

@@ -44,7 +44,7 @@ public static class Cues
         // absent table leaves its part of the Table empty.
         byte[] Get(uint type, string name) => arc.Entries.Any(e => e.Type == type && e.Name.Equals(name, System.StringComparison.OrdinalIgnoreCase)) ? arc.Read(arc.Find(type, name)) : null;
         var t = new Table();
-        var cd = Get(2117312876u, container);
+        var cd = Get(Arc.Sounds, container);
         // Without the container table nothing else is read, even if the other tables exist.
         if (cd == null) return t;
         int nc = I32(cd, 12), ns = I32(cd, 16), oc = I32(cd, 20), os = I32(cd, 24);
