@@ -38,8 +38,8 @@ namespace RE5Arsenal.Re5
             string models = Path.Combine(cache, "models"), textures = Path.Combine(cache, "textures"),
                    icons = Path.Combine(cache, "icons"), audio = Path.Combine(cache, "audio");
             string stamp = Path.Combine(cache, "stamp.txt");
-            foreach (string make in new[] { models, textures, icons, audio })
-                Directory.CreateDirectory(make);
+            foreach (string folder in new[] { models, textures, icons, audio })
+                Directory.CreateDirectory(folder);
 
             bool current = File.Exists(stamp) && File.ReadAllText(stamp) == Stamp;
 
@@ -275,12 +275,12 @@ namespace RE5Arsenal.Re5
         static List<Cues.Layer> Reload(Cues.Table t, string archive)
         {
             var reload = Cues.Motion(t, Cues.ReloadMotion, 0);
-            string db = Path.Combine(Path.GetDirectoryName(archive), "uWp02.arc");
+            string wp02Archive = Path.Combine(Path.GetDirectoryName(archive), "uWp02.arc");
             // The borrowing happens only when the gun has no reload layers of its own, requests 9,
             // 10 and 11 all exist, and uWp02.arc sits beside this archive.
-            if (reload.Count == 0 && new[] { 9, 10, 11 }.All(t.Requests.ContainsKey) && File.Exists(db))
+            if (reload.Count == 0 && new[] { 9, 10, 11 }.All(t.Requests.ContainsKey) && File.Exists(wp02Archive))
             {
-                var other = Cues.Read(new Arc(db), @"sound\se\wp\se_wp02", "02");
+                var other = Cues.Read(new Arc(wp02Archive), @"sound\se\wp\se_wp02", "02");
                 // The caller's table is changed in place. Every later read of it in Convert sees
                 // wp02's motion sound list.
                 t.MotionSe.Clear(); t.MotionSe.AddRange(other.MotionSe);
@@ -299,8 +299,8 @@ namespace RE5Arsenal.Re5
             var signal = new short[(int)(WhooshLength * rate)];
             var shaped = new double[signal.Length];
             uint state = 0x2545F491;            // fixed seed: the same whoosh every time
-            double low = 0, low2 = 0;           // the filter's two states
-            double heldDown = 0;                // the low-passed noise
+            double low = 0, band = 0;           // the filter's two states
+            double lowNoise = 0;                // the low-passed noise
             double peak = 0;
             for (int i = 0; i < signal.Length; i++)
             {
@@ -313,14 +313,14 @@ namespace RE5Arsenal.Re5
                 // Maps the 32-bit state onto the range -1 to 1.
                 double white = state / 4294967295.0 * 2 - 1;
                 // The coefficient of a state-variable filter. Its centre sweeps from 280 Hz up to
-                // 1430 Hz at the peak of the bell. low2 is the band-pass output, and 0.9 is the
+                // 1430 Hz at the peak of the bell. band is the band-pass output, and 0.9 is the
                 // damping.
                 double frequency = 2 * Math.Sin(Math.PI * (280 + 1150 * shape) / rate);
-                double raw = white - low - 0.9 * low2;
-                low2 += frequency * raw;
-                low += frequency * low2;
-                heldDown += (white - heldDown) * (1 - Math.Exp(-2 * Math.PI * 160 / rate));  // one-pole low-pass at 160 Hz
-                shaped[i] = shape * low2 + Math.Pow(shape, 1.5) * heldDown * 2.5;
+                double high = white - low - 0.9 * band;
+                band += frequency * high;
+                low += frequency * band;
+                lowNoise += (white - lowNoise) * (1 - Math.Exp(-2 * Math.PI * 160 / rate));  // one-pole low-pass at 160 Hz
+                shaped[i] = shape * band + Math.Pow(shape, 1.5) * lowNoise * 2.5;
                 peak = Math.Max(peak, Math.Abs(shaped[i]));
             }
             for (int i = 0; i < signal.Length; i++)
@@ -378,8 +378,8 @@ namespace RE5Arsenal.Re5
         {
             string models = Path.Combine(cache, "models"), textures = Path.Combine(cache, "textures"),
                    audio = Path.Combine(cache, "audio");
-            foreach (string make in new[] { models, textures, audio })
-                Directory.CreateDirectory(make);
+            foreach (string folder in new[] { models, textures, audio })
+                Directory.CreateDirectory(folder);
 
             var result = new Dictionary<string, Suit>();
             foreach (var member in Cast.All)
