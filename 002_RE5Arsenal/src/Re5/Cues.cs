@@ -71,15 +71,15 @@ public static class Cues
             byte[] magic = System.Text.Encoding.ASCII.GetBytes("rSoundRequest\0");
             // Each search resumes just past the NUL that ends the current match, so ids are added
             // in file order.
-            for (int p = 0, id; (p = Find(ms, magic, p)) >= 0; p = id)
+            for (int p = 0, after; (p = Find(ms, magic, p)) >= 0; p = after)
             {
-                id = System.Array.IndexOf(ms, (byte)0, p + magic.Length) + 1;
-                t.MotionSe.Add(I32(ms, id + 4 + 2 + 4));
+                after = System.Array.IndexOf(ms, (byte)0, p + magic.Length) + 1;
+                t.MotionSe.Add(I32(ms, after + 4 + 2 + 4));
             }
         }
         var m = Get(Motions, $@"pawn\wp\wp{wp}\motion\wp{wp}");
         // Only LMT tables with version 51 are parsed; any other table leaves Motions empty.
-        if (m != null && m[0] == (byte)'L' && m[1] == (byte)'M' && m[2] == (byte)'T' && U16(m, 4) == 51)
+        if (m != null && m[0] == 'L' && m[1] == 'M' && m[2] == 'T' && U16(m, 4) == 51)
             for (int i = 0, n = U16(m, 6); i < n; i++)
             {
                 int list = I32(m, 8 + i * 4);
@@ -127,8 +127,7 @@ public static class Cues
         // seen stops a cyclic link chain; the chain also ends at an id missing from Requests.
         for (int rq = ShotRequest; t.Requests.ContainsKey(rq) && seen.Add(rq); rq = t.Requests[rq].link)
         {
-            var l = LayerOf(t, rq);
-            if (l is var (w, v, c)) r.Add(new Layer(0, w, v, c));
+            if (LayerOf(t, rq) is var (w, v, c)) r.Add(new Layer(0, w, v, c));
         }
         return r;
     }
@@ -179,10 +178,10 @@ public static class Cues
             }
         }
         double peak = m.Select(System.Math.Abs).Max();
-        double bank2 = clips.Values.Max(c => c.d.Select(v => System.Math.Abs((int)v)).Max());
+        double loudest = clips.Values.Max(c => c.d.Select(v => System.Math.Abs((int)v)).Max());
         // A mix peak of 60000 with a loudest clip sample of 20000 gives a scale of 1/3; a silent
         // mix comes out as zeros.
-        double scale = peak > 0 ? System.Math.Min(32767, bank2) / peak : 0;
+        double scale = peak > 0 ? System.Math.Min(32767, loudest) / peak : 0;
         return [.. m.Select(v => (short)System.Math.Round(System.Math.Max(-32768, System.Math.Min(32767, v * scale))))];
     }
 

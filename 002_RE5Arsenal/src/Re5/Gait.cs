@@ -18,8 +18,7 @@ public static class Gait
     public static bool Broken(string move, byte[] clip, byte[] unarmedRun, byte[] unarmed)
     {
         if (move != "run" && clip.AsSpan().SequenceEqual(unarmedRun)) return true;
-        var mine = new FcvClip(clip);
-        return mine.RootDistance < 0.5f * new FcvClip(unarmed).RootDistance;
+        return new FcvClip(clip).RootDistance < 0.5f * new FcvClip(unarmed).RootDistance;
     }
 
     public static (List<string> installed, List<string> skipped) Install(string motions)
