@@ -9,7 +9,7 @@ namespace RE5Arsenal.Re5;
 public static class Body
 {
 	//RE5 bone to the RE4 body bone that carries it
-	private static readonly Dictionary<int, int> shared = new()
+	private static readonly Dictionary<int, int> carriers = new()
 	{
 		[0] = 0, [1] = 1, [2] = 2, [3] = 3, [4] = 4, [5] = 5, [6] = 7, [7] = 8,
 		[8] = 10, [9] = 10, [10] = 11, [11] = 13, [12] = 14, [13] = 16, [14] = 16,
@@ -91,22 +91,22 @@ public static class Body
 	{
 		var bones = raw.BoneAnim.Length;
 		var own = new double[bones][]; //rotation, then what's left
-		foreach (var fingerBones in fingers)
-		for (var table = 0; table < fingerBones.Length; table++)
+		foreach (var hand in fingers)
+		for (var finger = 0; finger < hand.Length; finger++)
 		{
-			var joint = fingerBones[table];
-			if (!joint.All(roleBone.ContainsKey))
+			var roles = hand[finger];
+			if (!roles.All(roleBone.ContainsKey))
 				continue;
-			var real = joint.Select(role => roleBone[role]).ToArray();
-			for (var j = 0; j < real.Length; j++)
+			var jointBones = roles.Select(role => roleBone[role]).ToArray();
+			for (var j = 0; j < jointBones.Length; j++)
 			{
 				// pose is indexed by finger, then joint, and both hands take the same pose.
-				var angle = pose[table][j];
+				var angle = pose[finger][j];
 				if (angle == 0)
 					continue;
 				//The bone's direction, out from this joint to the one that follows it (the last carries on along the one before)
-				var start = j + 1 < real.Length ? at[real[j]] : at[real[j - 1]];
-				var end = j + 1 < real.Length ? at[real[j + 1]] : at[real[j]];
+				var start = j + 1 < jointBones.Length ? at[jointBones[j]] : at[jointBones[j - 1]];
+				var end = j + 1 < jointBones.Length ? at[jointBones[j + 1]] : at[jointBones[j]];
 				double ax = end[0] - start[0], ay = end[1] - start[1], az = end[2] - start[2];
 				// The swing axis is the bone direction crossed with (0, -1, 0), giving (az, 0,
 				// -ax), which is level and square to the bone. A bone lying along Y has no such
@@ -128,9 +128,9 @@ public static class Body
 					k * fx * fz - s * fy, k * fy * fz + s * fx, k * fz * fz + c,
 				};
 				//The joint doesn't move, so its translation is what makes the rotation leave it where it was
-				var pivot = at[real[j]];
+				var pivot = at[jointBones[j]];
 				// Twelve values: the rotation by rows, then the translation.
-				own[real[j]] =
+				own[jointBones[j]] =
 				[
 					rotation[0], rotation[1], rotation[2], rotation[3], rotation[4], rotation[5], rotation[6], rotation[7],
 					rotation[8],
@@ -174,11 +174,11 @@ public static class Body
 	//How far each RE4 bone sits from its RE5 counterpart, the RE5 one scaled down and its Z flipped
 	private static Dictionary<int, double[]> Offsets(double[][] at, Dictionary<int, int> roleBone, byte[] template)
 	{
-		var template4 = Skeleton(template);
+		var skeleton = Skeleton(template);
 		var offsets = new Dictionary<int, double[]>();
 		foreach (var (ours, theirs) in joints)
 		{
-			if (!roleBone.TryGetValue(theirs, out var re5) || !template4.TryGetValue(ours, out var re4))
+			if (!roleBone.TryGetValue(theirs, out var re5) || !skeleton.TryGetValue(ours, out var re4))
 				throw new InvalidDataException($"No joint to match RE4 bone {ours} with");
 			var position = at[re5];
 			// The same 0.01 scale and Z flip that Convert gives the vertices, so a vertex weighted
@@ -197,10 +197,10 @@ public static class Body
 	public static Dictionary<string, Part> Convert(Raw raw, byte[] template, double[][] pose)
 	{
 		var bones = raw.BoneAnim.Length;
-		//bones.bin's role out of a bone's model index, so that the body reads the same hierarchy
-		var roleOf = new Dictionary<int, int>();
+		//A bone's model index out of its role, so that the body reads the same hierarchy
+		var roleBone = new Dictionary<int, int>();
 		for (var i = 0; i < bones; i++)
-			roleOf[raw.BoneAnim[i]] = i;
+			roleBone[raw.BoneAnim[i]] = i;
 		//Each bone's position in the starting pose
 		var at = new double[bones][];
 		double[] At(int b)
@@ -219,16 +219,16 @@ public static class Body
 		{
 			if (targeted[b]) return target[b];
 			targeted[b] = true;
-			// A role missing from shared takes its parent's target, so a finger bone lands on its
+			// A role missing from carriers takes its parent's target, so a finger bone lands on its
 			// hand. A root with no mapping falls to bone 0.
-			return target[b] = shared.TryGetValue(raw.BoneAnim[b], out var theirs) ? theirs : raw.BoneParent[b] != 255 ? Target(raw.BoneParent[b]) : 0;
+			return target[b] = carriers.TryGetValue(raw.BoneAnim[b], out var theirs) ? theirs : raw.BoneParent[b] != 255 ? Target(raw.BoneParent[b]) : 0;
 		}
 		for (var b = 0; b < bones; b++)
 			At(b);
 		for (var b = 0; b < bones; b++)
 			Target(b);
-		var posed = Fingers(raw, at, roleOf, pose);
-		var move = Offsets(at, roleOf, template);
+		var posed = Fingers(raw, at, roleBone, pose);
+		var move = Offsets(at, roleBone, template);
 
 		var vertices = new List<Vertex>();
 		var kept = new List<(string Body, string Texture, int A, int B, int C)>();
@@ -282,15 +282,15 @@ public static class Body
 				for (var j = 0; j < v.Bones.Length; j++)
 				{
 					if (v.Weights[j] <= 0) continue;
-					var role = target[v.Bones[j]];
-					merged[role] = (merged.TryGetValue(role, out var sum) ? sum : 0) + v.Weights[j];
+					var re4Bone = target[v.Bones[j]];
+					merged[re4Bone] = (merged.TryGetValue(re4Bone, out var sum) ? sum : 0) + v.Weights[j];
 				}
 				if (merged.Count == 0)
 					throw new InvalidDataException("Body vertex without bone weights");
 				double dx = 0, dy = 0, dz = 0;
-				foreach (var (role, w) in merged)
+				foreach (var (re4Bone, w) in merged)
 				{
-					if (!move.TryGetValue(role, out var o)) continue;
+					if (!move.TryGetValue(re4Bone, out var o)) continue;
 					dx += w * o[0];
 					dy += w * o[1];
 					dz += w * o[2];
