@@ -73,29 +73,29 @@ public static class Icon
                 int minY = Math.Max(0, (int)Math.Floor(Math.Min(sy[0], Math.Min(sy[1], sy[2]))));
                 int maxY = Math.Min(H - 1, (int)Math.Ceiling(Math.Max(sy[0], Math.Max(sy[1], sy[2]))));
                 for (int yy = minY; yy <= maxY; yy++)
-                    for (int xxx = minX; xxx <= maxX; xxx++)
+                    for (int xx = minX; xx <= maxX; xx++)
                     {
-                        double px = xxx + 0.5, py = yy + 0.5;
-                        // Sampled at the pixel centre; bb, cc and aa weight vertices a, b and c.
-                        double bb = ((sx[1] - px) * (sy[2] - py) - (sx[2] - px) * (sy[1] - py)) / area;
-                        double cc = ((sx[2] - px) * (sy[0] - py) - (sx[0] - px) * (sy[2] - py)) / area;
-                        double aa = 1 - bb - cc;
-                        if (bb < 0 || cc < 0 || aa < 0) continue;
-                        double z = bb * pos[3 * a + 1] + cc * pos[3 * b + 1] + aa * pos[3 * c + 1];
-                        int di = yy * W + xxx;
+                        double px = xx + 0.5, py = yy + 0.5;
+                        // Sampled at the pixel centre; wa, wb and wc weight vertices a, b and c.
+                        double wa = ((sx[1] - px) * (sy[2] - py) - (sx[2] - px) * (sy[1] - py)) / area;
+                        double wb = ((sx[2] - px) * (sy[0] - py) - (sx[0] - px) * (sy[2] - py)) / area;
+                        double wc = 1 - wa - wb;
+                        if (wa < 0 || wb < 0 || wc < 0) continue;
+                        double z = wa * pos[3 * a + 1] + wb * pos[3 * b + 1] + wc * pos[3 * c + 1];
+                        int di = yy * W + xx;
                         // The larger y is kept.
                         if (z <= depth[di]) continue;
                         depth[di] = z;
-                        double nx = bb * nrm[3 * a] + cc * nrm[3 * b] + aa * nrm[3 * c];
-                        double ny = bb * nrm[3 * a + 1] + cc * nrm[3 * b + 1] + aa * nrm[3 * c + 1];
-                        double nz = bb * nrm[3 * a + 2] + cc * nrm[3 * b + 2] + aa * nrm[3 * c + 2];
+                        double nx = wa * nrm[3 * a] + wb * nrm[3 * b] + wc * nrm[3 * c];
+                        double ny = wa * nrm[3 * a + 1] + wb * nrm[3 * b + 1] + wc * nrm[3 * c + 1];
+                        double nz = wa * nrm[3 * a + 2] + wb * nrm[3 * b + 2] + wc * nrm[3 * c + 2];
                         double nl = Math.Sqrt(nx * nx + ny * ny + nz * nz);
                         // A fully lit face gets (0.55 + 0.75) × 1.5 = 1.95 and an unlit one 0.825;
                         // channels clamp at 255.
                         double shade = Ambient + Diffuse * Math.Max(0, nl > 0 ? (nx * lx + ny * ly + nz * lz) / nl : 0);
                         shade *= Gain;
-                        double u = bb * uv[2 * a] + cc * uv[2 * b] + aa * uv[2 * c];
-                        double vv = 1 - (bb * uv[2 * a + 1] + cc * uv[2 * b + 1] + aa * uv[2 * c + 1]);
+                        double u = wa * uv[2 * a] + wb * uv[2 * b] + wc * uv[2 * c];
+                        double vv = 1 - (wa * uv[2 * a + 1] + wb * uv[2 * b + 1] + wc * uv[2 * c + 1]);
                         // Only the fractional part is used, so UVs wrap. Min keeps a rounded-up
                         // coordinate inside the texture.
                         int tx = Math.Min(tex.Width - 1, (int)((u - Math.Floor(u)) * tex.Width));

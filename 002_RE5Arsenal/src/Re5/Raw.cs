@@ -133,7 +133,7 @@ namespace RE5Arsenal.Re5
 
                 // The strip: each index with the two before it makes a triangle, every second one turned round so all face the same way.
                 // A triangle with a repeated corner only joins strips; 0xFFFF starts a new strip.
-                int start = I32(data, at + 24), count = I32(data, at + 28), based = I32(data, at + 32);
+                int start = I32(data, at + 24), count = I32(data, at + 28), baseVertex = I32(data, at + 32);
                 for (int i = 0, run = 0; i < count; i++)
                 {
                     int c = U16(data, indexAt + 2 * (start + i));
@@ -144,8 +144,8 @@ namespace RE5Arsenal.Re5
                     }
                     if (++run < 3)
                         continue;
-                    int a = U16(data, indexAt + 2 * (start + i - 2)) - based, b = U16(data, indexAt + 2 * (start + i - 1)) - based;
-                    c -= based;
+                    int a = U16(data, indexAt + 2 * (start + i - 2)) - baseVertex, b = U16(data, indexAt + 2 * (start + i - 1)) - baseVertex;
+                    c -= baseVertex;
                     if (a == b || b == c || a == c)
                         continue;
                     if (a < 0 || b < 0 || c < 0 || a >= mesh.Vertices.Length || b >= mesh.Vertices.Length || c >= mesh.Vertices.Length)
