@@ -159,7 +159,7 @@ public static class Guns
 
     public static readonly (string Name, float life, float reach, float scope) Bomb = ("Proximity Bomb", 2.5f, 2f, 2.5f);
 
-    public static readonly (string Name, int[] Options) Carried = ("Flamethrower", new[] { 20 });
+    public static readonly (string Name, int[] Groups) Carried = ("Flamethrower", new[] { 20 });
     public static readonly (string Name, int[] Groups) Tanks = ("Flamethrower", new[] { 1 });
 
     public static readonly (double Pole, double AlongOut, double AlongIn) TankOutlet = (0d, 1.565, -0.105);

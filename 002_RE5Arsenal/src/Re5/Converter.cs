@@ -604,7 +604,7 @@ namespace RE5Arsenal.Re5
             // Picked by the end of the model path, not by wp.
             var removed = files.Model.EndsWith("wp" + Wp(Guns.Removed.Gun), StringComparison.Ordinal)
                 ? Guns.Removed : default((string, string, double, string, double)?);
-            int[] carried = wp == Wp(Guns.Carried.Name) ? Guns.Carried.Item2 : null;
+            int[] carried = wp == Wp(Guns.Carried.Name) ? Guns.Carried.Groups : null;
             var sight = Array.Exists(Guns.Sights, s => Wp(s.Gun) == wp)
                 ? Array.Find(Guns.Sights, s => Wp(s.Gun) == wp)
                 : default((string, double, double, double, double, double, double)?);
