@@ -114,7 +114,7 @@ public sealed partial class Plugin
                          Vector3.Distance(elbow.position, hand.position)) / scale;
             Vector3 mirror = Vector3.left;
             Vector3 up = Vector3.up;
-            Vector3 back_ = Vector3.back;
+            Vector3 backward = Vector3.back;
             Vector3 eye = camera != null ? body.InverseTransformPoint(camera.transform.position)
                                           : body.InverseTransformPoint(neck.position) + (up * -RodEyeDrop) * arm;
 
@@ -134,13 +134,13 @@ public sealed partial class Plugin
                 guard, pose.Aiming ? 1 : 0, Time.deltaTime / RodGuardTime);
 
             Vector3 hang = (body.InverseTransformPoint(shoulder.position) +
-                (mirror * RodHang.x + up * RodHang.y + back_ * RodHang.z) * arm - eye) / arm;
+                (mirror * RodHang.x + up * RodHang.y + backward * RodHang.z) * arm - eye) / arm;
             RodPose hanging = new RodPose(Vector3.Dot(hang, mirror), Vector3.Dot(hang, up),
-                Vector3.Dot(hang, back_), RodHold.Yaw, RodHold.Rise);
+                Vector3.Dot(hang, backward), RodHold.Yaw, RodHold.Rise);
             Vector3 ready = (body.InverseTransformPoint(shoulder.position) +
-                (mirror * RodReady.x + up * RodReady.y + back_ * RodReady.z) * arm - eye) / arm;
+                (mirror * RodReady.x + up * RodReady.y + backward * RodReady.z) * arm - eye) / arm;
             RodPose readied = new RodPose(Vector3.Dot(ready, mirror), Vector3.Dot(ready, up),
-                Vector3.Dot(ready, back_), RodGuard.Yaw, RodGuard.Rise);
+                Vector3.Dot(ready, backward), RodGuard.Yaw, RodGuard.Rise);
             float eased = guard * guard * (3 - 2 * guard);
             RodPose blend = RodPose.Lerp(hanging, readied, eased);
 
@@ -155,7 +155,7 @@ public sealed partial class Plugin
                 2 * Mathf.Sin(phase * 1.1f + 0.5f),
                 2.5f * Mathf.Sin(phase * 1.5f + 2.5f)) * (1f * eased);
 
-            RodPose pose_ = blend;
+            RodPose rodPose = blend;
             float strike = 0f;
 
             if (swing)
@@ -167,7 +167,7 @@ public sealed partial class Plugin
                 strike = Mathf.Clamp01(Mathf.Min(t, 1 - t) / 0.15f);
 
                 strike = strike * strike * (3 - 2 * strike);
-                pose_ = SwingAt(t, blend);
+                rodPose = SwingAt(t, blend);
             }
 
             // The spine turns into the guard and with the swing; the chest is
@@ -179,7 +179,7 @@ public sealed partial class Plugin
             {
                 // Outside a swing the turn follows the guard; during one it follows 0.3 of the
                 // swing's yaw, clamped to ±22 degrees, so a yaw of 90 turns 22, not 27.
-                float turn = Mathf.Lerp(GuardTurn * eased, Mathf.Clamp(pose_.Yaw * 0.3f, -22, 22), strike);
+                float turn = Mathf.Lerp(GuardTurn * eased, Mathf.Clamp(rodPose.Yaw * 0.3f, -22, 22), strike);
                 Quaternion torso = Quaternion.AngleAxis(turn, body.TransformDirection(up));
 
                 spine.rotation = torso * spine.rotation;
@@ -189,13 +189,13 @@ public sealed partial class Plugin
             }
 
             // The hand's point, and the rod laid along the pose's yaw and rise.
-            Vector3 reach = eye + (mirror * pose_.X + up * pose_.Y + back_ * pose_.Z) * arm;
-            float yaw = pose_.Yaw * Mathf.Deg2Rad;
-            float rise = pose_.Rise * Mathf.Deg2Rad;
-            // Yaw 0 and rise 0 lay the rod along back_; positive yaw turns it towards mirror, and
+            Vector3 reach = eye + (mirror * rodPose.X + up * rodPose.Y + backward * rodPose.Z) * arm;
+            float yaw = rodPose.Yaw * Mathf.Deg2Rad;
+            float rise = rodPose.Rise * Mathf.Deg2Rad;
+            // Yaw 0 and rise 0 lay the rod along backward; positive yaw turns it towards mirror, and
             // a rise of 90 points it straight up.
             Vector3 along = body.TransformDirection(mirror * (Mathf.Sin(yaw) * Mathf.Cos(rise)) +
-                up * Mathf.Sin(rise) + back_ * (Mathf.Cos(yaw) * Mathf.Cos(rise)));
+                up * Mathf.Sin(rise) + backward * (Mathf.Cos(yaw) * Mathf.Cos(rise)));
             Vector3 roll = Vector3.ProjectOnPlane(body.TransformDirection(mirror), along);
 
             // When the rod lies along mirror, its projection is near zero and gives no roll, so up
@@ -228,15 +228,15 @@ public sealed partial class Plugin
             Vector3 leftPoint = body.InverseTransformPoint(leftShoulder.position);
             Vector3 bend = Vector3.Lerp(Vector3.Lerp(RelaxedElbow, GuardElbow, eased), ActiveElbow, strike);
 
-            __instance.Arm(true, reach, shoulderPoint + (mirror * bend.x + up * bend.y + back_ * bend.z) * arm,
+            __instance.Arm(true, reach, shoulderPoint + (mirror * bend.x + up * bend.y + backward * bend.z) * arm,
                 socket);
 
             // The left hand hangs at rest and comes up as a fist for the guard.
-            Vector3 restHand = leftPoint + (-up * 0.92f + back_ * 0.12f - mirror * 0.08f) * arm;
-            Vector3 restElbow = leftPoint + (-up * 0.5f - mirror * 0.3f - back_ * 0.6f) * arm;
-            Vector3 guardHand = leftPoint + (mirror * LeftGuard.x + up * LeftGuard.y + back_ * LeftGuard.z) * arm;
-            Vector3 guardBend = leftPoint + (-mirror * 0.8f + up * LeftGuard.y + back_ * 0.1f) * arm;
-            Quaternion fist = Quaternion.LookRotation(body.TransformDirection(up), body.TransformDirection(back_)) *
+            Vector3 restHand = leftPoint + (-up * 0.92f + backward * 0.12f - mirror * 0.08f) * arm;
+            Vector3 restElbow = leftPoint + (-up * 0.5f - mirror * 0.3f - backward * 0.6f) * arm;
+            Vector3 guardHand = leftPoint + (mirror * LeftGuard.x + up * LeftGuard.y + backward * LeftGuard.z) * arm;
+            Vector3 guardBend = leftPoint + (-mirror * 0.8f + up * LeftGuard.y + backward * 0.1f) * arm;
+            Quaternion fist = Quaternion.LookRotation(body.TransformDirection(up), body.TransformDirection(backward)) *
                 Quaternion.Inverse(Quaternion.LookRotation(LeftFistBar, Vector3.up));
 
             __instance.Arm(false, Vector3.Lerp(restHand, guardHand, eased), Vector3.Lerp(restElbow, guardBend, eased),
@@ -408,7 +408,7 @@ public sealed partial class Plugin
                          Vector3.Distance(elbow.position, hand.position)) / scale;
             Vector3 mirror = Vector3.left;
             Vector3 up = Vector3.up;
-            Vector3 back_ = Vector3.back;
+            Vector3 backward = Vector3.back;
 
             // The eye, where the lens is; in third person below the neck.
             Vector3 eye = camera != null ? body.InverseTransformPoint(camera.transform.position)
@@ -417,7 +417,7 @@ public sealed partial class Plugin
             // The gun's lean is the grip's, turned by the profile's yaw.
             Quaternion lean = Quaternion.Euler(0, profile.Yaw, 0) *
                 Quaternion.LookRotation(Vector3.down, Vector3.right);
-            Quaternion socket = Quaternion.LookRotation(body.TransformDirection(back_), body.TransformDirection(up));
+            Quaternion socket = Quaternion.LookRotation(body.TransformDirection(backward), body.TransformDirection(up));
 
             // Hip weapons aim by hipAimed, not by the pose's own aim flag.
             bool aimed = hip.Contains(pose.Weapon) ? hipAimed : pose.Aiming;
@@ -436,14 +436,14 @@ public sealed partial class Plugin
 
             if (blend > 0f)
             {
-                Vector3 wristAt = body.TransformPoint(eye + (mirror * HipGrip.x + up * HipGrip.y + back_ * HipGrip.z) * arm);
+                Vector3 wristAt = body.TransformPoint(eye + (mirror * HipGrip.x + up * HipGrip.y + backward * HipGrip.z) * arm);
                 // First person aims at the laser's point within the weapon's range; third person,
-                // 30 m along the pose's direction; with no direction, one unit back_ from the
+                // 30 m along the pose's direction; with no direction, one unit backward from the
                 // wrist.
                 Vector3 target = camera != null
                     ? AimLaser.Target(camera, WeaponSpec.All[pose.Weapon].Range)
                     : pose.Direction.sqrMagnitude > 0.01f ? body.TransformPoint(eye) + pose.Direction.normalized * 30f
-                                                           : wristAt + body.TransformDirection(back_);
+                                                           : wristAt + body.TransformDirection(backward);
 
                 if ((target - wristAt).sqrMagnitude > 0.01f)
                 {
@@ -455,11 +455,11 @@ public sealed partial class Plugin
                 }
             }
 
-            Vector3 reach = eye + (mirror * HipGrip.x + up * HipGrip.y + back_ * HipGrip.z) * arm;
+            Vector3 reach = eye + (mirror * HipGrip.x + up * HipGrip.y + backward * HipGrip.z) * arm;
 
             Vector3 shoulderPoint = body.InverseTransformPoint(shoulder.position);
 
-            __instance.Arm(true, reach, shoulderPoint + (mirror * 0.5f + back_ * -0.6f + up * -0.3f) * arm,
+            __instance.Arm(true, reach, shoulderPoint + (mirror * 0.5f + backward * -0.6f + up * -0.3f) * arm,
                 socket * lean);
 
             // The gun at the right hand, offset by the profile's wrist.
@@ -514,13 +514,13 @@ public sealed partial class Plugin
                 // The right arm is solved again and the gun, fist turn and spot are worked out
                 // anew from the moved hand, in the same order as above.
                 __instance.Arm(true, reach,
-                    shoulderPoint + (mirror * 0.5f + back_ * -0.6f + up * -0.3f) * arm, socket * lean);
+                    shoulderPoint + (mirror * 0.5f + backward * -0.6f + up * -0.3f) * arm, socket * lean);
                 weapon.transform.rotation = hand.rotation * Quaternion.Inverse(lean);
                 weapon.transform.position = hand.position - weapon.transform.TransformVector(
                     new Vector3(wristBone.X, wristBone.Y, wristBone.Z));
-                Vector3 fw = weapon.transform.TransformDirection(fist);
+                Vector3 movedFistWorld = weapon.transform.TransformDirection(fist);
                 backWorld = weapon.transform.TransformDirection(back);
-                turn = Quaternion.LookRotation(fw, backWorld) *
+                turn = Quaternion.LookRotation(movedFistWorld, backWorld) *
                     Quaternion.Inverse(Quaternion.LookRotation(LeftFistBar, Vector3.up));
                 want = pose.Weapon == carried
                     ? weapon.transform.TransformPoint(new Vector3(
@@ -531,7 +531,7 @@ public sealed partial class Plugin
             }
 
             __instance.Arm(false, body.InverseTransformPoint(want),
-                leftPoint + (-up * 0.6f + -mirror * 0.6f + back_ * 0.2f) * arm, turn);
+                leftPoint + (-up * 0.6f + -mirror * 0.6f + backward * 0.2f) * arm, turn);
 
             // Logs once per weapon and view.
             if (carryLogged.Add((pose.Weapon, camera != null)))
