@@ -82,7 +82,7 @@ public sealed partial class Plugin
 
             // The switch between hanging or guard and the swing eases over 0.15 s, smoothstepped:
             // 0.075 s in, settle is 0.5 and stays 0.5; 0.03 s in, 0.2 becomes 0.104.
-            float settle = (Time.time - held.At) / 0.15f;
+            float settle = (Time.time - held.At) / BodyFade;
 
             if (settle < 1)
             {
@@ -116,7 +116,7 @@ public sealed partial class Plugin
             Vector3 up = Vector3.up;
             Vector3 backward = Vector3.back;
             Vector3 eye = camera != null ? body.InverseTransformPoint(camera.transform.position)
-                                          : body.InverseTransformPoint(neck.position) + (up * -RodEyeDrop) * arm;
+                                          : body.InverseTransformPoint(neck.position) + up * -RodEyeDrop * arm;
 
             // How far the rod is raised into the guard; at 0 it hangs.
             if (rodGuard.Count > 32)
@@ -153,7 +153,7 @@ public sealed partial class Plugin
                 0.015f * Mathf.Sin(phase * 1.7f + 1),
                 0.008f * Mathf.Sin(phase * 0.9f + 2),
                 2 * Mathf.Sin(phase * 1.1f + 0.5f),
-                2.5f * Mathf.Sin(phase * 1.5f + 2.5f)) * (1f * eased);
+                2.5f * Mathf.Sin(phase * 1.5f + 2.5f)) * (GuardSway * eased);
 
             RodPose rodPose = blend;
             float strike = 0f;
@@ -179,7 +179,7 @@ public sealed partial class Plugin
             {
                 // Outside a swing the turn follows the guard; during one it follows 0.3 of the
                 // swing's yaw, clamped to ±22 degrees, so a yaw of 90 turns 22, not 27.
-                float turn = Mathf.Lerp(GuardTurn * eased, Mathf.Clamp(rodPose.Yaw * 0.3f, -22, 22), strike);
+                float turn = Mathf.Lerp(GuardTurn * eased, Mathf.Clamp(rodPose.Yaw * SwingTurn, -TurnMost, TurnMost), strike);
                 Quaternion torso = Quaternion.AngleAxis(turn, body.TransformDirection(up));
 
                 spine.rotation = torso * spine.rotation;
@@ -412,7 +412,7 @@ public sealed partial class Plugin
 
             // The eye, where the lens is; in third person below the neck.
             Vector3 eye = camera != null ? body.InverseTransformPoint(camera.transform.position)
-                                          : body.InverseTransformPoint(neck.position) + (up * -RodEyeDrop) * arm;
+                                          : body.InverseTransformPoint(neck.position) + up * -RodEyeDrop * arm;
 
             // The gun's lean is the grip's, turned by the profile's yaw.
             Quaternion lean = Quaternion.Euler(0, profile.Yaw, 0) *
@@ -432,7 +432,7 @@ public sealed partial class Plugin
 
             carryAim.TryGetValue(__instance, out float blend);
             blend = carryAim[__instance] = Mathf.MoveTowards(
-                blend, aimed ? 1f : 0f, Time.deltaTime / 0.15f);
+                blend, aimed ? 1f : 0f, Time.deltaTime / AimEase);
 
             if (blend > 0f)
             {
@@ -507,7 +507,7 @@ public sealed partial class Plugin
                 // The right hand comes in by the overshoot, at most 0.25 body units: 0.2 arm
                 // lengths past reach with a 0.7 arm moves it 0.14.
                 Vector3 pull = (leftShoulder.position - want).normalized *
-                    Mathf.Min((far - CarryReach) * arm, 0.25f) * scale;
+                    Mathf.Min((far - CarryReach) * arm, CarryPullMost) * scale;
                 Vector3 in_ = body.InverseTransformVector(pull);
 
                 reach += in_;
@@ -638,7 +638,7 @@ public sealed partial class Plugin
         ring.useWorldSpace = true;
         ring.loop = true;
         // 64 points, with loop closing the last to the first.
-        ring.positionCount = 64;
+        ring.positionCount = RingPoints;
         ring.startWidth = ring.endWidth = width;
         ring.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         ring.receiveShadows = false;
