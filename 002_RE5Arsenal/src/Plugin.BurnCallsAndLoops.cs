@@ -22,8 +22,8 @@ namespace RE5Arsenal
             // Burn broadcasts it on its next pass. A re-hit keeps the existing tick schedule and
             // report time and only pushes the end out. The latest hitter becomes the one credited.
             var continuing = burning.TryGetValue(enemy, out var existing)
-                ? existing : (client, 0f, now + Guns.Burn.Item3, -10f);
-            burning[enemy] = (client, now + Guns.Burn.Item2, continuing.Item3, continuing.Item4);
+                ? existing : (client, 0f, now + Guns.Burn.Interval, -10f);
+            burning[enemy] = (client, now + Guns.Burn.Duration, continuing.Item3, continuing.Item4);
         }
 
         // The host's clock burns: every interval whatever is burning takes the same
@@ -61,8 +61,8 @@ namespace RE5Arsenal
                         // Stepping from the previous tick keeps the ticks on the original grid.
                         // After a long frame, only one tick lands per frame until the schedule
                         // catches up.
-                        next += Guns.Burn.Item3;
-                        DamageScale.Hit(client, target, Guns.Burn.Item4, Vector3.up);
+                        next += Guns.Burn.Interval;
+                        DamageScale.Hit(client, target, Guns.Burn.Damage, Vector3.up);
                     }
                     burning[target] = (client, until, next, reported);
                 }
@@ -141,7 +141,7 @@ namespace RE5Arsenal
                 var enemy = UnityEngine.Object.FindObjectsOfType<EnemyAI>()
                     .FirstOrDefault(e => e != null && e.NetworkObjectId == p.Client);
                 if (enemy == null || enemy.isEnemyDead) return;
-                var lit = fires.TryGetValue(p.Client, out var was) ? was.Item1 : OnFire(enemy);
+                var lit = fires.TryGetValue(p.Client, out var was) ? was.System : OnFire(enemy);
                 fires[p.Client] = (lit, now + p.Amount / 1000f);
             }
             catch (Exception e) { log.LogWarning("Burning not shown: " + e.Message); }
@@ -225,9 +225,9 @@ namespace RE5Arsenal
         {
             // Mod weapons follow the base weapons in WeaponSpec.All, so a Guns.All position is
             // offset by baseCount.
-            burner = baseCount + Array.FindIndex(Guns.All, g => g.Item1 == Guns.Burn.Item1);
+            burner = baseCount + Array.FindIndex(Guns.All, g => g.Name == Guns.Burn.Gun);
             foreach (string name in Guns.Charged)
-                charged.Add(baseCount + Array.FindIndex(Guns.All, g => g.Item1 == name));
+                charged.Add(baseCount + Array.FindIndex(Guns.All, g => g.Name == name));
             var patch = Patcher;
             patch.Patch(AccessTools.Method(typeof(DamageScale), "Hit"), null,
                 new HarmonyMethod(typeof(Plugin), "Ignite"));
@@ -321,13 +321,13 @@ namespace RE5Arsenal
             if (op != "fire" || gatling < 0 || Controller.Instance == null
                 || Controller.Instance.State.Weapon != gatling) return true;
             // Spin-up time counts from when aiming with the Gatling began, as set in PlayLoops. A
-            // fire is dropped until Guns.Gatling.Item2 seconds have passed.
-            return spunSince >= 0f && Time.time - spunSince >= Guns.Gatling.Item2;
+            // fire is dropped until Guns.Gatling.SpinUp seconds have passed.
+            return spunSince >= 0f && Time.time - spunSince >= Guns.Gatling.SpinUp;
         }
 
         private void LoopPatches()
         {
-            gatling = baseCount + Array.FindIndex(Guns.All, g => g.Item1 == Guns.Gatling.Item1);
+            gatling = baseCount + Array.FindIndex(Guns.All, g => g.Name == Guns.Gatling.Gun);
             var patch = Patcher;
             patch.Patch(AccessTools.Method(typeof(Controller), "SendCombat"),
                 prefix: new HarmonyMethod(typeof(Plugin), "SpinFirst"));
@@ -346,7 +346,7 @@ namespace RE5Arsenal
             if (loops.Count > 0) return true;
             foreach (var (name, _, _, _, _) in Guns.Loops)
             {
-                int weapon = baseCount + Array.FindIndex(Guns.All, g => g.Item1 == name);
+                int weapon = baseCount + Array.FindIndex(Guns.All, g => g.Name == name);
                 string bank = WeaponSpec.All[weapon].Sound;
                 // The converter writes the start, hum and end as entries LoopSound + part (LoopFile).
                 AudioClip Clip(int part) => Sound(bank, new[] { Re5.Converter.LoopSound + part });

@@ -294,7 +294,7 @@ public sealed partial class Plugin
 
             // Reach plus 0.5 of slack, on every layer and including triggers; InSwing then decides
             // what lies in the arc.
-            foreach (Collider collider in Physics.OverlapSphere(hand, Guns.Rod.Item3 + 0.5f, ~0,
+            foreach (Collider collider in Physics.OverlapSphere(hand, Guns.Rod.Reach + 0.5f, ~0,
                 QueryTriggerInteraction.Collide))
             {
                 EnemyAI enemy = collider.GetComponentInParent<EnemyAI>();
@@ -334,8 +334,8 @@ public sealed partial class Plugin
             foreach (EnemyAI enemy in struck)
             {
                 DamageScale.FullHit(client, enemy, 1, direction);
-                // Item2 is in seconds; Stun takes milliseconds, so 2.5 becomes 2500.
-                Stun(enemy, (int)(Guns.Rod.Item2 * 1000f), true);
+                // jolt is in seconds; Stun takes milliseconds, so 2.5 becomes 2500.
+                Stun(enemy, (int)(Guns.Rod.jolt * 1000f), true);
             }
 
             // arcSwing is true only when this arc decided the hit; it is reset to false at the top
@@ -483,7 +483,7 @@ public sealed partial class Plugin
             if (pose.Weapon == carried)
             {
                 want = weapon.transform.TransformPoint(new Vector3(
-                    (float)Guns.CarryBar.Item2, (float)Guns.CarryBar.Item3, (float)Guns.CarryBar.Item4)) -
+                    (float)Guns.CarryBar.X, (float)Guns.CarryBar.Y, (float)Guns.CarryBar.Z)) -
                     turn * Vector3.right * (HollowAlong * scale) +
                     backWorld.normalized * (HollowPalm * scale);
             }
@@ -524,7 +524,7 @@ public sealed partial class Plugin
                     Quaternion.Inverse(Quaternion.LookRotation(LeftFistBar, Vector3.up));
                 want = pose.Weapon == carried
                     ? weapon.transform.TransformPoint(new Vector3(
-                        (float)Guns.CarryBar.Item2, (float)Guns.CarryBar.Item3, (float)Guns.CarryBar.Item4)) -
+                        (float)Guns.CarryBar.X, (float)Guns.CarryBar.Y, (float)Guns.CarryBar.Z)) -
                         turn * Vector3.right * (HollowAlong * scale) +
                         backWorld.normalized * (HollowPalm * scale)
                     : weapon.transform.TransformPoint(new Vector3(spot.X, spot.Y, spot.Z));

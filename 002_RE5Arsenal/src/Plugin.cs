@@ -279,7 +279,7 @@ public sealed partial class Plugin : BaseUnityPlugin
     static bool tradeBroken;
 
     static bool LtdLocked =>
-        lockTarget != null && lockHeld >= Guns.Strike.Item5;
+        lockTarget != null && lockHeld >= Guns.Strike.LockTime;
 
     static void Register(string version, IReadOnlyList<int> members)
     {
@@ -310,9 +310,9 @@ public sealed partial class Plugin : BaseUnityPlugin
             // FindIndex gives -1 when no playable character has the cast member's template name;
             // that -1 is cast to CharacterTemplate as it is.
             var template = (CharacterTemplate)Array.FindIndex(PlayableCharacters.All,
-                c => c.Name == Cast.All[member].Item2);
+                c => c.Name == Cast.All[member].Like);
             GameApi.RegisterCharacter(module, new CharacterDefinition(
-                id, Cast.All[member].Item1, template, () => Body(id), null, null, "", "", ""));
+                id, Cast.All[member].Name, template, () => Body(id), null, null, "", "", ""));
         }
         // Set only after every weapon and character is registered; until then Rebuilt does not
         // check whether our guns have moved.
@@ -498,10 +498,10 @@ public sealed partial class Plugin : BaseUnityPlugin
         keys[0] = still;
         for (int i = 0; i < RodSwing.Length; i++)
         {
-            at[i + 1] = RodSwing[i].Item1;
-            keys[i + 1] = RodSwing[i].Item2;
+            at[i + 1] = RodSwing[i].T;
+            keys[i + 1] = RodSwing[i].P;
         }
-        RodPose last = RodSwing[RodSwing.Length - 1].Item2;
+        RodPose last = RodSwing[RodSwing.Length - 1].P;
         // The swing's keys must sit in rising time below RecoverAt. The recovery key sits 65% of
         // the way back from the last key to still, nudged ahead and raised.
         at[n - 2] = RecoverAt;
@@ -535,12 +535,12 @@ public sealed partial class Plugin : BaseUnityPlugin
     void BatPatches()
     {
         // A name missing from Guns.All gives FindIndex -1, so the index lands at baseCount - 1.
-        int Index(string name) => baseCount + Array.FindIndex(Guns.All, g => g.Item1 == name);
+        int Index(string name) => baseCount + Array.FindIndex(Guns.All, g => g.Name == name);
 
         foreach (var fist in Guns.Fists)
-            fists[Index(fist.Item1)] = new Vector3(fist.Item2, fist.Item3, fist.Item4);
+            fists[Index(fist.Gun)] = new Vector3(fist.X, fist.Y, fist.Z);
         foreach (var back in Guns.FistBacks)
-            fistBacks[Index(back.Item1)] = new Vector3(back.Item2, back.Item3, back.Item4);
+            fistBacks[Index(back.Gun)] = new Vector3(back.X, back.Y, back.Z);
         foreach (string name in Guns.Hip)
             hip.Add(Index(name));
 
@@ -556,15 +556,15 @@ public sealed partial class Plugin : BaseUnityPlugin
                           prefix: new HarmonyMethod(typeof(Plugin), "NoHipAim"));
         }
 
-        carried = Index(Guns.CarryBar.Item1);
+        carried = Index(Guns.CarryBar.Gun);
         foreach (var carry in Guns.Carries)
-            carries[Index(carry.Item1)] = carry.Item2;
+            carries[Index(carry.Gun)] = carry.Level;
         patcher.Patch(AccessTools.Method(typeof(Re4Rig), "Player"),
                       postfix: new HarmonyMethod(typeof(Plugin), "HoldHip"));
 
         foreach (var shift in Guns.GripShifts)
-            gripShifts[Index(shift.Item1)] = new System.Numerics.Vector3(
-                (float)shift.Item2, (float)shift.Item3, (float)shift.Item4);
+            gripShifts[Index(shift.Gun)] = new System.Numerics.Vector3(
+                (float)shift.X, (float)shift.Y, (float)shift.Z);
         if (gripShifts.Count > 0)
             patcher.Patch(AccessTools.Method(typeof(Assets), "Weapon"),
                           postfix: new HarmonyMethod(typeof(Plugin), "ShiftGrip"));
