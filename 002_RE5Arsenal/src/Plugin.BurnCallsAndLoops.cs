@@ -29,7 +29,7 @@ namespace RE5Arsenal
         // The host's clock burns: every interval whatever is burning takes the same
         // blow any flame weapon's hit deals, and a fire that goes out is gone for
         // good. A slain target's flame goes with the body.
-        static void Burn()                 // burn the enemies the magnum hit
+        static void Burn()                 // burn the enemies the Flamethrower hit
         {
             if (burning.Count == 0 || burnBroken) return;
             try
@@ -93,7 +93,7 @@ namespace RE5Arsenal
             // Particle modules are structs that write through to the system, so setting fields on
             // these local copies takes effect.
             var main = flare.AddComponent<ParticleSystem>().main;
-            main.startLifetime = new ParticleSystem.MinMaxCurve(0.4f, NightLift);
+            main.startLifetime = new ParticleSystem.MinMaxCurve(0.4f, 0.8f);
             main.startSpeed = new ParticleSystem.MinMaxCurve(0.4f, 1.2f);
             main.startSize = new ParticleSystem.MinMaxCurve(0.25f, 0.55f);
             main.startRotation = new ParticleSystem.MinMaxCurve(0f, Mathf.PI * 2f);
@@ -106,7 +106,7 @@ namespace RE5Arsenal
             emission.rateOverTime = 45f;
             var shape = flare.GetComponent<ParticleSystem>().shape;
             shape.shapeType = ParticleSystemShapeType.Box;
-            shape.scale = Vector3.Scale(bounds.size, new Vector3(0.7f, NightLift, 0.7f));
+            shape.scale = Vector3.Scale(bounds.size, new Vector3(0.7f, 0.8f, 0.7f));
             var size = flare.GetComponent<ParticleSystem>().sizeOverLifetime;
             size.enabled = true;
             // Particles grow to full size at 40% of their life, then shrink to nothing.
@@ -158,16 +158,16 @@ namespace RE5Arsenal
                     || nextCall.TryGetValue(client, out float ready) && Time.unscaledTime < ready) return;
                 // The cooldown is set before delivery, so a call that throws while being sent
                 // still uses up the client's second.
-                nextCall[client] = Time.unscaledTime + 1f;
+                nextCall[client] = Time.unscaledTime + CallPause;
 
                 var call = new Packet { Op = Call, Client = client, Index = request.Index };
                 // The host's own player is delivered to first, and then skipped in the loop so it
                 // never gets the call twice. The caller is not skipped, so it hears its own call
                 // only after the host relays it.
-                ulong? player = Controller.Player?.actualClientId;
-                if (player.HasValue) __instance.Deliver(player.Value, call);
+                ulong? hostClient = Controller.Player?.actualClientId;
+                if (hostClient.HasValue) __instance.Deliver(hostClient.Value, call);
                 foreach (var present in known)
-                    if (present.Value > 0 && present.Key != player)
+                    if (present.Value > 0 && present.Key != hostClient)
                         __instance.Deliver(present.Key, call);
             }
             catch (Exception e) { log.LogWarning("Partner call not relayed: " + e.Message); }
@@ -179,11 +179,11 @@ namespace RE5Arsenal
             try
             {
                 var caller = (PlayerControllerB)findPlayer.Invoke(null, new object[] { p.Client });
-                PlayableCharacter hands = caller == null ? null : PlayableCharacters.For(caller);
-                if (hands == null || CallerOf(caller) == null || p.Index < 0 || p.Index >= Cast.Calls.Length) return;
+                PlayableCharacter character = caller == null ? null : PlayableCharacters.For(caller);
+                if (character == null || CallerOf(caller) == null || p.Index < 0 || p.Index >= Cast.Calls.Length) return;
                 // The call plays entry 101 plus the index, so index 2 plays 103. The last argument
                 // is whether the caller is the local player.
-                Assets.Play(hands.Bank, 101 + p.Index, caller.transform.position,
+                Assets.Play(character.Bank, 101 + p.Index, caller.transform.position,
                     0.4f, caller == Controller.Player);
             }
             catch (Exception e) { log.LogWarning("Partner call not played: " + e.Message); }
@@ -203,7 +203,7 @@ namespace RE5Arsenal
                 int call = Array.FindIndex(new[] { keys.upArrowKey, keys.downArrowKey, keys.leftArrowKey, keys.rightArrowKey },
                     k => k.wasPressedThisFrame);
                 if (call < 0 || Time.unscaledTime < nextLocalCall) return;
-                nextLocalCall = Time.unscaledTime + 1f;
+                nextLocalCall = Time.unscaledTime + CallPause;
                 Session.Request(Call, call);
             }
             catch (Exception e) { log.LogWarning("Partner call not sent: " + e.Message); }
@@ -282,7 +282,7 @@ namespace RE5Arsenal
         static IEnumerator ChargeAfterZap(ItemCharger charger, int weapon)
         {
             charger.zapAudio.Play();
-            yield return new WaitForSeconds(BowDrawMax);
+            yield return new WaitForSeconds(0.75f);
             charger.chargeStationAnimator.SetTrigger("zap");
             Session.Request(ChargeCall, weapon);
         }
@@ -369,10 +369,10 @@ namespace RE5Arsenal
         static bool NoFlameShot(string bank, int index)
         {
             if (flame < 0 || loops.Count == 0) return true;
-            var shooter = WeaponSpec.All[flame];
+            var flameSpec = WeaponSpec.All[flame];
             // The flame weapon's per-shot sound is suppressed only when it has a loaded loop to
             // play instead.
-            return bank != shooter.Sound || index != shooter.ShotSound
+            return bank != flameSpec.Sound || index != flameSpec.ShotSound
                 || !loops.Any(l => l.Weapon == flame);
         }
 
@@ -391,7 +391,7 @@ namespace RE5Arsenal
                     var pending = pendingHums[i];
                     if (pending.Item1 == null) { pendingHums.RemoveAt(i); continue; }
                     if (Time.time < pending.Item2) continue;
-                    Fade(pending.Item1, pending.Item3, 0.3f);
+                    Fade(pending.Item1, pending.Item3, FadeIn);
                     pendingHums.RemoveAt(i);
                 }
                 RunFades();
@@ -409,7 +409,7 @@ namespace RE5Arsenal
                         && (loop.Weapon != flame
                             ? pose.Aiming
                             : lastShot.TryGetValue(client, out float last)
-                                && Time.time - last < WeaponSpec.All[flame].Interval * 2.5f + RingWidth);   // the press of the trigger
+                                && Time.time - last < WeaponSpec.All[flame].Interval * 2.5f + 0.05f);   // the press of the trigger
                     // Sounds change only when the held state flips. loop.On records who is
                     // sounding.
                     if (holding == loop.On.Contains(client)) continue;
@@ -432,7 +432,7 @@ namespace RE5Arsenal
                             // The hum starts silently 0.3 s before the start clip ends, then fades
                             // up over that 0.3 s. A 1.2 s start has the hum running at 0.9 s and
                             // at full level by 1.2 s.
-                            startSeconds = Mathf.Max(0f, loop.Start.length - 0.3f);
+                            startSeconds = Mathf.Max(0f, loop.Start.length - FadeIn);
                         }
                         fades.RemoveAll(f => f.Item1 == hold);
                         hold.clip = loop.Hum;
@@ -514,7 +514,7 @@ namespace RE5Arsenal
             if (local && player.itemAudio != null) source.outputAudioMixerGroup = player.itemAudio.outputAudioMixerGroup;
         }
 
-        static float Level(Loop loop) => loop.Weapon == gatling ? 0.3f : 0.5f;
+        static float Level(Loop loop) => loop.Weapon == gatling ? GatlingVolume : FlameVolume;
 
         static void Fade(AudioSource source, float to, float seconds)
         {
