@@ -40,8 +40,7 @@ namespace RE5Arsenal
                 float now = Time.time;
                 // Entries are removed and rewritten inside the loop, so it walks a copy of the
                 // keys.
-                var all = burning.Keys.ToList();
-                foreach (var target in all)
+                foreach (var target in burning.Keys.ToList())
                 {
                     var (client, until, next, reported) = burning[target];
                     if (target == null || target.isEnemyDead || now >= until)
@@ -395,9 +394,8 @@ namespace RE5Arsenal
                     pendingHums.RemoveAt(i);
                 }
                 RunFades();
-                ulong? me = Controller.Player?.actualClientId;
                 // With no local player, MaxValue matches no client, so every body is heard in 3D.
-                ulong local = me ?? ulong.MaxValue;
+                ulong local = Controller.Player?.actualClientId ?? ulong.MaxValue;
 
                 foreach (var loop in loops) foreach (var body in StartOfRound.Instance.allPlayerScripts)
                 {

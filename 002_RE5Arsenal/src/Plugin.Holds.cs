@@ -508,9 +508,8 @@ public sealed partial class Plugin
                 // lengths past reach with a 0.7 arm moves it 0.14.
                 Vector3 pull = (leftShoulder.position - want).normalized *
                     Mathf.Min((far - CarryReach) * arm, CarryPullMost) * scale;
-                Vector3 in_ = body.InverseTransformVector(pull);
 
-                reach += in_;
+                reach += body.InverseTransformVector(pull);
                 // The right arm is solved again and the gun, fist turn and spot are worked out
                 // anew from the moved hand, in the same order as above.
                 __instance.Arm(true, reach,

@@ -31,7 +31,7 @@ public sealed partial class Plugin : BaseUnityPlugin
     static bool othersManifest;
     static bool batBroken;
 
-    // Bats and sword swing less sideways, so the same rage reads as a
+    // Bats and sword swing less sideways, so the same range reads as a
     // downswing rather than a horizontal swipe.
     const float GuardTurn = 14f, SwingTurn = 0.3f, TurnMost = 22f,
                 GuardSway = 1f;
@@ -412,7 +412,7 @@ public sealed partial class Plugin : BaseUnityPlugin
         // is swapped. With a reference at 40 and a template at 20 the scale doubles. Math.Max
         // keeps a zero-power template from dividing by zero.
         shot.ReferenceDamageScale *= (float)WeaponSpec.All[shot.ReferenceWeapon].Power
-                                   / (float)Math.Max(1, WeaponSpec.All[template].Power);
+                                   / Math.Max(1, WeaponSpec.All[template].Power);
         shot.ReferenceWeapon = template;
     }
 
