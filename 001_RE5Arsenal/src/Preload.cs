@@ -57,16 +57,16 @@ public static class Preload
               Log.LogInfo("RE5 models and sounds unpacked from RE5Gameplay.assets.");
           }
           catch (Exception ex) { Log.LogWarning("RE5Gameplay.assets could not be unpacked; looking for an installed Resident Evil 5 instead: " + ex.Message); }
-          var go = Re5Folder.Archives(Re5Folder.Configured(Paths.ConfigPath), Paths.GameRootPath);
+          var archives = Re5Folder.Archives(Re5Folder.Configured(Paths.ConfigPath), Paths.GameRootPath);
           var models = Path.Combine(Paths.CachePath, "RE5Gameplay", "models");
           // A member is kept only if its unpacked model or its Resident Evil 5 archive exists;
           // with neither, the list is empty and Roster.Plan reads nothing.
-          var members = Cast.All.Where(m => File.Exists(Path.Combine(models, m.body + ".r4m")) || go is not null && File.Exists(Path.Combine(go, m.remake + ".arc"))).ToList();
-        HashSet<string> facesDetected = null;
-        try { facesDetected = Shape.ArraysWithRows(re4.Location, Roster.Rows(re4)); }
+          var members = Cast.All.Where(m => File.Exists(Path.Combine(models, m.body + ".r4m")) || archives is not null && File.Exists(Path.Combine(archives, m.remake + ".arc"))).ToList();
+        HashSet<string> castDetected = null;
+        try { castDetected = Shape.ArraysWithRows(re4.Location, Roster.Rows(re4)); }
         catch (Exception ex) { Log.LogWarning("RE4Gameplay's character layout could not be checked, continuing: " + ex.Message); }
 
-        Tables.Apply(Roster.Plan(re4, facesDetected, members));
+        Tables.Apply(Roster.Plan(re4, castDetected, members));
         } catch (Exception ex) { castFailure = ex.ToString(); }
       }
       if (failure is not null)
