@@ -8,7 +8,7 @@ namespace RE5Arsenal;
 // Adds the new characters to the game's roster and to its voice table.
 public static class Roster
 {
-  const string List = "RE4Company.PlayableCharacters.All";
+  const string RosterTable = "RE4Company.PlayableCharacters.All";
 
   // How many rows the game's roster holds.
   public static int Rows(Assembly re4) =>
@@ -24,30 +24,30 @@ public static class Roster
     // A null set means the layout check could not run, so it is skipped. Otherwise the roster must
     // be the only static array sized to its row count; any other match is a per-character table
     // this plan would leave short.
-    if (detected is not null && !detected.SetEquals([List]))
+    if (detected is not null && !detected.SetEquals([RosterTable]))
       throw new InvalidOperationException("RE4Gameplay's per-character tables " +
         "changed (" + string.Join(", ", detected) + "). This add-on needs an " +
         "update for this RE4Gameplay version");
 
     var character = re4.GetType("RE4Company.PlayableCharacter", true);
-    FieldInfo field_(string field) => character.GetField(field) ?? throw new MissingFieldException(character.Name, field);
-    var kind = field_("Kind");
-    var key = field_("Key");
-    var name = field_("Name");
-    var bank = field_("Bank");
-    var parts = field_("Parts");
+    FieldInfo Reflect(string field) => character.GetField(field) ?? throw new MissingFieldException(character.Name, field);
+    var kind = Reflect("Kind");
+    var key = Reflect("Key");
+    var name = Reflect("Name");
+    var bank = Reflect("Bank");
+    var parts = Reflect("Parts");
 
-      var c = character.GetConstructor(new[] {
+      var constructor = character.GetConstructor(new[] {
       typeof(int), typeof(string), typeof(string), typeof(string), typeof(string[])
     }) ?? throw new MissingMethodException(character.Name, ".ctor");
-      var cast_field = re4.GetType("RE4Company.PlayableCharacters", true)
+      var rosterField = re4.GetType("RE4Company.PlayableCharacters", true)
       .GetField("All", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)
       ?? throw new MissingFieldException("PlayableCharacters", "All");
       var grunts = re4.GetType("RE4Company.CharacterGrunts", true)
       .GetField("waves", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)
       ?? throw new MissingFieldException("CharacterGrunts", "waves");
-    var all = (Array)cast_field.GetValue(null);
-    var voice = (int[][])grunts.GetValue(null);
+    var all = (Array)rosterField.GetValue(null);
+    var oldVoices = (int[][])grunts.GetValue(null);
     var names = all.Cast<object>().Select(row => (string)name.GetValue(row)).ToArray();
     // A name already present stops a second install from appending the members again.
     if (members.Any(m => names.Contains(m.name))) throw new InvalidOperationException("RE5 characters are already installed");
@@ -64,7 +64,7 @@ public static class Roster
     var voices = new int[all.Length + members.Count][];
     // For example, with 10 characters and 8 voice entries, characters 8 and 9 get entry 0.
     for (int i = 0; i < all.Length; i++)
-      voices[i] = i < voice.Length ? voice[i] : voice[0];
+      voices[i] = i < oldVoices.Length ? oldVoices[i] : oldVoices[0];
 
     // Each new member is copied from the character named by its alias.
     for (int i = 0; i < members.Count; i++)
@@ -72,22 +72,22 @@ public static class Roster
         var (newName, alias, _, _) = members[i];
       var from = Array.IndexOf(names, alias);
       if (from < 0) throw new InvalidOperationException("RE4Gameplay has no character named " + alias);
-      var model = all.GetValue(from);
+      var source = all.GetValue(from);
       // Kind is set to all.Length + i, so each new row keeps Kind equal to its position.
-      rows.SetValue(c.Invoke([all.Length + i, key.GetValue(model), newName,
-          bank.GetValue(model), parts.GetValue(model)]), all.Length + i);
+      rows.SetValue(constructor.Invoke([all.Length + i, key.GetValue(source), newName,
+          bank.GetValue(source), parts.GetValue(source)]), all.Length + i);
       // A character on the pl00 bank takes the first voice entry, any other
       // the entry of the character it is copied from.
-      var cut = (string)bank.GetValue(model) == "pl00" ? 0 : from;
+      var voiceFrom = (string)bank.GetValue(source) == "pl00" ? 0 : from;
       // The fallback above covers only existing characters; a new member whose source has no entry
       // fails the whole plan.
-      if (cut >= voice.Length) throw new InvalidOperationException(
+      if (voiceFrom >= oldVoices.Length) throw new InvalidOperationException(
         "RE4Gameplay has no voice entry for " + alias);
-      voices[all.Length + i] = voice[cut];
+      voices[all.Length + i] = oldVoices[voiceFrom];
     }
     // Both replacements have the same length, so voices[k] stays the entry for rows[k].
-    plan.Add((cast_field, all, rows));
-    plan.Add((grunts, voice, voices));
+    plan.Add((rosterField, all, rows));
+    plan.Add((grunts, oldVoices, voices));
     return plan;
   }
 }
