@@ -69,9 +69,9 @@ namespace RE5Arsenal
     {
         public const string FileName = "RE5Gameplay.assets";
         private const string Stamp = "stamp.txt";
-        private const string Here = "{cache}";
+        private const string Placeholder = "{cache}";
 
-        private static string Quoted(string folder)
+        private static string JsonEscaped(string folder)
         {
             // Doubles each backslash, as a JSON string escapes it, so the folder matches the way
             // it is written inside the json files.
@@ -93,7 +93,7 @@ namespace RE5Arsenal
                     using (Stream entry = zip.CreateEntry(path.Substring(cache.Length + 1).Replace('\\', '/'), CompressionLevel.Optimal).Open())
                     {
                         byte[] bytes = path.EndsWith(".json", StringComparison.Ordinal)
-                            ? Encoding.UTF8.GetBytes(File.ReadAllText(path).Replace(Quoted(cache), Here))
+                            ? Encoding.UTF8.GetBytes(File.ReadAllText(path).Replace(JsonEscaped(cache), Placeholder))
                             : File.ReadAllBytes(path);
                         entry.Write(bytes, 0, bytes.Length);
                     }
@@ -135,7 +135,7 @@ namespace RE5Arsenal
                     else
                     {
                         using (var reader = new StreamReader(entry.Open()))
-                            File.WriteAllText(target, reader.ReadToEnd().Replace(Here, Quoted(cache)));
+                            File.WriteAllText(target, reader.ReadToEnd().Replace(Placeholder, JsonEscaped(cache)));
                     }
                 }
                 File.WriteAllText(stampPath, stamp);
