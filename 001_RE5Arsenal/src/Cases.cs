@@ -166,7 +166,7 @@ namespace RE5Arsenal
 
         public static int ShownRows(int height)
         {
-            return height < 6 ? height : 3;
+            return height < 6 ? height : Rows;
         }
 
         /// <summary>
