@@ -122,7 +122,7 @@ namespace RE5Arsenal
         /// <summary>
         /// Marker and Known count these entries, so adding or removing a gun changes the marker.
         /// </summary>
-        public static readonly (string Name, string Type, int Magazine, int Range, string Model, int Factor, int Frames)[] All =
+        public static readonly (string Name, string Selector, int Capacity, int Power, string Model, int Width, int Height)[] All =
             new[]
             {
                 ("M92F", "Handgun", 10, 28, "02", 0, 0),

@@ -239,7 +239,7 @@ public static class Tables
 
 		var names = all.Cast<object>().Select(w => (string) name.GetValue(w)!).ToArray();
 
-		(string Name, string Selector, int Capacity, int Power, string Magazine, int Width, int Height)[] gs
+		(string Name, string Selector, int Capacity, int Power, string Model, int Width, int Height)[] gs
 			= Guns.All;
 
 		// This stops the tables from being grown twice.
