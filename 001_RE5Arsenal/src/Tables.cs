@@ -88,10 +88,10 @@ public static class Tables
 				// Seconds become frames at 30 per second, so 0.25 s gives 7.5. Tuned, an entry of
 				// 20 with a first entry of 10 becomes 15. The unboxing cast needs the table to
 				// hold doubles.
-				var spec = (table == "Interval" ? interval : reload) * 30.0;
+				var frames = (table == "Interval" ? interval : reload) * 30.0;
 				to.SetValue(!tuned || first <= 0
-						? spec
-						: (double) copied.GetValue(k) * spec / first,
+						? frames
+						: (double) copied.GetValue(k) * frames / first,
 					k);
 			}
 			else if (table == "Power" || table == "Far")
@@ -181,13 +181,13 @@ public static class Tables
 	///	tuning.</summary>
 	public static List<(FieldInfo, Array, Array)> Plan(Assembly re4, ISet<string>? detected)
 	{
-		var current = Names.Select(t => "RE4Company." + t.Type + "." + t.Field).ToArray();
+		var expected = Names.Select(t => "RE4Company." + t.Type + "." + t.Field).ToArray();
 
-		if (detected is not null && !detected.SetEquals(current))
+		if (detected is not null && !detected.SetEquals(expected))
 		{
 			throw new InvalidOperationException("RE4Gameplay's per-weapon tables changed (new: " +
-				string.Join(", ", detected.Except(current)) + "; gone: " +
-				string.Join(", ", current.Except(detected)) +
+				string.Join(", ", detected.Except(expected)) + "; gone: " +
+				string.Join(", ", expected.Except(detected)) +
 				"). This add-on needs an update for this RE4Gameplay version");
 		}
 
@@ -210,7 +210,7 @@ public static class Tables
 
 		var old = fields.ToDictionary(f => f.Key, f => (Array) f.Value.GetValue(null)!);
 		var all = old["WeaponSpec.All"];
-		var method = re4.GetType("RE4Company.WeaponTunes", true)!.GetMethod("Tunable")
+		var tunable = re4.GetType("RE4Company.WeaponTunes", true)!.GetMethod("Tunable")
 			?? throw new MissingMethodException("WeaponTunes", "Tunable");
 		var reloadField = Reflect(spec, "Reload");
 		var n = all.Length;
@@ -250,7 +250,7 @@ public static class Tables
 
 		// MemberwiseClone gives a shallow copy, so reference fields stay shared with the copied
 		// weapon.
-		var take = typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance)!;
+		var clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance)!;
 
 		var grown = old.ToDictionary(t => t.Key, t => Array.CreateInstance(t.Value.GetType().GetElementType()!, n + gs.Length));
 
@@ -277,18 +277,18 @@ public static class Tables
 			}
 
 			//	the weapon whose rig and motion this gun borrows, if not the one it copies
-			var row = Guns.Poses.Where(p => p.Item1 == gun.Name).Select(p => p.Item2).FirstOrDefault();
+			var pose = Guns.Poses.Where(p => p.Gun == gun.Name).Select(p => p.Type).FirstOrDefault();
 
-			var posed = row == null ? i : Array.IndexOf(names, row);
+			var poseIndex = pose == null ? i : Array.IndexOf(names, pose);
 
-			if (posed < 0)
+			if (poseIndex < 0)
 			{
-				throw new InvalidOperationException("RE4Gameplay has no weapon named " + row);
+				throw new InvalidOperationException("RE4Gameplay has no weapon named " + pose);
 			}
 
 			foreach (var rig in new[] { "WeaponRigRules.Banks", "WeaponRigRules.Parents", "HeldWeaponRules.lengths" })
 			{
-				grown[rig].SetValue(old[rig].GetValue(posed), n + k);
+				grown[rig].SetValue(old[rig].GetValue(poseIndex), n + k);
 			}
 
 			var copied = all.GetValue(i)!;
@@ -306,13 +306,13 @@ public static class Tables
 
 			double score = GunScore(copied, gun.Power, gun.Capacity);
 
-			var parsed = Guns.Prices.Where(p => p.Item1 == gun.Name).Select(p => p.Item2).DefaultIfEmpty(-1).First();
+			var listed = Guns.Prices.Where(p => p.Gun == gun.Name).Select(p => p.Price).DefaultIfEmpty(-1).First();
 
 			// M92F is always free. A listed price of 0 or more wins, because -1 marks none. A
 			// weapon with infinite ammo keeps its base price.
 			var price = gun.Name == "M92F" ? 0 :
-				parsed >= 0
-					? parsed
+				listed >= 0
+					? listed
 					: (bool) infinite.GetValue(copied)!
 						? BasePrice(i)
 						: Tables.Price(BasePrice(i),
@@ -321,7 +321,7 @@ public static class Tables
 								steepness,
 								Tables.Curve(sameAmmo, steepness, score));
 
-			var copy = take.Invoke(copied, null)!;
+			var copy = clone.Invoke(copied, null)!;
 
 			name.SetValue(copy, gun.Name);
 			capacityField.SetValue(copy, gun.Capacity);
@@ -335,7 +335,7 @@ public static class Tables
 				heightField.SetValue(copy, gun.Height);
 			}
 
-			Reflect(spec, "Motion").SetValue(copy, Reflect(spec, "Motion").GetValue(all.GetValue(posed)));
+			Reflect(spec, "Motion").SetValue(copy, Reflect(spec, "Motion").GetValue(all.GetValue(poseIndex)));
 
 			// Changes run after the name, clip, power and price are set, so they can override
 			// them. The tuning below reads clip, interval, reload and Infinite from the copy, so
@@ -352,7 +352,7 @@ public static class Tables
 
 			grown["ShopRules.prices"].SetValue(price, n + k);
 
-			var scales = (bool) method.Invoke(null, new object[] { i })! && !(bool) infinite.GetValue(copy)!;
+			var scales = (bool) tunable.Invoke(null, new object[] { i })! && !(bool) infinite.GetValue(copy)!;
 
 			foreach (var key in Tunes)
 			{
