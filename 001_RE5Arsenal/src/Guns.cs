@@ -156,10 +156,10 @@ namespace RE5Arsenal
                 ("Proximity Bomb", "Handgun", 5, 800, "0a", 3, 3),
             };
         /// <summary>
-        /// Values are boxed by mode: Interval and Range hold float, Infinite holds bool, and Mode
+        /// Values are boxed by field: Interval and Range hold float, Infinite holds bool, and Mode
         /// and Ammo hold string. Readers must unbox to that type.
         /// </summary>
-        public static readonly (string Name, string Mode, object Value)[] Changes =
+        public static readonly (string Name, string Field, object Value)[] Changes =
             new (string, string, object)[]
             {
                 ("Grenade Launcher", "Mode", "rocket round"), ("Grenade Launcher", "Ammo", "Grenade rounds"), ("Grenade Launcher", "Interval", 0.6f),
