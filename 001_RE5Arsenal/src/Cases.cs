@@ -69,7 +69,7 @@ namespace RE5Arsenal
     {
         public const string FileName = "RE5Gameplay.assets";
         private const string Stamp = "stamp.txt";
-        private const string Placeholder = "{cache}";
+        private const string CacheToken = "{cache}";
 
         private static string JsonEscaped(string folder)
         {
@@ -93,7 +93,7 @@ namespace RE5Arsenal
                     using (Stream entry = zip.CreateEntry(path.Substring(cache.Length + 1).Replace('\\', '/'), CompressionLevel.Optimal).Open())
                     {
                         byte[] bytes = path.EndsWith(".json", StringComparison.Ordinal)
-                            ? Encoding.UTF8.GetBytes(File.ReadAllText(path).Replace(JsonEscaped(cache), Placeholder))
+                            ? Encoding.UTF8.GetBytes(File.ReadAllText(path).Replace(JsonEscaped(cache), CacheToken))
                             : File.ReadAllBytes(path);
                         entry.Write(bytes, 0, bytes.Length);
                     }
@@ -135,7 +135,7 @@ namespace RE5Arsenal
                     else
                     {
                         using (var reader = new StreamReader(entry.Open()))
-                            File.WriteAllText(target, reader.ReadToEnd().Replace(Placeholder, JsonEscaped(cache)));
+                            File.WriteAllText(target, reader.ReadToEnd().Replace(CacheToken, JsonEscaped(cache)));
                     }
                 }
                 File.WriteAllText(stampPath, stamp);

@@ -33,7 +33,7 @@ public static class Bundle {
     /// Doubles each backslash so the path matches its escaped form inside JSON strings. For
     /// example, C:\Game\cache becomes C:\\Game\\cache.
     /// </summary>
-    private static string Quoted(string folder)
+    private static string JsonEscaped(string folder)
     {
         return folder.Replace(@"\", @"\\");
     }
@@ -59,7 +59,7 @@ public static class Bundle {
                     // The extension test is case-sensitive, so .JSON files are stored without the
                     // token.
                     byte[] data = path.EndsWith(".json", StringComparison.Ordinal)
-                        ? Encoding.UTF8.GetBytes(File.ReadAllText(path).Replace(Quoted(cache), CacheToken))
+                        ? Encoding.UTF8.GetBytes(File.ReadAllText(path).Replace(JsonEscaped(cache), CacheToken))
                         : File.ReadAllBytes(path);
                     stream.Write(data, 0, data.Length);
                 }
@@ -117,7 +117,7 @@ public static class Bundle {
                 {
                     using (StreamReader reader = new StreamReader(entry.Open()))
                     {
-                        File.WriteAllText(target, reader.ReadToEnd().Replace(CacheToken, Quoted(cache)));
+                        File.WriteAllText(target, reader.ReadToEnd().Replace(CacheToken, JsonEscaped(cache)));
                     }
                 }
             }
