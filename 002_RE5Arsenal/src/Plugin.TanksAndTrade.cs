@@ -222,12 +222,12 @@ namespace RE5Arsenal
         static string Username(ulong client) => PlayerBody(client)?.playerUsername ?? "Teammate";
         static bool Near(ulong a, ulong b)
         {
-            var A = PlayerBody(a); var B = PlayerBody(b);
+            var bodyA = PlayerBody(a); var bodyB = PlayerBody(b);
             // Both players must be alive, controlled, within 5 m and recorded in known with the
             // current gun count. A player is never near themself.
-            return a != b && A != null && B != null && A.isPlayerControlled && B.isPlayerControlled
-                && !A.isPlayerDead && !B.isPlayerDead
-                && Vector3.Distance(A.transform.position, B.transform.position) <= 5f
+            return a != b && bodyA != null && bodyB != null && bodyA.isPlayerControlled && bodyB.isPlayerControlled
+                && !bodyA.isPlayerDead && !bodyB.isPlayerDead
+                && Vector3.Distance(bodyA.transform.position, bodyB.transform.position) <= 5f
                 && known.TryGetValue(a, out var ak) && ak == Guns.All.Length
                 && known.TryGetValue(b, out var bk) && bk == Guns.All.Length;
         }
@@ -260,9 +260,9 @@ namespace RE5Arsenal
                 var p = (request.Text ?? "").Split('|');
                 // The requester is the one giving: their items are removed, and the id after '|'
                 // receives.
-                if (p.Length != 2 || !ulong.TryParse(p[1], out var giverId) || !Near(client, giverId)
+                if (p.Length != 2 || !ulong.TryParse(p[1], out var takerId) || !Near(client, takerId)
                     || !__instance.Players.TryGetValue(client, out var giver)
-                    || !__instance.Players.TryGetValue(giverId, out var taker))
+                    || !__instance.Players.TryGetValue(takerId, out var taker))
                 { __instance.Reply(client, "Too far away to give anything"); return; }
                 // The index counts the giver's full item list, and the kind check catches a list
                 // that has shifted since the ask.
@@ -271,7 +271,7 @@ namespace RE5Arsenal
                 var name = ItemNames.Display(p[0]);
                 var item = EquipmentTransfer.Snapshot(giver, request.Index);
                 if (item == null) { __instance.Reply(client, name + " cannot be given"); return; }
-                if (item.Weapon >= 0 && taker.Owns(item.Weapon)) { __instance.Reply(client, Username(giverId) + " already has a " + name); return; }
+                if (item.Weapon >= 0 && taker.Owns(item.Weapon)) { __instance.Reply(client, Username(takerId) + " already has a " + name); return; }
                 // Removing before receiving means the item is never held twice. If the taker has
                 // no room, it goes back to the giver, and if that also fails it is logged as lost.
                 if (!EquipmentTransfer.Remove(giver, request.Index, item))
@@ -279,8 +279,8 @@ namespace RE5Arsenal
                 if (!EquipmentTransfer.Receive(taker, item))
                 {
                     if (!EquipmentTransfer.Receive(giver, item))
-                        log.LogError(name + " could be neither given to " + Username(giverId) + " nor put back: " + item.Count + " lost.");
-                    __instance.Reply(client, Username(giverId) + " has no room for " + name); return;
+                        log.LogError(name + " could be neither given to " + Username(takerId) + " nor put back: " + item.Count + " lost.");
+                    __instance.Reply(client, Username(takerId) + " has no room for " + name); return;
                 }
 
                 // Parting with the held gun switches to another one still owned, and a grenade
@@ -289,15 +289,15 @@ namespace RE5Arsenal
                 {
                     // This picks the first weapon spec still counted. If there is none, the held
                     // weapon is left as it is.
-                    var clip = Array.FindIndex(WeaponSpec.All, w => giver.Count(w.Name) > 0);
-                    if (clip >= 0) giver.Weapon = clip;
+                    var held = Array.FindIndex(WeaponSpec.All, w => giver.Count(w.Name) > 0);
+                    if (held >= 0) giver.Weapon = held;
                 }
                 if (giver.Grenade.Length > 0 && giver.Count(giver.Grenade) == 0) giver.Grenade = "";
                 // A count is shown only for non-weapon stacks above one, e.g. "3 ".
-                var given = item.Count > 1 && item.Weapon < 0 ? item.Count + " " : "";
-                log.LogInfo(Username(client) + " gave " + given + name + " to " + Username(giverId) + ".");
-                __instance.Reply(client, "Gave " + given + name + " to " + Username(giverId));
-                __instance.Reply(giverId, Username(client) + " gave you " + given + name);
+                var countText = item.Count > 1 && item.Weapon < 0 ? item.Count + " " : "";
+                log.LogInfo(Username(client) + " gave " + countText + name + " to " + Username(takerId) + ".");
+                __instance.Reply(client, "Gave " + countText + name + " to " + Username(takerId));
+                __instance.Reply(takerId, Username(client) + " gave you " + countText + name);
             }
             catch (Exception e) { tradeBroken = true; log.LogError("RE5 partner inventory stopped: " + e); }
         }
@@ -307,23 +307,23 @@ namespace RE5Arsenal
         static void AskOrRefuse(Session session, ulong client, Packet request)
         {
             var p = (request.Text ?? "").Split('|');
-            if (p.Length != 2 || !ulong.TryParse(p[1], out var taker)) return;
+            if (p.Length != 2 || !ulong.TryParse(p[1], out var other)) return;
             var name = ItemNames.Display(p[0]);
             // A refusal needs no distance check and goes back to the asker.
             if (request.Op == "re5gameplay.refuse")
-            { session.Reply(taker, Username(client) + " kept the " + name); return; }
-            if (!Near(client, taker) || !session.Players.TryGetValue(taker, out var you))
+            { session.Reply(other, Username(client) + " kept the " + name); return; }
+            if (!Near(client, other) || !session.Players.TryGetValue(other, out var otherLoadout))
             { session.Reply(client, "Too far away to ask for anything"); return; }
-            var owned = you.Items.Where(i => !i.IsNative).ToList();
+            var owned = otherLoadout.Items.Where(i => !i.IsNative).ToList();
             // The index counts only the case's own items; the asked player gets its place in the
             // full list.
             if (request.Index < 0 || request.Index >= owned.Count || owned[request.Index].Kind != p[0] || owned[request.Index].Locked)
             { session.Reply(client, "That item has moved; select it again"); return; }
             // The index is converted to a place in the full list. With two native items first,
             // owned index 0 becomes 2.
-            session.Deliver(taker, new Packet { Op = "re5gameplay.asked", Client = client,
-                Index = you.Items.IndexOf(owned[request.Index]), Text = p[0] });
-            session.Reply(client, "Asked " + Username(taker) + " for " + name);
+            session.Deliver(other, new Packet { Op = "re5gameplay.asked", Client = client,
+                Index = otherLoadout.Items.IndexOf(owned[request.Index]), Text = p[0] });
+            session.Reply(client, "Asked " + Username(other) + " for " + name);
         }
 
         static void AnswerAsk()
@@ -371,10 +371,10 @@ namespace RE5Arsenal
             // Peeks arrive every second, so an unchanged partner and case skip the redraw.
             if (key == partnerText) return;
             partnerText = key;
-            var o = (p.Text ?? "").IndexOf('\n');
+            var newline = (p.Text ?? "").IndexOf('\n');
             // Text is "name\nslots". A missing newline or the no-partner id clears the partner.
-            partner = p.Client != ulong.MaxValue && o >= 0
-                ? (p.Client, p.Text.Substring(0, o), Slots.Read(p.Text.Substring(o + 1))) : null;
+            partner = p.Client != ulong.MaxValue && newline >= 0
+                ? (p.Client, p.Text.Substring(0, newline), Slots.Read(p.Text.Substring(newline + 1))) : null;
             DrawPartner();
         }
 
