@@ -333,19 +333,19 @@ public sealed partial class Plugin : BaseUnityPlugin
             // The shelf RE5 puts around itself, and around its own cursor,
             // so wherever the grid sits in your view it reads as your own
             // space rather than a box floating over the game.
-            var self = Hud("frames", Slots.SlotEdge.Item1, Slots.SlotEdge.Item2, Slots.SlotEdge.Item3, Slots.SlotEdge.Item4);
-            var pick = Hud("frames", Slots.Cursor.Item1, Slots.Cursor.Item2, Slots.Cursor.Item3, Slots.Cursor.Item4);
+            var slotFrame = Hud("frames", Slots.SlotEdge.x, Slots.SlotEdge.y, Slots.SlotEdge.w, Slots.SlotEdge.h);
+            var cursor = Hud("frames", Slots.Cursor.x, Slots.Cursor.y, Slots.Cursor.w, Slots.Cursor.h);
             // At most 15 items are drawn. Any more are reported by the "+N more" line below the
             // grid.
             int n = Math.Min(list.Count, 15);
             // This is ceiling division with a floor of three rows. For example, 7 items give 3
             // rows (9 cells), 10 give 4 rows, and 0 give 3 empty rows.
-            int rows = Math.Max(3, (n + 2) / 3);
-            for (int i = 0; i < rows * 3; i++)
+            int rowCount = Math.Max(3, (n + 2) / 3);
+            for (int i = 0; i < rowCount * 3; i++)
             {
                 // The loop variable is copied because the click handler runs later and needs this
                 // cell's own index.
-                int pick0 = i;
+                int cellIndex = i;
                 var cell = UiArt.Rect("Partner slot", partnerRoot, (i % 3) * 38f, 22f + i / 3 * 38f, Tile, Tile);
                 partnerSlots.Add((cell, i % 3, i / 3));
                 // This is a near-invisible image that gives the Button a graphic to target. It
@@ -353,15 +353,15 @@ public sealed partial class Plugin : BaseUnityPlugin
                 var hit = cell.gameObject.AddComponent<Image>();
                 hit.color = new(0, 0, 0, 0.001f);
                 Fill(UiArt.Image(cell, null, 0f, 0f, 1f, 1f, new(0.03f, RingLift, RingLift, 0.72f)), new(RingWidth, RingWidth), new(0.95f, 0.95f));
-                if (self != null)
-                    Fill(UiArt.Image(cell, null, 0f, 0f, 1f, 1f, new(0.86f, 0.9f, 0.86f, 0.95f)), Vector2.zero, Vector2.one).sprite = self;
+                if (slotFrame != null)
+                    Fill(UiArt.Image(cell, null, 0f, 0f, 1f, 1f, new(0.86f, 0.9f, 0.86f, 0.95f)), Vector2.zero, Vector2.one).sprite = slotFrame;
                 // Filler cells past the item count keep their frame but get no button or content.
                 if (i >= n) continue;
                 var button = cell.gameObject.AddComponent<Button>();
                 button.targetGraphic = hit;
                 // Clicking the picked cell again clears the pick. The immediate redraw goes
                 // through because the key now differs.
-                button.onClick.AddListener(() => { partnerPick = partnerPick == pick0 ? -1 : pick0; DrawPartner(); });
+                button.onClick.AddListener(() => { partnerPick = partnerPick == cellIndex ? -1 : cellIndex; DrawPartner(); });
                 var entry = list[i];
                 // The item's icon is used first, then its item art, and finally the display name
                 // as text.
@@ -376,14 +376,14 @@ public sealed partial class Plugin : BaseUnityPlugin
                 {
                     // The highlight overhangs the cell by 18% on each side. Without a cursor
                     // sprite, a translucent tint stands in.
-                    var mark = Fill(UiArt.Image(cell, null, 0f, 0f, 1f, 1f, pick != null ? Color.white : new(1f, 0.84f, 0.54f, 0.35f)), new(-0.18f, -0.18f), new(1.18f, 1.18f));
-                    mark.sprite = pick;
+                    var mark = Fill(UiArt.Image(cell, null, 0f, 0f, 1f, 1f, cursor != null ? Color.white : new(1f, 0.84f, 0.54f, 0.35f)), new(-0.18f, -0.18f), new(1.18f, 1.18f));
+                    mark.sprite = cursor;
                     mark.raycastTarget = false;
                 }
             }
             // The request and give buttons start below the last row. The grid is 22 down for the
             // title plus 38 per row, so 3 rows give 136.
-            float y = 22f + rows * 38f;
+            float y = 22f + rowCount * 38f;
             if (list.Count > n) UiArt.Text(partnerRoot, $"+{list.Count - n} more", 0f, y, 110f, 16f, 12);
             string asking = partnerPick >= 0 ? list[partnerPick].Kind : null;
             // Locked items are shown but can't be requested.
@@ -454,11 +454,11 @@ public sealed partial class Plugin : BaseUnityPlugin
                 s.Rect.sizeDelta = cell.sizeDelta * scale;
             }
             // The row count includes empty filler rows, so the buttons clear the whole drawn grid.
-            int rows = partnerSlots.Max(p => p.Y) + 1;
+            int rowCount = partnerSlots.Max(p => p.Y) + 1;
             if (partnerLabel != null) { partnerLabel.anchoredPosition = new(left, top + 22f); partnerLabel.sizeDelta = new(3f * dx * scale, 20f); }
             for (int i = 0; i < partnerButtons.Count; i++)
                 if (partnerButtons[i] != null)
-                { partnerButtons[i].anchoredPosition = new(left, top - rows * dy * scale - 6f - i * 30f); partnerButtons[i].sizeDelta = new(3f * dx * scale, 26f); }
+                { partnerButtons[i].anchoredPosition = new(left, top - rowCount * dy * scale - 6f - i * 30f); partnerButtons[i].sizeDelta = new(3f * dx * scale, 26f); }
         }
         catch (Exception e)
         {
