@@ -106,7 +106,7 @@ namespace RE5Arsenal
 
             public static void Install()
             {
-                bomb = baseCount + System.Array.FindIndex(Guns.All, g => g.Item1 == Guns.Bomb.Item1);
+                bomb = baseCount + Array.FindIndex(Guns.All, g => g.Name == Guns.Bomb.Name);
                 // FindIndex returns -1 when the bomb is missing, which puts bomb one below
                 // baseCount.
                 if (bomb < baseCount)
@@ -273,7 +273,7 @@ namespace RE5Arsenal
                 tapeLevel = AccessTools.Field(tape, "unlockedLevelName") ?? throw new MissingFieldException("LevelCassetteLoader", "unlockedLevelName");
 
                 // Cheaper guns come first, so at any point the locked ones are the most expensive.
-                order = Enumerable.Range(0, Guns.All.Length).Where(i => Guns.All[i].Item1 != "M92F")
+                order = Enumerable.Range(0, Guns.All.Length).Where(i => Guns.All[i].Name != "M92F")
                     .OrderBy(i => ShopRules.Price(baseCount + i)).ThenBy(i => i).Select(i => baseCount + i).ToArray();
 
                 // BombRefill also patches Offers and Merchant, but it only acts on "refill" while
@@ -435,7 +435,7 @@ namespace RE5Arsenal
                 // Max(1, ...) always names at least one gun. With 10 guns, 4 moons and 1 moon
                 // unlocked, 3 guns are on sale, the next moon adds 2, and 5 stay locked after
                 // that.
-                report += $"Next moon unlocks: " + string.Join(", ", order.Skip(available).Take(Math.Max(1, after - available)).Select(w => WeaponSpec.All[w].Name));
+                report += "Next moon unlocks: " + string.Join(", ", order.Skip(available).Take(Math.Max(1, after - available)).Select(w => WeaponSpec.All[w].Name));
                 int still = order.Length - Math.Max(available + 1, after);
                 return still > 0 ? report + $"\nStill locked after that: {still} more" : report;
             }

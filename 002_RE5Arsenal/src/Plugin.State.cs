@@ -365,7 +365,7 @@ public sealed partial class Plugin : BaseUnityPlugin
                 var entry = list[i];
                 // The item's icon is used first, then its item art, and finally the display name
                 // as text.
-                var sprite = (Sprite)(Icon(null, entry.Kind) ?? (UiArt.Item(entry.Kind) is { } art ? UiArt.Sprite(art) : null));
+                var sprite = Icon(null, entry.Kind) ?? (UiArt.Item(entry.Kind) is { } art ? UiArt.Sprite(art) : null);
                 if (sprite != null) Picture(cell, sprite, new(0.08f, 0.08f), new(0.92f, 0.92f));
                 else Fill(UiArt.Text(cell, ItemNames.Display(entry.Kind), 0f, 0f, 1f, 1f, 9), Vector2.zero, Vector2.one).alignment = TextAlignmentOptions.Center;
                 // A count of one is not shown. When the digit sprites can't be drawn (Digits

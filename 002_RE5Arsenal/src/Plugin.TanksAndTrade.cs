@@ -383,7 +383,7 @@ namespace RE5Arsenal
         {
             // The partner case is not drawn while shared storage is open.
             if (tradeBroken || (bool)storageOpen.GetValue(null)) return;
-            partnerRoot = localSlots && (menuRoot.GetValue(__instance) as RectTransform) is RectTransform root
+            partnerRoot = localSlots && menuRoot.GetValue(__instance) is RectTransform root
                 ? UiArt.Rect("RE5 partner", root, 0f, 0f, 640f, 480f)
                 : UiArt.Rect("RE5 partner", panel, 8f, 118f, 110f, 245f);
             partnerMenu = __instance;
