@@ -58,7 +58,7 @@ namespace RE5Arsenal
                     // MoveTowards steps by deltaTime/0.15 each frame, so a full swing between 0
                     // and 1 takes 0.15s at any frame rate. Airborne heads to 0 (off the gun) and
                     // grounded heads to 1.
-                    onGun[rig] = weight = Mathf.MoveTowards(weight, pose.Airborne ? 0f : 1f, Time.deltaTime / 0.15f);
+                    onGun[rig] = weight = Mathf.MoveTowards(weight, pose.Airborne ? 0f : 1f, Time.deltaTime / LetGoTime);
                     if (weight >= 1f)
                     {
                         // When the arm is fully on the gun, __state stays null and LetGoAfter

@@ -352,7 +352,7 @@ public sealed partial class Plugin : BaseUnityPlugin
                 // lets the whole cell take clicks without tinting it.
                 var hit = cell.gameObject.AddComponent<Image>();
                 hit.color = new(0, 0, 0, 0.001f);
-                Fill(UiArt.Image(cell, null, 0f, 0f, 1f, 1f, new(0.03f, RingLift, RingLift, 0.72f)), new(RingWidth, RingWidth), new(0.95f, 0.95f));
+                Fill(UiArt.Image(cell, null, 0f, 0f, 1f, 1f, new(0.03f, 0.04f, 0.04f, 0.72f)), new(0.05f, 0.05f), new(0.95f, 0.95f));
                 if (slotFrame != null)
                     Fill(UiArt.Image(cell, null, 0f, 0f, 1f, 1f, new(0.86f, 0.9f, 0.86f, 0.95f)), Vector2.zero, Vector2.one).sprite = slotFrame;
                 // Filler cells past the item count keep their frame but get no button or content.

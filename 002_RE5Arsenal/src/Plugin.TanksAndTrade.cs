@@ -29,7 +29,7 @@ namespace RE5Arsenal
                 // Weapons in uncounted hide the ammo readout even when no gauge is shown.
                 if (shown && uncounted.Contains(local.State.Weapon)) HideAmmo(__instance, hud);
                 var gauge = shown && local.State.Weapon == ltd;
-                hud.Nodes.TryGetValue(2, out var circle);
+                hud.Nodes.TryGetValue(CircleUnit, out var circle);
                 // The gauge object is built lazily, the first time the L.T.D. is shown. Until then
                 // the check below returns early.
                 if (charge == null && gauge)
@@ -58,16 +58,16 @@ namespace RE5Arsenal
                 // The fallback size is 92 × 92, scaled by 0.94 to about 86.5 × 86.5.
                 charge.sizeDelta = (circle != null ? circle.Rect.sizeDelta : new Vector2(92f, 92f)) * 0.94f;
                 var interval = WeaponSpec.All[ltd].Interval;
-                // Remaining wait is divided by the larger of CrouchBack and the interval, and
+                // Remaining wait is divided by the larger of 0.1 s and the interval, and
                 // Clamp01 keeps the result in 0..1. With a divisor of 2 s and 0.5 s left, ready is
                 // 1 - 0.25 = 0.75. Once Time.time passes the next shot, ready stays at 1.
-                var ready = 1f - Mathf.Clamp01(((float)nextShot.GetValue(local) - Time.time) / Mathf.Max(CrouchBack, interval));
+                var ready = 1f - Mathf.Clamp01(((float)nextShot.GetValue(local) - Time.time) / Mathf.Max(0.1f, interval));
                 chargeFill.fillAmount = ready;
                 // When full, the colour pulses between two greens, since 0.5 + 0.5·sin runs 0..1.
                 // Unscaled time keeps the pulse going whatever the time scale is.
                 chargeFill.color = ready >= 1f
                     ? Color.Lerp(new Color(0.22f, 0.78f, 0.2f), new Color(0.45f, 1f, 0.4f), 0.5f + 0.5f * Mathf.Sin(Time.unscaledTime * 4f))
-                    : Color.Lerp(new Color(0.85f, FadeOut, RecoverAhead), new Color(0.98f, 0.55f, 0.06f), ready);
+                    : Color.Lerp(new Color(0.85f, 0.12f, 0.08f), new Color(0.98f, 0.55f, 0.06f), ready);
             }
             catch (Exception e)
             {
@@ -145,7 +145,7 @@ namespace RE5Arsenal
                     // so point 0 is exactly start and point 15 is exactly end.
                     rig.Hose.SetPosition(i, u * u * u * start + 3f * u * u * t * pull + 3f * u * t * t * push + t * t * t * end);
                 }
-                rig.Hose.startWidth = rig.Hose.endWidth = 0.03f * scale;
+                rig.Hose.startWidth = rig.Hose.endWidth = (float)Guns.HoseWidth * scale;
             }
             catch (Exception e)
             {
@@ -162,7 +162,7 @@ namespace RE5Arsenal
             var tanks = new GameObject("RE5 fuel tanks").transform;
             tanks.SetParent(chest, false);
             tanks.localRotation = Quaternion.LookRotation(Vector3.down, Vector3.left);
-            tanks.localPosition = new Vector3(0f, -0.02f, 0.27f);
+            tanks.localPosition = new Vector3(0f, (float)Guns.TankUp, (float)Guns.TankBack);
             var loaded = (GameObject)model.Invoke(null, new object[] { path });
             var mesh = loaded.GetComponentInChildren<SkinnedMeshRenderer>()?.sharedMesh
                 ?? loaded.GetComponentInChildren<MeshFilter>()?.sharedMesh;
@@ -179,7 +179,7 @@ namespace RE5Arsenal
             if (hoseColour == null)
             {
                 hoseColour = new Material(WeaponEffects.Material());
-                var dark = new Color(HandHold, HandHold, HandHold, 1f);
+                var dark = new Color(0.07f, 0.07f, 0.07f, 1f);
                 // Each colour is set only if the shader has that property, so shaders using either
                 // name work.
                 if (hoseColour.HasProperty("_UnlitColor")) hoseColour.SetColor("_UnlitColor", dark);
@@ -227,7 +227,7 @@ namespace RE5Arsenal
             // current gun count. A player is never near themself.
             return a != b && bodyA != null && bodyB != null && bodyA.isPlayerControlled && bodyB.isPlayerControlled
                 && !bodyA.isPlayerDead && !bodyB.isPlayerDead
-                && Vector3.Distance(bodyA.transform.position, bodyB.transform.position) <= 5f
+                && Vector3.Distance(bodyA.transform.position, bodyB.transform.position) <= Reach
                 && known.TryGetValue(a, out var ak) && ak == Guns.All.Length
                 && known.TryGetValue(b, out var bk) && bk == Guns.All.Length;
         }
