@@ -47,8 +47,7 @@ static void Place(Transform bow,Transform arrow,LineRenderer line,float drawn){v
 line.SetPosition(0,BowPoint(Guns.BowTop));
 line.SetPosition(1,BowPoint(Guns.BowNock)+at);
 line.SetPosition(2,BowPoint(Guns.BowBottom));
-line.startWidth=line.endWidth=(float)Guns.BowStringWidth*bow.lossyScale.x;
-}
+line.startWidth=line.endWidth=(float)Guns.BowStringWidth*bow.lossyScale.x;}
 static void DrawBow(Re4Rig __instance,ActorPose pose,GameObject weapon){if (bowBroken||longbow<0||pose==null||weapon==null||pose.Weapon!=longbow)return;
 try{var index=bows.FindIndex(b=>b.Weapon==weapon);if(index<0)return;var (_,parent,arrow,bowstring)=bows[index];
 // The string draws only when the hand is behind the nock by more than HandHold and within BowReach of
