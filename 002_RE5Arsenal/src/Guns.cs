@@ -227,7 +227,7 @@ public static class Guns
     };
 
     public static readonly (string Gun, double X, double Y, double Z) CarryBar = ("Gatling Gun", -0.03, 0.064, 0.49);
-    public static readonly (string Gun, bool Level)[] Carries = { ("Gatling Gun", true), ("Flamethrower", false) };
+    public static readonly (string Gun, bool Aimable)[] Carries = { ("Gatling Gun", true), ("Flamethrower", false) };
     public static readonly (string Gun, double X, double Y, double Z)[] GripShifts = { ("Flamethrower", -0.02, 0d, 0.01) };
     public static readonly string[] Clasps = { "VZ61" };
     public static readonly string[] Steady = { "Flamethrower", "M93R", "Gatling Gun", "H&K MP5", "AK-74", "SIG 556" };

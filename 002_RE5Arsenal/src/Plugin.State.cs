@@ -146,7 +146,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 
     private static readonly HashSet<int> charged = [];
 
-    private static readonly Dictionary<EnemyAI, (ulong Rig, float Top, float Y, float LastSeen)> burning = [];
+    private static readonly Dictionary<EnemyAI, (ulong Client, float Until, float Next, float Reported)> burning = [];
 
     private static readonly Dictionary<ulong, (ParticleSystem System, float At)> fires = [];
 

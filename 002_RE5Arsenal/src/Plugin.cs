@@ -558,7 +558,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 
         carried = Index(Guns.CarryBar.Gun);
         foreach (var carry in Guns.Carries)
-            carries[Index(carry.Gun)] = carry.Level;
+            carries[Index(carry.Gun)] = carry.Aimable;
         patcher.Patch(AccessTools.Method(typeof(Re4Rig), "Player"),
                       postfix: new HarmonyMethod(typeof(Plugin), "HoldHip"));
 
