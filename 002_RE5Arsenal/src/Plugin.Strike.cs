@@ -22,7 +22,7 @@ namespace RE5Arsenal
             // ltd is the strike's slot in the full weapon list: its position in Guns.All shifted
             // by baseCount, the same numbering that State.Weapon and WeaponSpec.All are compared
             // against below.
-            ltd = baseCount + Array.FindIndex(Guns.All, g => g.Item1 == Guns.Strike.Item1);
+            ltd = baseCount + Array.FindIndex(Guns.All, g => g.Name == Guns.Strike.Gun);
             // AimLtd reads scoped every tick, so patching stops here, before any strike hook is
             // added, if it is not set.
             if (scoped == null) throw new InvalidOperationException("the scope patches did not load");
@@ -43,7 +43,7 @@ namespace RE5Arsenal
             // picture shown.
             hudPicture = AccessTools.Field(typeof(StatusHud), "bullets");
             foreach (string name in Guns.Uncounted)
-                uncounted.Add(baseCount + Array.FindIndex(Guns.All, g => g.Item1 == name));
+                uncounted.Add(baseCount + Array.FindIndex(Guns.All, g => g.Name == name));
             p.Patch(AccessTools.Method(typeof(StatusHud), "TickCore"),
                 postfix: new HarmonyMethod(GetType(), "RechargeBar"));
             p.Patch(AccessTools.Method(typeof(Controller), "SendCombat"),
@@ -79,7 +79,7 @@ namespace RE5Arsenal
                 if (Time.unscaledTime - lockToldAt > NightGain)
                 {
                     lockToldAt = Time.unscaledTime;
-                    Controller.Instance.Toast($"Hold an enemy in the sight for {Guns.Strike.Item5:0.#} s to lock on");
+                    Controller.Instance.Toast($"Hold an enemy in the sight for {Guns.Strike.LockTime:0.#} s to lock on");
                 }
                 return false;
             }
@@ -92,12 +92,12 @@ namespace RE5Arsenal
             if (index == ltd && ltd >= 0 && !string.IsNullOrEmpty(__result))
             {
                 // Replaces the last " | " section of the base text with the strike's figures; with
-                // no " | " they are simply appended. With Item2 = 12 and Item5 = 1.5 this shows
+                // no " | " they are simply appended. With Radius = 12 and LockTime = 1.5 this shows
                 // "Blast radius: 12 m" and "Locks on in 1.5 s".
                 var cut = __result.LastIndexOf(" | ", StringComparison.Ordinal);
                 if (cut >= 0) __result = __result.Substring(0, cut);
-                __result += $" | Blast radius: {Guns.Strike.Item2:0} m\n" +
-                            $"Locks on in {Guns.Strike.Item5:0.#} s | Reach: {Guns.Strike.Item4:0} m";
+                __result += $" | Blast radius: {Guns.Strike.Radius:0} m\n" +
+                            $"Locks on in {Guns.Strike.LockTime:0.#} s | Reach: {Guns.Strike.Reach:0} m";
             }
         }
 
@@ -110,11 +110,11 @@ namespace RE5Arsenal
             try
             {
                 // With nothing hit within reach, the strike lands at full reach along the sight.
-                var point = Aimed(origin, direction, out var struck) ?? (origin + direction * Guns.Strike.Item4);
-                strikes.Add((point, client, power, WeaponShots.Current, Time.time + Guns.Strike.Item3));
+                var point = Aimed(origin, direction, out var struck) ?? (origin + direction * Guns.Strike.Reach);
+                strikes.Add((point, client, power, WeaponShots.Current, Time.time + Guns.Strike.Delay));
                 Session.Instance.Broadcast(new Packet
                 {
-                    Op = StrikeCall, Point = point, Amount = (int)(Guns.Strike.Item3 * 1000f) });
+                    Op = StrikeCall, Point = point, Amount = (int)(Guns.Strike.Delay * 1000f) });
                 // Skips the original Fire but reports the shot as fired.
                 __result = true;
                 return false;
@@ -135,7 +135,7 @@ namespace RE5Arsenal
             enemy = null;
             // RaycastAll returns hits unordered, so they are sorted nearest first. Triggers are
             // included so enemy trigger colliders count.
-            foreach (var h in Physics.RaycastAll(origin, direction, Guns.Strike.Item4, -1, QueryTriggerInteraction.Collide).OrderBy(h => h.distance))
+            foreach (var h in Physics.RaycastAll(origin, direction, Guns.Strike.Reach, -1, QueryTriggerInteraction.Collide).OrderBy(h => h.distance))
             {
                 // Players are passed through so the shooter's own body cannot stop the sight.
                 if (h.collider.GetComponentInParent<PlayerControllerB>() != null) continue;
@@ -165,7 +165,7 @@ namespace RE5Arsenal
             foreach (var call in strikes.Where(s => Time.time >= s.When).ToList())
             {
                 strikes.Remove(call);
-                var radius = Guns.Strike.Item2;
+                var radius = Guns.Strike.Radius;
                 try
                 {
                     // A blast at the point and two rings of blasts around it.
@@ -366,7 +366,7 @@ namespace RE5Arsenal
                         // places it. With a 1920 × 1080 canvas, (0.5, 0.5) gives (960, 540), the
                         // centre.
                         lockBox.anchoredPosition = new Vector2(lockWorld.x * box.x, lockWorld.y * box.y);
-                        var fill = Mathf.Clamp01(lockHeld / Guns.Strike.Item5);
+                        var fill = Mathf.Clamp01(lockHeld / Guns.Strike.LockTime);
                         // Once locked the box pulses. While locking it shrinks from 1.8 to 1: a 2
                         // s lock held 1 s gives fill 0.5 and scale 1.4.
                         var scale = LtdLocked ? 1f + RecoverAhead * Mathf.Sin(Time.unscaledTime * 12f)
@@ -376,7 +376,7 @@ namespace RE5Arsenal
                     enemyName.text = locked ? (lockTarget.enemyType?.enemyName ?? "TARGET").ToUpperInvariant() : "";
                     // LOCKED blinks on for 0.3 s of every 0.5 s.
                     lockText.text = locked ? LtdLocked ? (Mathf.Repeat(Time.unscaledTime, 0.5f) < 0.3f ? "LOCKED" : "")
-                        : $"LOCKING {Mathf.FloorToInt(Mathf.Clamp01(lockHeld / Guns.Strike.Item5) * 100f)}%"
+                        : $"LOCKING {Mathf.FloorToInt(Mathf.Clamp01(lockHeld / Guns.Strike.LockTime) * 100f)}%"
                         : "";
                     // Zoom is relative to a 50° field of view: 50° shows 1.0x, and 25° shows tan
                     // 25° / tan 12.5° ≈ 2.1x.
