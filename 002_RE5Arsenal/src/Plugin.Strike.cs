@@ -171,13 +171,13 @@ namespace RE5Arsenal
                     // A blast at the point and two rings of blasts around it.
                     Session.Instance.Broadcast(new Packet { Op = "blastfx", Point = call.Point });
                     // Two rings: 6 blasts at 0.3 × radius, then 10 at RecoverWay × radius. The
-                    // angle offset (i + step) staggers them, so the first ring starts at 0.3 × 60°
+                    // angle offset (i + fraction) staggers them, so the first ring starts at 0.3 × 60°
                     // = 18°.
-                    foreach (var (step, count) in new[] { (0.3f, 6), (RecoverWay, 10) })
+                    foreach (var (fraction, count) in new[] { (0.3f, 6), (RecoverWay, 10) })
                         for (int i = 0, n = count; i < n; i++)
                         {
-                            var at = call.Point + Quaternion.Euler(0f, (i + step) * 360f / n, 0f)
-                                * Vector3.forward * radius * step;
+                            var at = call.Point + Quaternion.Euler(0f, (i + fraction) * 360f / n, 0f)
+                                * Vector3.forward * radius * fraction;
                             Session.Instance.Broadcast(new Packet { Op = "blastfx", Point = at });
                         }
                 }
@@ -217,17 +217,17 @@ namespace RE5Arsenal
                         {
                             // Distance and cover are measured to a point 1 m above the enemy's
                             // origin.
-                            var c = body.transform.position + Vector3.up;
-                            var distance = Vector3.Distance(c, call.Point);
+                            var chest = body.transform.position + Vector3.up;
+                            var distance = Vector3.Distance(chest, call.Point);
                             // A wall between the beam and the enemy.
-                            if (Physics.Linecast(call.Point + Vector3.up * 0.5f, c,
+                            if (Physics.Linecast(call.Point + Vector3.up * 0.5f, chest,
                                 Controller.WorldMask, QueryTriggerInteraction.Ignore)) continue;
                             // Damage falls off linearly from full at the centre to 20% at the
                             // edge. For example, power 100 at half the radius gives Lerp(1, 0.2,
                             // 0.5) = 0.6, so 60 damage; the cast truncates.
                             CombatImpact.Hit(call.Client, body,
                                 (int)(call.Power * Mathf.Lerp(1f, 0.2f, Mathf.Clamp01(distance / radius))),
-                                (c - call.Point).normalized, c, "blast");
+                                (chest - call.Point).normalized, chest, "blast");
                         }
                         catch (Exception e)
                         {
@@ -361,11 +361,11 @@ namespace RE5Arsenal
                     lockBox.gameObject.SetActive(locked);
                     if (locked)
                     {
-                        var box = ((RectTransform)viewfinder.transform).rect.size;
+                        var canvasSize = ((RectTransform)viewfinder.transform).rect.size;
                         // The box is anchored bottom-left, so viewport 0..1 times the canvas size
                         // places it. With a 1920 × 1080 canvas, (0.5, 0.5) gives (960, 540), the
                         // centre.
-                        lockBox.anchoredPosition = new Vector2(lockWorld.x * box.x, lockWorld.y * box.y);
+                        lockBox.anchoredPosition = new Vector2(lockWorld.x * canvasSize.x, lockWorld.y * canvasSize.y);
                         var fill = Mathf.Clamp01(lockHeld / Guns.Strike.LockTime);
                         // Once locked the box pulses. While locking it shrinks from 1.8 to 1: a 2
                         // s lock held 1 s gives fill 0.5 and scale 1.4.
