@@ -110,7 +110,7 @@ namespace RE5Arsenal
             try
             {
                 // With nothing hit within reach, the strike lands at full reach along the sight.
-                var point = Aimed(origin, direction, out var struck) ?? (origin + direction * Guns.Strike.Reach);
+                var point = Aimed(origin, direction, out _) ?? (origin + direction * Guns.Strike.Reach);
                 strikes.Add((point, client, power, WeaponShots.Current, Time.time + Guns.Strike.Delay));
                 Session.Instance.Broadcast(new Packet
                 {
@@ -174,9 +174,9 @@ namespace RE5Arsenal
                     // angle offset (i + fraction) staggers them, so the first ring starts at 0.3 × 60°
                     // = 18°.
                     foreach (var (fraction, count) in new[] { (0.3f, 6), (RecoverWay, 10) })
-                        for (int i = 0, n = count; i < n; i++)
+                        for (int i = 0; i < count; i++)
                         {
-                            var at = call.Point + Quaternion.Euler(0f, (i + fraction) * 360f / n, 0f)
+                            var at = call.Point + Quaternion.Euler(0f, (i + fraction) * 360f / count, 0f)
                                 * Vector3.forward * radius * fraction;
                             Session.Instance.Broadcast(new Packet { Op = "blastfx", Point = at });
                         }
