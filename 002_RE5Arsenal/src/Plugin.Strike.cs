@@ -59,7 +59,7 @@ namespace RE5Arsenal
             // restarts it at zero.
             if (enemy != null && enemy == lockTarget) lockHeld += Time.deltaTime;
             else if (enemy != null) { lockTarget = enemy; lockHeld = 0f; }
-            else if (lockTarget != null && Time.unscaledTime - lockSeenAt > 0.15f)
+            else if (lockTarget != null && Time.unscaledTime - lockSeenAt > LockGrace)
             { lockTarget = null; lockHeld = 0f; }
             // Refreshed only on sighted frames, so the grace counts from the last sighting.
             if (enemy != null) lockSeenAt = Time.unscaledTime;
@@ -75,8 +75,8 @@ namespace RE5Arsenal
             {
                 // Zeroes nextRequest so the blocked shot leaves no wait before the next request.
                 nextShot.SetValue(Controller.Instance, 0f);
-                // The hint repeats at most once per NightGain seconds of unscaled time.
-                if (Time.unscaledTime - lockToldAt > NightGain)
+                // The hint repeats at most once per 1.5 seconds of unscaled time.
+                if (Time.unscaledTime - lockToldAt > 1.5f)
                 {
                     lockToldAt = Time.unscaledTime;
                     Controller.Instance.Toast($"Hold an enemy in the sight for {Guns.Strike.LockTime:0.#} s to lock on");
@@ -170,10 +170,10 @@ namespace RE5Arsenal
                 {
                     // A blast at the point and two rings of blasts around it.
                     Session.Instance.Broadcast(new Packet { Op = "blastfx", Point = call.Point });
-                    // Two rings: 6 blasts at 0.3 × radius, then 10 at RecoverWay × radius. The
+                    // Two rings: 6 blasts at 0.3 × radius, then 10 at 0.65 × radius. The
                     // angle offset (i + fraction) staggers them, so the first ring starts at 0.3 × 60°
                     // = 18°.
-                    foreach (var (fraction, count) in new[] { (0.3f, 6), (RecoverWay, 10) })
+                    foreach (var (fraction, count) in new[] { (0.3f, 6), (0.65f, 10) })
                         for (int i = 0; i < count; i++)
                         {
                             var at = call.Point + Quaternion.Euler(0f, (i + fraction) * 360f / count, 0f)
@@ -189,8 +189,8 @@ namespace RE5Arsenal
                 {
                     try
                     {
-                        // The crate blast sits RingWidth above the strike point.
-                        Director.Instance?.BlastCrates(call.Point + Vector3.up * RingWidth, radius);
+                        // The crate blast sits 0.05 m above the strike point.
+                        Director.Instance?.BlastCrates(call.Point + Vector3.up * 0.05f, radius);
                     }
                     catch (Exception e)
                     {
@@ -369,7 +369,7 @@ namespace RE5Arsenal
                         var fill = Mathf.Clamp01(lockHeld / Guns.Strike.LockTime);
                         // Once locked the box pulses. While locking it shrinks from 1.8 to 1: a 2
                         // s lock held 1 s gives fill 0.5 and scale 1.4.
-                        var scale = LtdLocked ? 1f + RecoverAhead * Mathf.Sin(Time.unscaledTime * 12f)
+                        var scale = LtdLocked ? 1f + 0.08f * Mathf.Sin(Time.unscaledTime * 12f)
                             : Mathf.Lerp(1.8f, 1f, fill); // shrinks toward the sight
                         lockBox.localScale = new Vector3(scale, scale, 1f);
                     }
@@ -430,15 +430,15 @@ namespace RE5Arsenal
             // Reticle: four brackets around the centre.
             foreach (var (x, y) in new[] { (-1f, 1f), (1f, 1f), (-1f, -1f), (1f, -1f) })
             {
-                Bar(root, x * 28f, y * AimTurn, 24f, 3f, sightRed);
-                Bar(root, x * AimTurn, y * 28f, 3f, 24f, sightRed);
+                Bar(root, x * 28f, y * 40f, 24f, 3f, sightRed);
+                Bar(root, x * 40f, y * 28f, 3f, 24f, sightRed);
             }
             Bar(root, 0f, 0f, 5f, 5f, sightRed);                   // centre dot
             // Scale marks below and above the centre.
             for (int t = 1; t <= 4; t++)
             {
-                Bar(root, 0f, -40f - t * AimTurn, t % 2 == 0 ? 30f : 16f, 2f, sightRed);
-                Bar(root, 0f, AimTurn + t * AimTurn, 2f, 12f, sightRed);
+                Bar(root, 0f, -40f - t * 40f, t % 2 == 0 ? 30f : 16f, 2f, sightRed);
+                Bar(root, 0f, 40f + t * 40f, 2f, 12f, sightRed);
             }
             lockBox = new GameObject("lock", typeof(RectTransform)).GetComponent<RectTransform>();
             lockBox.SetParent(root, false);
