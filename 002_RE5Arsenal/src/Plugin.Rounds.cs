@@ -35,7 +35,7 @@ namespace RE5Arsenal
             burst = AccessTools.Method(typeof(ArsenalCombat), "Burst")
                 ?? throw new MissingMethodException("ArsenalCombat", "Burst");
 
-            var items = new (MethodBase method, string prefix, string postfix, string finalizer)[]
+            var targets = new (MethodBase method, string prefix, string postfix, string finalizer)[]
             {
                 (AccessTools.Method(typeof(ItemNames), nameof(ItemNames.Describe)), null, nameof(RoundText), null),
                 (AccessTools.Method(typeof(Loadout), nameof(Loadout.Count)), nameof(LoadedKind), null, null),
@@ -53,9 +53,9 @@ namespace RE5Arsenal
                 (burst, nameof(RoundBurst), null, null)
             };
             // Every target is resolved before the first patch, as in SlotPatches.
-            if (items.Any(t => t.method == null))
+            if (targets.Any(t => t.method == null))
                 throw new MissingMethodException("RE4Gameplay's ammunition code changed");
-            foreach (var (method, prefix, postfix, finalizer) in items)
+            foreach (var (method, prefix, postfix, finalizer) in targets)
                 Patcher.Patch(method,
                     prefix: prefix == null ? null : new HarmonyMethod(typeof(Plugin), prefix),
                     postfix: postfix == null ? null : new HarmonyMethod(typeof(Plugin), postfix),
@@ -68,7 +68,7 @@ namespace RE5Arsenal
             // tested for null.
             var r = Array.Find(Guns.Rounds, x => x.Name == kind);
             if (r.Name != null)
-                __result = $"{count} rounds for the {launcher.Name}. {r.Item6} " +
+                __result = $"{count} rounds for the {launcher.Name}. {r.Cue} " +
                     "Reload a full launcher to change the kind loaded.";
             else if (kind == "RPG rockets" && rpg != null)
                 __result = $"{count} {(count == 1 ? "rocket" : "rockets")} for the {rpg.Name} and the Rocket Launchers. " +
@@ -390,7 +390,7 @@ namespace RE5Arsenal
                 || menuPieces.FieldType != typeof(List<(RectTransform root, int left, int bottom, int width, int height)>))
                 throw new MissingFieldException(nameof(NativeMenus), "grid and pieces as lists of rectangles");
 
-            var items = new (MethodBase method, string prefix, string postfix)[]
+            var targets = new (MethodBase method, string prefix, string postfix)[]
             {
                 (AccessTools.PropertyGetter(typeof(CaseItem), nameof(CaseItem.Size)), nameof(SlotSize), null),
                 (AccessTools.Method(typeof(Loadout), nameof(Loadout.CanPlace)), nameof(MarkItem), nameof(InsideSlots)),
@@ -404,9 +404,9 @@ namespace RE5Arsenal
             };
             // Every target is resolved before the first patch. One missing method means none are
             // applied.
-            if (items.Any(t => t.Item1 == null))
+            if (targets.Any(t => t.method == null))
                 throw new MissingMethodException("RE4Gameplay's case code changed");
-            foreach (var (method, prefix, postfix) in items)
+            foreach (var (method, prefix, postfix) in targets)
                 Patcher.Patch(method,
                     prefix: prefix == null ? null : new HarmonyMethod(typeof(Plugin), prefix),
                     postfix: postfix == null ? null : new HarmonyMethod(typeof(Plugin), postfix));
@@ -491,11 +491,11 @@ namespace RE5Arsenal
                 var empty = UiArt.Sprite(Path.Combine(cache, "icons", "wp35_empty_slot"));
                 if (empty != null) return empty;
             }
-            (int row, int column)? gun = null;
+            (int row, int column)? roundCell = null;
             if (seen != null && Array.Exists(WeaponSpec.All, w => w.Name == kind && w.Ammo == "Grenade rounds"))
-                gun = Slots.LauncherIcons.Where(l => l.launcher == Guns.Loaded(seen))
+                roundCell = Slots.LauncherIcons.Where(l => l.launcher == Guns.Loaded(seen))
                     .Select(l => ((int row, int column)?)(l.row, l.column)).FirstOrDefault();
-            var cell = gun ?? Slots.Icons.Where(i => i.kind == kind)
+            var cell = roundCell ?? Slots.Icons.Where(i => i.kind == kind)
                 .Select(i => ((int row, int column)?)(i.row, i.column)).FirstOrDefault();
             if (cell == null) return null;
             var (row, column) = cell.Value;
