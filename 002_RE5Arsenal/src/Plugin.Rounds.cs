@@ -412,7 +412,7 @@ namespace RE5Arsenal
                     postfix: postfix == null ? null : new HarmonyMethod(typeof(Plugin), postfix));
         }
 
-        private static bool IsSlots(Loadout inventory) => (inventory?.SeenPickups)?.Contains("re5gameplay.slots") == true;
+        private static bool IsSlots(Loadout inventory) => inventory?.SeenPickups?.Contains("re5gameplay.slots") == true;
 
         // Which cells a piece counts for, kept on the piece so the two methods below share one truth.
         private static void Mark(CaseItem item, bool slots)
@@ -461,10 +461,8 @@ namespace RE5Arsenal
         private static void SlotGrid(ref int width, ref int height)
         {
             if (!localSlots) return;
-            var columns = Slots.ShownColumns(width);
-            var rows = Slots.ShownRows(height);
-            width = columns;
-            height = rows;
+            width = Slots.ShownColumns(width);
+            height = Slots.ShownRows(height);
         }
 
         private static void SlotPicture(ref int caseWidth, ref int caseHeight) => SlotGrid(ref caseWidth, ref caseHeight);
@@ -480,8 +478,7 @@ namespace RE5Arsenal
             if (whole == null || x + w > whole.texture.width || y + h > whole.texture.height) return null;
             // Sprite rects start at the texture's bottom, so the top-based y is flipped. On a
             // 1024-high sheet, y 102 with h 102 gives 820.
-            var part = Sprite.Create(whole.texture, new Rect(x, whole.texture.height - y - h, w, h), new Vector2(0.5f, 0.5f), 100f);
-            return hudSprites[key] = part;
+            return hudSprites[key] = Sprite.Create(whole.texture, new Rect(x, whole.texture.height - y - h, w, h), new Vector2(0.5f, 0.5f), 100f);
         }
 
         private static Sprite Icon(IEnumerable<string> seen, string kind)
