@@ -96,9 +96,9 @@ namespace RE5Arsenal
         {
             // Round kinds sell 12 at a time and rockets one at a time.
             if (Guns.IsRound(kind))
-                __result = 12;
+                __result = Guns.RoundsSold;
             else if (kind == "RPG rockets")
-                __result = 1;
+                __result = Guns.RocketsSold;
         }
 
         private static void RoundsPrice(string kind, ref int __result)
@@ -106,15 +106,15 @@ namespace RE5Arsenal
             if (Guns.IsRound(kind))
                 __result = Array.Find(Guns.Rounds, x => x.Name == kind).Price;
             else if (kind == "RPG rockets")
-                __result = 5000;
+                __result = Guns.RocketPrice;
         }
 
         private static void RoundsInCrate(int roll, ref (string kind, int count) __result)
         {
             if (Guns.RoundsInCrate(roll))
-                __result = (Guns.Rounds[UnityEngine.Random.Range(0, Guns.Rounds.Length)].Name, 12);
+                __result = (Guns.Rounds[UnityEngine.Random.Range(0, Guns.Rounds.Length)].Name, Guns.RoundsFound);
             else if (rpg != null && Guns.RocketsInCrate(roll))
-                __result = ("RPG rockets", 1);
+                __result = ("RPG rockets", Guns.RocketsFound);
         }
 
         private static void HideRounds()
@@ -275,7 +275,7 @@ namespace RE5Arsenal
             if (roundsBroken || !Session.Connected || !Session.Host || flying.Count == 0) return;
             try
             {
-                var step = Mathf.Min(Time.deltaTime, CrouchBack);
+                var step = Mathf.Min(Time.deltaTime, 0.1f);
                 // Iterates over a copy because shots are removed from flying inside the loop.
                 foreach (var shot in flying.Cast<object>().ToArray())
                 {
@@ -438,7 +438,7 @@ namespace RE5Arsenal
         {
             // Only narrows a placement the game already allowed. In slot mode rows are limited to
             // 3.
-            if (__result && IsSlots(__instance)) __result = x < Slots.Columns(__instance.CaseWidth) && y < 3;
+            if (__result && IsSlots(__instance)) __result = x < Slots.Columns(__instance.CaseWidth) && y < Slots.Rows;
         }
 
         private static bool SlotSort(Loadout state, ref bool __result)
@@ -497,7 +497,7 @@ namespace RE5Arsenal
             if (cell == null) return null;
             var (row, column) = cell.Value;
             // Icons sit on a 102-pixel grid. Row 2, column 3 starts at (306, 204).
-            return Hud("items", column * 102, row * 102, 102, 102);
+            return Hud("items", column * Slots.IconCell, row * Slots.IconCell, Slots.IconCell, Slots.IconCell);
         }
     }
 }
