@@ -53,7 +53,7 @@ namespace RE5Arsenal
             // largest items first so they find room.
             var order = slots
                 ? wanted.OrderBy(i => i.Y).ThenBy(i => i.X).ToList()
-                : wanted.OrderByDescending(i => i.Size.Item1 * i.Size.Item2).ToList();
+                : wanted.OrderByDescending(i => i.Size.width * i.Size.height).ToList();
             var kept = Aside(inventory);
             foreach (var item in order.ToList())
             {
@@ -182,7 +182,7 @@ namespace RE5Arsenal
                 var board = (RectTransform)menuRoot.GetValue(__instance);
                 int columns = Slots.Columns(c.State.CaseWidth);
                 Sprite edge = slotArtBroken ? null
-                    : Hud("frames", Slots.SlotEdge.Item1, Slots.SlotEdge.Item2, Slots.SlotEdge.Item3, Slots.SlotEdge.Item4);
+                    : Hud("frames", Slots.SlotEdge.x, Slots.SlotEdge.y, Slots.SlotEdge.w, Slots.SlotEdge.h);
                 for (int row = 0; row < 3; row++)
                 {
                     for (int column = 0; column < columns; column++)
@@ -235,8 +235,8 @@ namespace RE5Arsenal
                 var meshes = (List<(InventoryImage, CaseItem)>)menuMeshes.GetValue(menu);
                 int selected = (int)menuSelected.GetValue(menu);
                 var chosen = selected >= 0 && selected < inventory.Items.Count ? inventory.Items[selected] : null;
-                var cursor = Hud("frames", Slots.Cursor.Item1, Slots.Cursor.Item2, Slots.Cursor.Item3, Slots.Cursor.Item4);
-                var equipped = Hud("labels", Slots.Equipped.Item1, Slots.Equipped.Item2, Slots.Equipped.Item3, Slots.Equipped.Item4);
+                var cursor = Hud("frames", Slots.Cursor.x, Slots.Cursor.y, Slots.Cursor.w, Slots.Cursor.h);
+                var equipped = Hud("labels", Slots.Equipped.x, Slots.Equipped.y, Slots.Equipped.w, Slots.Equipped.h);
                 // Walks backwards because entries are removed from meshes inside the loop.
                 for (int at = meshes.Count - 1; at >= 0; at--)
                 {
@@ -305,7 +305,7 @@ namespace RE5Arsenal
                     // column. The item name uses row 3 and the kept-aside note row 4.
                     pieces.Add((strip, 0, -1, columns, 1));
                 }
-                var bar = Hud("frames", Slots.NameBar.Item1, Slots.NameBar.Item2, Slots.NameBar.Item3, Slots.NameBar.Item4);
+                var bar = Hud("frames", Slots.NameBar.x, Slots.NameBar.y, Slots.NameBar.w, Slots.NameBar.h);
                 if (bar != null && menuCaption.GetValue(menu) is TextMeshProUGUI caption)
                 {
                     var holder = UiArt.Rect("RE5 item name", board, 0f, 0f, 1f, 1f);
@@ -362,14 +362,14 @@ namespace RE5Arsenal
                     // marker.
                     if (player.Value.SeenPickups != null
                         && player.Value.SeenPickups.Remove("re5gameplay.fresh")
-                        && Cast.All.Any(m => m.Item1 == who.Name) && StartAs(player.Value))
+                        && Cast.All.Any(m => m.Name == who.Name) && StartAs(player.Value))
                     {
                         log.LogInfo($"{who.Name} (player {player.Key}): a new game, the M92F in place of the Handgun.");
                         Session.Instance.Reply(player.Key, "", 0, 0f);
                     }
                     // Slots are wanted only for listed characters whose known count equals
                     // Guns.All.Length.
-                    bool wanted = Cast.All.Any(m => m.Item1 == who.Name)
+                    bool wanted = Cast.All.Any(m => m.Name == who.Name)
                         && known.TryGetValue(player.Key, out int saw) && saw == Guns.All.Length;
                     // When the layout already matches, only kept-aside items are retried, and a
                     // reply is sent only when one came back.
