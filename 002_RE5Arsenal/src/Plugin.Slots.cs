@@ -45,15 +45,15 @@ namespace RE5Arsenal
             // Removing before adding keeps at most one slots marker in SeenPickups.
             seen.RemoveAll(s => s == "re5gameplay.slots");
             if (slots) seen.Add("re5gameplay.slots");
-            var wanted = inventory.Items;
+            var previous = inventory.Items;
             inventory.Items = new List<CaseItem>();
-            foreach (var item in wanted)
+            foreach (var item in previous)
                 Mark(item, slots);
             // Slots refill in the old layout's reading order, row then column. The grid takes the
             // largest items first so they find room.
             var order = slots
-                ? wanted.OrderBy(i => i.Y).ThenBy(i => i.X).ToList()
-                : wanted.OrderByDescending(i => i.Size.width * i.Size.height).ToList();
+                ? previous.OrderBy(i => i.Y).ThenBy(i => i.X).ToList()
+                : previous.OrderByDescending(i => i.Size.width * i.Size.height).ToList();
             var kept = Aside(inventory);
             foreach (var item in order.ToList())
             {
@@ -78,11 +78,11 @@ namespace RE5Arsenal
                 inventory.Grenade = "";
         }
 
-        static bool StartAs(Loadout inventory)
+        static bool GiveStarter(Loadout inventory)
         {
-            int revolver = Array.FindIndex(WeaponSpec.All, w => w.Name == "Handgun");
-            int pistol = Array.FindIndex(WeaponSpec.All, w => w.Name == "M92F");
-            if (pistol < 0 || inventory.Owns(pistol)) return false;
+            int handgun = Array.FindIndex(WeaponSpec.All, w => w.Name == "Handgun");
+            int starter = Array.FindIndex(WeaponSpec.All, w => w.Name == "M92F");
+            if (starter < 0 || inventory.Owns(starter)) return false;
             // The old Handgun comes out first so its space is free for the M92F. It is put back if
             // the M92F still does not fit.
             var held = inventory.Items.FirstOrDefault(i => !i.IsNative && i.Kind == "Handgun");
@@ -94,12 +94,12 @@ namespace RE5Arsenal
             }
             // The M92F starts fully loaded. The Handgun's loaded count is zeroed only when one was
             // actually taken out.
-            inventory.Loaded[pistol] = inventory.Capacity(pistol);
-            if (held != null && revolver >= 0) inventory.Loaded[revolver] = 0;
+            inventory.Loaded[starter] = inventory.Capacity(starter);
+            if (held != null && handgun >= 0) inventory.Loaded[handgun] = 0;
             // Switches to the M92F when the Handgun was equipped or the equipped weapon is no
             // longer owned.
-            if (inventory.Weapon == revolver || !inventory.Owns(inventory.Weapon))
-                inventory.Weapon = pistol;
+            if (inventory.Weapon == handgun || !inventory.Owns(inventory.Weapon))
+                inventory.Weapon = starter;
             return true;
         }
 
@@ -149,7 +149,7 @@ namespace RE5Arsenal
             // Glyphs are laid right to left, starting at 0.95 of the slot width. Each step moves
             // back 0.9 of a glyph's width, so neighbours overlap by a tenth. Example: height 0.36
             // and a 20×30 glyph give width 0.24, and the next glyph ends at 0.95 − 0.216 = 0.734.
-            float ahead = 0.95f;
+            float rightEdge = 0.95f;
             for (int at = text.Length - 1; at >= 0; at--)
             {
                 char ch = text[at];
@@ -160,11 +160,11 @@ namespace RE5Arsenal
                 float height = ch == '∞' ? 0.2f : loaded ? 0.36f : 0.28f;
                 float width = height * w / h;
                 var picture = Fill(UiArt.Image(slot, null, 0f, 0f, 1f, 1f, Color.white),
-                    new Vector2(ahead - width, 0.05f), new Vector2(ahead, 0.05f + height));
+                    new Vector2(rightEdge - width, 0.05f), new Vector2(rightEdge, 0.05f + height));
                 picture.sprite = sprite;
                 picture.preserveAspect = true;
                 picture.raycastTarget = false;
-                ahead -= width * 0.9f;
+                rightEdge -= width * 0.9f;
             }
             return true;
         }
@@ -290,16 +290,16 @@ namespace RE5Arsenal
                     {
                         // The cursor frame reaches about 0.18 of the slot past each edge. It is
                         // stretched rather than aspect-kept so it surrounds the square slot.
-                        float by = 0.17826092f;
-                        Picture(slot, cursor, new Vector2(-by, -by), new Vector2(1f + by, 1f + by),
+                        float overhang = 0.17826092f;
+                        Picture(slot, cursor, new Vector2(-overhang, -overhang), new Vector2(1f + overhang, 1f + overhang),
                             new Color(1f, 0.97f, 0.88f)).preserveAspect = false;
                     }
                 }
-                string player = Controller.Player?.playerUsername;
-                if (!String.IsNullOrEmpty(player))
+                string playerName = Controller.Player?.playerUsername;
+                if (!String.IsNullOrEmpty(playerName))
                 {
                     var strip = UiArt.Rect("RE5 player name", board, 0f, 0f, 1f, 1f);
-                    NameLabel(Fill(UiArt.Text(strip, player, 0f, 0f, 1f, 1f, 17),
+                    NameLabel(Fill(UiArt.Text(strip, playerName, 0f, 0f, 1f, 1f, 17),
                         new Vector2(0f, 0.05f), new Vector2(1f, 0.6f)));
                     // Row -1 puts the player name above the three slot rows, spanning every
                     // column. The item name uses row 3 and the kept-aside note row 4.
@@ -362,7 +362,7 @@ namespace RE5Arsenal
                     // marker.
                     if (player.Value.SeenPickups != null
                         && player.Value.SeenPickups.Remove("re5gameplay.fresh")
-                        && Cast.All.Any(m => m.Name == who.Name) && StartAs(player.Value))
+                        && Cast.All.Any(m => m.Name == who.Name) && GiveStarter(player.Value))
                     {
                         log.LogInfo($"{who.Name} (player {player.Key}): a new game, the M92F in place of the Handgun.");
                         Session.Instance.Reply(player.Key, "", 0, 0f);
@@ -370,7 +370,7 @@ namespace RE5Arsenal
                     // Slots are wanted only for listed characters whose known count equals
                     // Guns.All.Length.
                     bool wanted = Cast.All.Any(m => m.Name == who.Name)
-                        && known.TryGetValue(player.Key, out int saw) && saw == Guns.All.Length;
+                        && known.TryGetValue(player.Key, out int knownCount) && knownCount == Guns.All.Length;
                     // When the layout already matches, only kept-aside items are retried, and a
                     // reply is sent only when one came back.
                     if (wanted == IsSlots(player.Value))
@@ -398,8 +398,8 @@ namespace RE5Arsenal
         {
             var items = Aside(inventory);
             if (items.Count == 0) return false;
-            bool five = IsSlots(inventory);
-            bool got = false;
+            bool slots = IsSlots(inventory);
+            bool changed = false;
             var left = new List<(string, int, int, int, bool, bool, bool)>();
             foreach (var row in items)
             {
@@ -408,20 +408,20 @@ namespace RE5Arsenal
                 if (Array.Exists(WeaponSpec.All, w => w.Name == row.Item1)
                     && inventory.Count(row.Item1) > 0)
                 {
-                    got = true;
+                    changed = true;
                     log.LogInfo(row.Item1 + " kept aside is the one already carried; the second one is dropped.");
                     continue;
                 }
                 var held = new CaseItem(row.Item1, row.Item2) { Locked = row.Item6, ThermalScope = row.Item7 };
-                Mark(held, five);
-                if (inventory.Place(held)) { inventory.Items.Add(held); got = true; }
+                Mark(held, slots);
+                if (inventory.Place(held)) { inventory.Items.Add(held); changed = true; }
                 else left.Add(row);
             }
             // The stored list is rewritten only when something changed. Rows that still do not fit
             // keep their order.
-            if (got) SetAside(inventory, left);
+            if (changed) SetAside(inventory, left);
             // True when the loadout changed, which tells the caller to send a reply.
-            return got;
+            return changed;
         }
     }
 }
