@@ -40,8 +40,7 @@ namespace RE5Arsenal
 
         internal static void Change(Loadout inventory, bool slots)
         {
-            var loadout = inventory;
-            var seen = loadout.SeenPickups ??= new List<string>();
+            var seen = inventory.SeenPickups ??= new List<string>();
             // Removing before adding keeps at most one slots marker in SeenPickups.
             seen.RemoveAll(s => s == "re5gameplay.slots");
             if (slots) seen.Add("re5gameplay.slots");
@@ -183,7 +182,7 @@ namespace RE5Arsenal
                 int columns = Slots.Columns(c.State.CaseWidth);
                 Sprite edge = slotArtBroken ? null
                     : Hud("frames", Slots.SlotEdge.x, Slots.SlotEdge.y, Slots.SlotEdge.w, Slots.SlotEdge.h);
-                for (int row = 0; row < 3; row++)
+                for (int row = 0; row < Slots.Rows; row++)
                 {
                     for (int column = 0; column < columns; column++)
                     {
