@@ -126,10 +126,10 @@ public sealed partial class Plugin : BaseUnityPlugin
 			Logger.LogError((object)"RE4Gameplay did not start; RE5 guns not set up.");
 			return;
 		}
-		string text = Chainloader.PluginInfos[Re4Id].Metadata.Version.ToString();
-		if (text != BuiltFor)
+		string re4Version = Chainloader.PluginInfos[Re4Id].Metadata.Version.ToString();
+		if (re4Version != BuiltFor)
 		{
-			Logger.LogWarning((object)("Built for RE4Gameplay 0.35.1, found " + text + ". RE5 guns may misbehave."));
+			Logger.LogWarning((object)("Built for RE4Gameplay 0.35.1, found " + re4Version + ". RE5 guns may misbehave."));
 		}
 		cache = Path.Combine(Paths.CachePath, "RE5Gameplay");
 		try
@@ -147,18 +147,18 @@ public sealed partial class Plugin : BaseUnityPlugin
 		}
 		try
 		{
-			int num = Re5.Converter.Repath(cache);
-			if (num > 0)
+			int repathed = Re5.Converter.Repath(cache);
+			if (repathed > 0)
 			{
-				Logger.LogWarning((object)$"{num} RE5 model files named textures in another folder (a moved or copied cache); pointed at this one's.");
+				Logger.LogWarning((object)$"{repathed} RE5 model files named textures in another folder (a moved or copied cache); pointed at this one's.");
 			}
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			Logger.LogWarning((object)("RE5 texture paths not checked: " + ex2.Message));
+			Logger.LogWarning((object)("RE5 texture paths not checked: " + ex.Message));
 		}
 		archives = Re5Folder.Archives(InstallFolder(), Paths.GameRootPath);
-		List<int> list = Enumerable.Range(0, Cast.All.Length).Where((int m) => File.Exists(Path.Combine(cache, "models", Cast.All[m].Item4 + ".r4m")) || (archives != null && File.Exists(Path.Combine(archives, Cast.All[m].Item3 + ".arc")))).ToList();
+		List<int> members = Enumerable.Range(0, Cast.All.Length).Where((int m) => File.Exists(Path.Combine(cache, "models", Cast.All[m].Item4 + ".r4m")) || (archives != null && File.Exists(Path.Combine(archives, Cast.All[m].Item3 + ".arc")))).ToList();
 		// If the first RE5 gun already has a WeaponSpec before Register, something else added it.
 		// Registering again would duplicate it, so setup stops.
 		if (Array.Exists(WeaponSpec.All, (WeaponSpec w) => w.Name == Guns.All[0].Item1))
@@ -168,11 +168,11 @@ public sealed partial class Plugin : BaseUnityPlugin
 		}
 		try
 		{
-			Register(((BaseUnityPlugin)this).Info.Metadata.Version.ToString(), list);
+			Register(((BaseUnityPlugin)this).Info.Metadata.Version.ToString(), members);
 		}
-		catch (Exception arg)
+		catch (Exception ex)
 		{
-			Logger.LogError((object)$"RE5 guns and characters could not be registered with RE4Gameplay: {arg}");
+			Logger.LogError((object)$"RE5 guns and characters could not be registered with RE4Gameplay: {ex}");
 			return;
 		}
 		WeaponSpec[] all = WeaponSpec.All;
@@ -223,11 +223,11 @@ public sealed partial class Plugin : BaseUnityPlugin
 			if (gunIndex >= 0 && scopeIndex >= 0)
 			{
 				scopes[baseCount + gunIndex] = scopeIndex;
-				string bank = "scopes/" + WeaponSpec.All[baseCount + gunIndex].AnimationBank;
-				string bank2 = "scopes/" + WeaponSpec.All[scopeIndex].AnimationBank;
-				scopeArt[bank + "_154_0"] = bank2 + "_154_0";
+				string gunBank = "scopes/" + WeaponSpec.All[baseCount + gunIndex].AnimationBank;
+				string scopeBank = "scopes/" + WeaponSpec.All[scopeIndex].AnimationBank;
+				scopeArt[gunBank + "_154_0"] = scopeBank + "_154_0";
 				// Both artwork keys of the gun's bank point at the scope weapon's art.
-				scopeArt[bank + "_160_0_cutout"] = bank2 + ((scopeIndex == 15) ? "_159_0" : "_160_0_cutout");
+				scopeArt[gunBank + "_160_0_cutout"] = scopeBank + ((scopeIndex == 15) ? "_159_0" : "_160_0_cutout");
 			}
 		}
 		nightScope = baseCount + Array.FindIndex(Guns.All, (g) => g.Item1 == "RPG-7 NVS");
@@ -272,7 +272,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 				Logger.LogWarning((object)"Rocket launcher walk: some of RE4Gameplay's motions were not found where expected; those are left as they are.");
 			}
 		});
-		Logger.LogInfo((object)$"{Guns.All.Length} RE5 guns ready in RE4Gameplay {text} (weapons {baseCount}-{all.Length - 1}).");
+		Logger.LogInfo((object)$"{Guns.All.Length} RE5 guns ready in RE4Gameplay {re4Version} (weapons {baseCount}-{all.Length - 1}).");
 	}
 
 	private string InstallFolder()
@@ -293,9 +293,9 @@ public sealed partial class Plugin : BaseUnityPlugin
 		{
 			action();
 		}
-		catch (Exception arg)
+		catch (Exception ex)
 		{
-			Logger.LogError((object)$"RE5 {name} failed: {arg}");
+			Logger.LogError((object)$"RE5 {name} failed: {ex}");
 		}
 	}
 
@@ -308,90 +308,90 @@ public sealed partial class Plugin : BaseUnityPlugin
 	{
 		// Touches the catalog before its private items table is read; the result is unused.
 		ItemCatalog.Get("Handgun");
-		Dictionary<string, ItemModel> dictionary = Traverse.Create(typeof(ItemCatalog)).Field<Dictionary<string, ItemModel>>("items").Value;
+		Dictionary<string, ItemModel> items = Traverse.Create(typeof(ItemCatalog)).Field<Dictionary<string, ItemModel>>("items").Value;
 		for (int i = 0; i < Guns.All.Length; i++)
 		{
-			if (!dictionary.TryGetValue(Like(i), out var itemModel2))
+			if (!items.TryGetValue(Like(i), out var like))
 			{
 				// A gun whose template has no item model borrows the Handgun's.
-				itemModel2 = dictionary["Handgun"];
+				like = items["Handgun"];
 			}
-			dictionary[Guns.All[i].Item1] = new ItemModel
+			items[Guns.All[i].Item1] = new ItemModel
 			{
 				kind = Guns.All[i].Item1,
-				inventory = itemModel2.inventory,
-				world = itemModel2.world,
-				source = itemModel2.source,
-				worldHeight = itemModel2.worldHeight
+				inventory = like.inventory,
+				world = like.world,
+				source = like.source,
+				worldHeight = like.worldHeight
 			};
 		}
 		// Throws if "Mine darts" is absent. Artwork skips in that case instead.
-		ItemModel itemModel3 = dictionary["Mine darts"];
-		foreach (var tuple in Guns.Rounds)
+		ItemModel darts = items["Mine darts"];
+		foreach (var ammo in Guns.Rounds)
 		{
-			dictionary[tuple.Item1] = new ItemModel
+			items[ammo.Item1] = new ItemModel
 			{
-				kind = tuple.Item1,
-				inventory = itemModel3.inventory,
-				world = itemModel3.world,
-				source = itemModel3.source,
-				worldHeight = itemModel3.worldHeight
+				kind = ammo.Item1,
+				inventory = darts.inventory,
+				world = darts.world,
+				source = darts.source,
+				worldHeight = darts.worldHeight
 			};
 		}
-		dictionary["RPG rockets"] = new ItemModel
+		items["RPG rockets"] = new ItemModel
 		{
 			kind = "RPG rockets",
-			inventory = itemModel3.inventory,
-			world = itemModel3.world,
-			source = itemModel3.source,
-			worldHeight = itemModel3.worldHeight
+			inventory = darts.inventory,
+			world = darts.world,
+			source = darts.source,
+			worldHeight = darts.worldHeight
 		};
 	}
 
 	private static void Artwork()
 	{
 		CaseArtwork.Get("Handgun");
-		Dictionary<string, CaseArtworkEntry> dictionary = Traverse.Create(typeof(CaseArtwork)).Field<Dictionary<string, CaseArtworkEntry>>("entries").Value;
+		Dictionary<string, CaseArtworkEntry> entries = Traverse.Create(typeof(CaseArtwork)).Field<Dictionary<string, CaseArtworkEntry>>("entries").Value;
 		for (int i = 0; i < Guns.All.Length; i++)
 		{
-			if (dictionary.TryGetValue(Like(i), out var value))
+			if (entries.TryGetValue(Like(i), out var like))
 			{
-				dictionary[Guns.All[i].Item1] = new CaseArtworkEntry
+				entries[Guns.All[i].Item1] = new CaseArtworkEntry
 				{
 					kind = Guns.All[i].Item1,
-					file = value.file,
-					width = value.width,
-					height = value.height,
-					pixelsPerCell = value.pixelsPerCell,
-					padding = value.padding
+					file = like.file,
+					width = like.width,
+					height = like.height,
+					pixelsPerCell = like.pixelsPerCell,
+					padding = like.padding
 				};
 			}
 		}
-		if (!dictionary.TryGetValue("Mine darts", out var value2))
+		if (!entries.TryGetValue("Mine darts", out var darts))
 		{
 			return;
 		}
-		foreach (var tuple in Guns.Rounds)
+		foreach (var ammo in Guns.Rounds)
 		{
-			dictionary[tuple.Item1] = new CaseArtworkEntry
+			entries[ammo.Item1] = new CaseArtworkEntry
 			{
-				kind = tuple.Item1,
-				file = value2.file,
-				width = value2.width,
-				height = value2.height,
-				pixelsPerCell = value2.pixelsPerCell,
-				padding = value2.padding
+				kind = ammo.Item1,
+				file = darts.file,
+				width = darts.width,
+				height = darts.height,
+				pixelsPerCell = darts.pixelsPerCell,
+				padding = darts.padding
 			};
 		}
 		// Rockets take a 2x1 case slot, unlike the round boxes.
-		dictionary["RPG rockets"] = new CaseArtworkEntry
+		entries["RPG rockets"] = new CaseArtworkEntry
 		{
 			kind = "RPG rockets",
-			file = value2.file,
+			file = darts.file,
 			width = 2,
 			height = 1,
-			pixelsPerCell = value2.pixelsPerCell,
-			padding = value2.padding
+			pixelsPerCell = darts.pixelsPerCell,
+			padding = darts.padding
 		};
 	}
 
@@ -403,60 +403,60 @@ public sealed partial class Plugin : BaseUnityPlugin
 			WeaponSpec spec = Array.Find(WeaponSpec.All, (WeaponSpec w) => w.Name == name);
 			return (spec.Width, spec.Height);
 		}, Logger.LogWarning);
-		Dictionary<string, ItemModel> dictionary = Traverse.Create(typeof(ItemCatalog)).Field<Dictionary<string, ItemModel>>("items").Value;
-		Dictionary<string, CaseArtworkEntry> dictionary2 = Traverse.Create(typeof(CaseArtwork)).Field<Dictionary<string, CaseArtworkEntry>>("entries").Value;
-		for (int num = 0; num < Guns.All.Length; num++)
+		Dictionary<string, ItemModel> items = Traverse.Create(typeof(ItemCatalog)).Field<Dictionary<string, ItemModel>>("items").Value;
+		Dictionary<string, CaseArtworkEntry> artwork = Traverse.Create(typeof(CaseArtwork)).Field<Dictionary<string, CaseArtworkEntry>>("entries").Value;
+		for (int i = 0; i < Guns.All.Length; i++)
 		{
-			string name2 = Guns.All[num].Item1;
-			if (!gunFiles.TryGetValue(name2, out var value))
+			string gun = Guns.All[i].Item1;
+			if (!gunFiles.TryGetValue(gun, out var files))
 			{
 				// Guns the converter did not produce keep their template model, icon and sound.
 				continue;
 			}
-			WeaponSpec weaponSpec = WeaponSpec.All[baseCount + num];
-			weaponSpec.Model = value.Model;
-			weaponSpec.Icon = "re5arsenal/" + Guns.All[num].Item5;
-			weaponSpec.Sound = value.Sound;
+			WeaponSpec weaponSpec = WeaponSpec.All[baseCount + i];
+			weaponSpec.Model = files.Model;
+			weaponSpec.Icon = "re5arsenal/" + Guns.All[i].Item5;
+			weaponSpec.Sound = files.Sound;
 			weaponSpec.ShotSound = 1;
-			if (File.Exists(Re5.Converter.ReloadFile(value)))
+			if (File.Exists(Re5.Converter.ReloadFile(files)))
 			{
-				reloadSounds.Add(baseCount + num);
+				reloadSounds.Add(baseCount + i);
 			}
 			// The bow gets no top height.
-			if (name2 != Guns.Bow.Item1)
+			if (gun != Guns.Bow.Item1)
 			{
-				tops[baseCount + num] = Re5.Converter.Top(value.Model + ".r4m");
+				tops[baseCount + i] = Re5.Converter.Top(files.Model + ".r4m");
 			}
-			foreach (var tuple in Guns.AimDrops)
+			foreach (var drop in Guns.AimDrops)
 			{
-				if (tuple.Item1 == name2)
+				if (drop.Item1 == gun)
 				{
-					aimDrops[baseCount + num] = new Vector2((float)tuple.Item2, (float)tuple.Item3);
+					aimDrops[baseCount + i] = new Vector2((float)drop.Item2, (float)drop.Item3);
 				}
 			}
 			// Needs the entry Items created for this gun.
-			dictionary[name2].world = value.Model;
-			dictionary[name2].inventory = value.Case;
-			dictionary2[name2] = new CaseArtworkEntry
+			items[gun].world = files.Model;
+			items[gun].inventory = files.Case;
+			artwork[gun] = new CaseArtworkEntry
 			{
-				kind = name2,
-				file = value.Icon,
+				kind = gun,
+				file = files.Icon,
 				width = weaponSpec.Width,
 				height = weaponSpec.Height,
 				pixelsPerCell = 96,
 				padding = 2
 			};
 		}
-		foreach (KeyValuePair<string, Re5.Converter.Files> item in Re5.Converter.Boxes(cache))
+		foreach (KeyValuePair<string, Re5.Converter.Files> box in Re5.Converter.Boxes(cache))
 		{
-			if (dictionary.TryGetValue(item.Key, out var value2))
+			if (items.TryGetValue(box.Key, out var boxItem))
 			{
-				value2.world = item.Value.Model;
-				value2.inventory = item.Value.Case;
-				dictionary2[item.Key] = new CaseArtworkEntry
+				boxItem.world = box.Value.Model;
+				boxItem.inventory = box.Value.Case;
+				artwork[box.Key] = new CaseArtworkEntry
 				{
-					kind = item.Key,
-					file = item.Value.Icon,
+					kind = box.Key,
+					file = box.Value.Icon,
 					width = 2,
 					height = 1,
 					pixelsPerCell = 96,
@@ -464,16 +464,16 @@ public sealed partial class Plugin : BaseUnityPlugin
 				};
 			}
 		}
-		string text = Path.Combine(cache, "models", "rpgrocket");
-		string text2 = Path.Combine(cache, "icons", "rpgrocket_2x1.png");
-		if (File.Exists(text + ".r4m") && File.Exists(text + "_case.r4m") && File.Exists(text2) && dictionary.TryGetValue("RPG rockets", out var value3))
+		string rocket = Path.Combine(cache, "models", "rpgrocket");
+		string rocketIcon = Path.Combine(cache, "icons", "rpgrocket_2x1.png");
+		if (File.Exists(rocket + ".r4m") && File.Exists(rocket + "_case.r4m") && File.Exists(rocketIcon) && items.TryGetValue("RPG rockets", out var rockets))
 		{
-			value3.world = text;
-			value3.inventory = text + "_case";
-			dictionary2["RPG rockets"] = new CaseArtworkEntry
+			rockets.world = rocket;
+			rockets.inventory = rocket + "_case";
+			artwork["RPG rockets"] = new CaseArtworkEntry
 			{
 				kind = "RPG rockets",
-				file = text2,
+				file = rocketIcon,
 				width = 2,
 				height = 1,
 				pixelsPerCell = 96,
@@ -484,26 +484,26 @@ public sealed partial class Plugin : BaseUnityPlugin
 		{
 			Logger.LogWarning((object)"RPG rocket model or icon missing from the cache; RPG rockets look like mine darts.");
 		}
-		foreach (var tuple2 in Guns.Sights)
+		foreach (var sight in Guns.Sights)
 		{
-			int num4 = baseCount + Array.FindIndex(Guns.All, (g) => g.Item1 == tuple2.Item1);
+			int weapon = baseCount + Array.FindIndex(Guns.All, (g) => g.Item1 == sight.Item1);
 			// Sights apply only to guns that got a converted model and therefore a top.
-			if (tops.ContainsKey(num4))
+			if (tops.ContainsKey(weapon))
 			{
-				tops[num4] = (float)tuple2.Item5 - SightClearance;
-				openings[num4] = new Vector2((float)tuple2.Item6, (float)tuple2.Item7);
+				tops[weapon] = (float)sight.Item5 - SightClearance;
+				openings[weapon] = new Vector2((float)sight.Item6, (float)sight.Item7);
 				// z is the midpoint of Item2 and Item3; 10 and 14 give 12.
-				dots[num4] = new Vector3((float)tuple2.Item4, (float)tuple2.Item5, (float)(tuple2.Item2 + tuple2.Item3) / 2f);
+				dots[weapon] = new Vector3((float)sight.Item4, (float)sight.Item5, (float)(sight.Item2 + sight.Item3) / 2f);
 			}
 		}
-		string text3 = ((gunFiles.Count == Guns.All.Length) ? "RE5 gun models, gunshots and inventory pictures in use." : ((archives == null) ? $"Resident Evil 5 not found; {Guns.All.Length - gunFiles.Count} guns use RE4 stand-ins. Set InstallFolder in this mod's config if it is installed." : $"{Guns.All.Length - gunFiles.Count} guns use RE4 stand-ins; see the warnings above."));
-		Logger.LogInfo((object)text3);
+		string summary = ((gunFiles.Count == Guns.All.Length) ? "RE5 gun models, gunshots and inventory pictures in use." : ((archives == null) ? $"Resident Evil 5 not found; {Guns.All.Length - gunFiles.Count} guns use RE4 stand-ins. Set InstallFolder in this mod's config if it is installed." : $"{Guns.All.Length - gunFiles.Count} guns use RE4 stand-ins; see the warnings above."));
+		Logger.LogInfo((object)summary);
 	}
 
 	private void Characters()
 	{
 		Dictionary<string, Re5.Converter.Suit> cast = Re5.Converter.RunCast(archives, cache, Path.Combine(RE4Company.Plugin.AssetPath, "models"), Logger.LogWarning);
-		int[][] value = Traverse.Create(typeof(CharacterGrunts)).Field<int[][]>("waves").Value;
+		int[][] waves = Traverse.Create(typeof(CharacterGrunts)).Field<int[][]>("waves").Value;
 		Traverse<WeaponHandBinding[]> bindings = HandBindings();
 		foreach (var member in Cast.All)
 		{
@@ -513,7 +513,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 			{
 				continue;
 			}
-			if (!cast.TryGetValue(who, out var value2))
+			if (!cast.TryGetValue(who, out var suit))
 			{
 				Logger.LogWarning((object)(who + " looks like " + member.Item2 + " until the RE5 body can be converted."));
 				continue;
@@ -521,27 +521,27 @@ public sealed partial class Plugin : BaseUnityPlugin
 			// Records the bank before it is replaced by the voice below. KeepMotions puts it back
 			// on the rigs.
 			motions[playableCharacter.Kind] = playableCharacter.Bank;
-			foreach (var tuple in Cast.Heights)
+			foreach (var height in Cast.Heights)
 			{
-				if (tuple.Item1 == Cast.Person(who))
+				if (height.Item1 == Cast.Person(who))
 				{
 					// Height over 180: a 190 entry scales by about 1.056.
-					statures[playableCharacter.Kind] = (float)(tuple.Item2 / 180.0);
+					statures[playableCharacter.Kind] = (float)(height.Item2 / 180.0);
 				}
 			}
 			// Missing wrap or clasp grips fall back, clasp to wrap and wrap to the left grip.
-			string text = (File.Exists(value2.GripWrap + ".r4m") ? value2.GripWrap : value2.GripLeft);
-			string clasp = (File.Exists(value2.GripClasp + ".r4m") ? value2.GripClasp : text);
-			weaponHands[playableCharacter.Kind] = (value2.GripRight, value2.GripLeft, text, clasp);
-			leftHands[value2.Body] = new string[3] { value2.GripLeft, text, clasp };
+			string wrap = (File.Exists(suit.GripWrap + ".r4m") ? suit.GripWrap : suit.GripLeft);
+			string clasp = (File.Exists(suit.GripClasp + ".r4m") ? suit.GripClasp : wrap);
+			weaponHands[playableCharacter.Kind] = (suit.GripRight, suit.GripLeft, wrap, clasp);
+			leftHands[suit.Body] = new string[3] { suit.GripLeft, wrap, clasp };
 			// Key becomes the body name here, the name leftHands and the hand swaps know the body by.
-			playableCharacter.GetType().GetField("Key").SetValue(playableCharacter, value2.Body);
-			playableCharacter.GetType().GetField("Parts").SetValue(playableCharacter, value2.Parts);
-			playableCharacter.GetType().GetField("Bank").SetValue(playableCharacter, value2.Voice);
-			value[playableCharacter.Kind] = new int[2] { 1, 2 };
-			LoadCalls(who, value2);
-			WeaponHandBinding[] value3 = bindings.Value;
-			IEnumerable<WeaponHandBinding> first = value3;
+			playableCharacter.GetType().GetField("Key").SetValue(playableCharacter, suit.Body);
+			playableCharacter.GetType().GetField("Parts").SetValue(playableCharacter, suit.Parts);
+			playableCharacter.GetType().GetField("Bank").SetValue(playableCharacter, suit.Voice);
+			waves[playableCharacter.Kind] = new int[2] { 1, 2 };
+			LoadCalls(who, suit);
+			WeaponHandBinding[] existing = bindings.Value;
+			IEnumerable<WeaponHandBinding> first = existing;
 			IEnumerable<int> obj = Enumerable.Range(0, WeaponSpec.All.Length);
 			// Adds one binding per weapon for this character's bank. It copies the hand placement
 			// of binding 2, so at least three bindings must exist.
@@ -558,12 +558,12 @@ public sealed partial class Plugin : BaseUnityPlugin
 				{
 					ScriptName = WeaponSpec.All[i].WeaponScript,
 					BankName = playableCharacter.Bank,
-					RightHandResource = value2.GripRight,
-					LeftHandResource = value2.GripLeft,
-					LocalPosition = value3[2].LocalPosition,
-					LocalRotation = value3[2].LocalRotation,
-					MobileLocalPosition = value3[2].LocalPosition,
-					MobileLocalRotation = value3[2].LocalRotation,
+					RightHandResource = suit.GripRight,
+					LeftHandResource = suit.GripLeft,
+					LocalPosition = existing[2].LocalPosition,
+					LocalRotation = existing[2].LocalRotation,
+					MobileLocalPosition = existing[2].LocalPosition,
+					MobileLocalRotation = existing[2].LocalRotation,
 					AimPosition = aimPosition,
 					AimRotation = aimRotation
 				};
@@ -575,52 +575,52 @@ public sealed partial class Plugin : BaseUnityPlugin
 
 	private static void OwnHeight(GameObject root)
 	{
-		if (root != null && toResize.TryGetValue(root.GetInstanceID(), out var value))
+		if (root != null && toResize.TryGetValue(root.GetInstanceID(), out var scale))
 		{
 			// Removed first, so a root is scaled once even if the hook runs again.
 			toResize.Remove(root.GetInstanceID());
-			root.transform.localScale *= value;
-			root.transform.localPosition *= value;
+			root.transform.localScale *= scale;
+			root.transform.localPosition *= scale;
 		}
 	}
 
 	private static void KeepMotions(PlayableCharacter character, GameObject __result)
 	{
-		if (statures.TryGetValue(character.Kind, out var value))
+		if (statures.TryGetValue(character.Kind, out var stature))
 		{
-			toResize[__result.GetInstanceID()] = value;
+			toResize[__result.GetInstanceID()] = stature;
 		}
-		if (!motions.TryGetValue(character.Kind, out var value2))
+		if (!motions.TryGetValue(character.Kind, out var bank))
 		{
 			return;
 		}
 		Re4Rig[] componentsInChildren = __result.GetComponentsInChildren<Re4Rig>();
-		foreach (Re4Rig val in componentsInChildren)
+		foreach (Re4Rig rig in componentsInChildren)
 		{
-			val.MotionBank = value2;
+			rig.MotionBank = bank;
 		}
 	}
 
 	private static void FirstPersonHands(PlayableCharacter who)
 	{
-		if (weaponHands.TryGetValue(who.Kind, out var value))
+		if (weaponHands.TryGetValue(who.Kind, out var hands))
 		{
 			// Copy of the parts as they were before the hands are swapped below.
 			everydayParts = (string[])who.Parts.Clone();
 			// With no controller, weapon -1 gives the plain left grip.
 			firstPersonGrip = LeftGrip(Controller.Instance?.State.Weapon ?? (-1));
-			who.Parts[1] = value.Item1;
-			who.Parts[2] = ((firstPersonGrip != 2) ? ((firstPersonGrip == 1) ? value.Item3 : value.Item2) : value.Item4);
+			who.Parts[1] = hands.Item1;
+			who.Parts[2] = ((firstPersonGrip != 2) ? ((firstPersonGrip == 1) ? hands.Item3 : hands.Item2) : hands.Item4);
 		}
 	}
 
 	private static void RegripFirstPerson()
 	{
-		Controller instance = Controller.Instance;
-		if (!(instance is null) && firstPersonCharacter != null && weaponHands.Count != 0)
+		Controller controller = Controller.Instance;
+		if (!(controller is null) && firstPersonCharacter != null && weaponHands.Count != 0)
 		{
 			PlayableCharacter playableCharacter = PlayableCharacters.For(Controller.Player);
-			if (playableCharacter != null && weaponHands.ContainsKey(playableCharacter.Kind) && LeftGrip(instance.State.Weapon) != firstPersonGrip)
+			if (playableCharacter != null && weaponHands.ContainsKey(playableCharacter.Kind) && LeftGrip(controller.State.Weapon) != firstPersonGrip)
 			{
 				firstPersonCharacter.SetValue(null, "");
 			}
