@@ -45,7 +45,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 			barrels.transform.SetParent(pivot, false);
 			barrels.transform.localPosition = new Vector3(0f, -center.y, -center.z);
 			// Drops entries whose gun was destroyed before adding the new one.
-			spinners.RemoveAll((s) => s.Item1 == null);
+			spinners.RemoveAll((s) => s.Gun == null);
 			spinners.Add((__result, pivot, 0f));
 		}
 		catch (Exception ex)
@@ -85,10 +85,10 @@ public sealed partial class Plugin : BaseUnityPlugin
 							firing |= pose.Armed && pose.Weapon == gatling && pose.Aiming;
 						}
 					}
-					// Speed reaches BarrelTurns in max(CrouchBack, Guns.Gatling.Item2) seconds and
+					// Speed reaches BarrelTurns in max(CrouchBack, Guns.Gatling.SpinUp) seconds and
 					// runs down at half that rate. With a divisor of 0.5, spin-up takes 0.5 s and
 					// spin-down 1 s.
-					float rate = BarrelTurns / Mathf.Max(CrouchBack, Guns.Gatling.Item2);
+					float rate = BarrelTurns / Mathf.Max(CrouchBack, Guns.Gatling.SpinUp);
 					speed = Mathf.MoveTowards(speed, firing ? BarrelTurns : 0f, rate * (firing ? 1f : 0.5f) * Time.deltaTime);
 					pivot.Rotate(Vector3.right, speed * Time.deltaTime, Space.Self);
 					// The tuple is a copy, so the new speed has to be written back.
@@ -158,10 +158,10 @@ public sealed partial class Plugin : BaseUnityPlugin
 			Logger.LogWarning((object)("RE5 texture paths not checked: " + ex.Message));
 		}
 		archives = Re5Folder.Archives(InstallFolder(), Paths.GameRootPath);
-		List<int> members = Enumerable.Range(0, Cast.All.Length).Where((int m) => File.Exists(Path.Combine(cache, "models", Cast.All[m].Item4 + ".r4m")) || (archives != null && File.Exists(Path.Combine(archives, Cast.All[m].Item3 + ".arc")))).ToList();
+		List<int> members = Enumerable.Range(0, Cast.All.Length).Where((int m) => File.Exists(Path.Combine(cache, "models", Cast.All[m].Key + ".r4m")) || (archives != null && File.Exists(Path.Combine(archives, Cast.All[m].Model + ".arc")))).ToList();
 		// If the first RE5 gun already has a WeaponSpec before Register, something else added it.
 		// Registering again would duplicate it, so setup stops.
-		if (Array.Exists(WeaponSpec.All, (WeaponSpec w) => w.Name == Guns.All[0].Item1))
+		if (Array.Exists(WeaponSpec.All, (WeaponSpec w) => w.Name == Guns.All[0].Name))
 		{
 			Logger.LogError((object)"RE5 guns are already in RE4Gameplay's list: delete RE5Gameplay.Preload.dll (and RE5Gameplay.assets beside it) from BepInEx/patchers, left by an older RE5Gameplay.");
 			return;
@@ -179,47 +179,47 @@ public sealed partial class Plugin : BaseUnityPlugin
 		// Every per-gun table below uses baseCount + i. That holds only if the RE5 guns sit back
 		// to back in Guns.All order, which the next check enforces.
 		baseCount = Array.FindIndex(all, (WeaponSpec w) => w.Addon != null && Tables.Ours(w.Addon.Id));
-		if (baseCount < 0 || Enumerable.Range(0, Guns.All.Length).Any((int i) => baseCount + i >= all.Length || all[baseCount + i].Name != Guns.All[i].Item1))
+		if (baseCount < 0 || Enumerable.Range(0, Guns.All.Length).Any((int i) => baseCount + i >= all.Length || all[baseCount + i].Name != Guns.All[i].Name))
 		{
 			Logger.LogError((object)"RE4Gameplay's weapon list does not hold the RE5 guns in one block; RE5 guns not set up.");
 			return;
 		}
-		templates = Guns.All.Select((g) => Array.FindIndex(all, (WeaponSpec w) => w.Name == g.Item2)).ToArray();
+		templates = Guns.All.Select((g) => Array.FindIndex(all, (WeaponSpec w) => w.Name == g.Like)).ToArray();
 		// Pose source per gun: the first matching entry in Guns.Poses, else the template.
 		poses = Guns.All.Select((g, i) => Guns.Poses
-			.Where((p) => p.Item1 == g.Item1)
-			.Select((p) => Array.FindIndex(all, (WeaponSpec w) => w.Name == p.Item2))
+			.Where((p) => p.Weapon == g.Name)
+			.Select((p) => Array.FindIndex(all, (WeaponSpec w) => w.Name == p.Pose))
 			.DefaultIfEmpty(templates[i])
 			.First()).ToArray();
-		flame = baseCount + Array.FindIndex(Guns.All, (g) => g.Item1 == "Flamethrower");
-		bomb = baseCount + Array.FindIndex(Guns.All, (g) => g.Item1 == Guns.Bomb.Item1);
-		rod = baseCount + Array.FindIndex(Guns.All, (g) => g.Item1 == Guns.Rod.Item1);
+		flame = baseCount + Array.FindIndex(Guns.All, (g) => g.Name == "Flamethrower");
+		bomb = baseCount + Array.FindIndex(Guns.All, (g) => g.Name == Guns.Bomb.Name);
+		rod = baseCount + Array.FindIndex(Guns.All, (g) => g.Name == Guns.Rod.Name);
 		foreach (var hold in Guns.Holds)
 		{
-			int holdIndex = Array.FindIndex(Guns.All, (g) => g.Item1 == hold.Item1);
+			int holdIndex = Array.FindIndex(Guns.All, (g) => g.Name == hold.Gun);
 			if (holdIndex >= 0)
 			{
-				// The components are swapped: Item4 goes in x and Item2 in z. Height is lowered by
+				// The components are swapped: Z goes in x and X in z. Height is lowered by
 				// RingLift.
-				holds[baseCount + holdIndex] = new System.Numerics.Vector3((float)hold.Item4, (float)hold.Item3 - RingLift, (float)hold.Item2);
+				holds[baseCount + holdIndex] = new System.Numerics.Vector3((float)hold.Z, (float)hold.Y - RingLift, (float)hold.X);
 			}
 		}
 		foreach (string grip in Guns.Foregrips)
 		{
-			wraps.Add(baseCount + Array.FindIndex(Guns.All, (g) => g.Item1 == grip));
+			wraps.Add(baseCount + Array.FindIndex(Guns.All, (g) => g.Name == grip));
 		}
 		foreach (string clasp in Guns.Clasps)
 		{
-			clasps.Add(baseCount + Array.FindIndex(Guns.All, (g) => g.Item1 == clasp));
+			clasps.Add(baseCount + Array.FindIndex(Guns.All, (g) => g.Name == clasp));
 		}
 		foreach (string held in Guns.Steady)
 		{
-			steady.Add(baseCount + Array.FindIndex(Guns.All, (g) => g.Item1 == held));
+			steady.Add(baseCount + Array.FindIndex(Guns.All, (g) => g.Name == held));
 		}
 		foreach (var scope in Guns.Scopes)
 		{
-			int gunIndex = Array.FindIndex(Guns.All, (g) => g.Item1 == scope.Item1);
-			int scopeIndex = Array.FindIndex(all, (WeaponSpec w) => w.Name == scope.Item2);
+			int gunIndex = Array.FindIndex(Guns.All, (g) => g.Name == scope.Gun);
+			int scopeIndex = Array.FindIndex(all, (WeaponSpec w) => w.Name == scope.Scope);
 			if (gunIndex >= 0 && scopeIndex >= 0)
 			{
 				scopes[baseCount + gunIndex] = scopeIndex;
@@ -230,7 +230,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 				scopeArt[gunBank + "_160_0_cutout"] = scopeBank + ((scopeIndex == 15) ? "_159_0" : "_160_0_cutout");
 			}
 		}
-		nightScope = baseCount + Array.FindIndex(Guns.All, (g) => g.Item1 == "RPG-7 NVS");
+		nightScope = baseCount + Array.FindIndex(Guns.All, (g) => g.Name == "RPG-7 NVS");
 		// Each Step catches and logs its own failure, so later steps still run. Items must precede
 		// Models, which indexes the entries Items creates.
 		Step("item models", Items);
@@ -316,9 +316,9 @@ public sealed partial class Plugin : BaseUnityPlugin
 				// A gun whose template has no item model borrows the Handgun's.
 				like = items["Handgun"];
 			}
-			items[Guns.All[i].Item1] = new ItemModel
+			items[Guns.All[i].Name] = new ItemModel
 			{
-				kind = Guns.All[i].Item1,
+				kind = Guns.All[i].Name,
 				inventory = like.inventory,
 				world = like.world,
 				source = like.source,
@@ -329,9 +329,9 @@ public sealed partial class Plugin : BaseUnityPlugin
 		ItemModel darts = items["Mine darts"];
 		foreach (var ammo in Guns.Rounds)
 		{
-			items[ammo.Item1] = new ItemModel
+			items[ammo.Name] = new ItemModel
 			{
-				kind = ammo.Item1,
+				kind = ammo.Name,
 				inventory = darts.inventory,
 				world = darts.world,
 				source = darts.source,
@@ -356,9 +356,9 @@ public sealed partial class Plugin : BaseUnityPlugin
 		{
 			if (entries.TryGetValue(Like(i), out var like))
 			{
-				entries[Guns.All[i].Item1] = new CaseArtworkEntry
+				entries[Guns.All[i].Name] = new CaseArtworkEntry
 				{
-					kind = Guns.All[i].Item1,
+					kind = Guns.All[i].Name,
 					file = like.file,
 					width = like.width,
 					height = like.height,
@@ -373,9 +373,9 @@ public sealed partial class Plugin : BaseUnityPlugin
 		}
 		foreach (var ammo in Guns.Rounds)
 		{
-			entries[ammo.Item1] = new CaseArtworkEntry
+			entries[ammo.Name] = new CaseArtworkEntry
 			{
-				kind = ammo.Item1,
+				kind = ammo.Name,
 				file = darts.file,
 				width = darts.width,
 				height = darts.height,
@@ -407,7 +407,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 		Dictionary<string, CaseArtworkEntry> artwork = Traverse.Create(typeof(CaseArtwork)).Field<Dictionary<string, CaseArtworkEntry>>("entries").Value;
 		for (int i = 0; i < Guns.All.Length; i++)
 		{
-			string gun = Guns.All[i].Item1;
+			string gun = Guns.All[i].Name;
 			if (!gunFiles.TryGetValue(gun, out var files))
 			{
 				// Guns the converter did not produce keep their template model, icon and sound.
@@ -415,7 +415,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 			}
 			WeaponSpec weaponSpec = WeaponSpec.All[baseCount + i];
 			weaponSpec.Model = files.Model;
-			weaponSpec.Icon = "re5arsenal/" + Guns.All[i].Item5;
+			weaponSpec.Icon = "re5arsenal/" + Guns.All[i].Id;
 			weaponSpec.Sound = files.Sound;
 			weaponSpec.ShotSound = 1;
 			if (File.Exists(Re5.Converter.ReloadFile(files)))
@@ -423,15 +423,15 @@ public sealed partial class Plugin : BaseUnityPlugin
 				reloadSounds.Add(baseCount + i);
 			}
 			// The bow gets no top height.
-			if (gun != Guns.Bow.Item1)
+			if (gun != Guns.Bow.Gun)
 			{
 				tops[baseCount + i] = Re5.Converter.Top(files.Model + ".r4m");
 			}
 			foreach (var drop in Guns.AimDrops)
 			{
-				if (drop.Item1 == gun)
+				if (drop.Gun == gun)
 				{
-					aimDrops[baseCount + i] = new Vector2((float)drop.Item2, (float)drop.Item3);
+					aimDrops[baseCount + i] = new Vector2((float)drop.Down, (float)drop.Back);
 				}
 			}
 			// Needs the entry Items created for this gun.
@@ -486,14 +486,14 @@ public sealed partial class Plugin : BaseUnityPlugin
 		}
 		foreach (var sight in Guns.Sights)
 		{
-			int weapon = baseCount + Array.FindIndex(Guns.All, (g) => g.Item1 == sight.Item1);
+			int weapon = baseCount + Array.FindIndex(Guns.All, (g) => g.Name == sight.Gun);
 			// Sights apply only to guns that got a converted model and therefore a top.
 			if (tops.ContainsKey(weapon))
 			{
-				tops[weapon] = (float)sight.Item5 - SightClearance;
-				openings[weapon] = new Vector2((float)sight.Item6, (float)sight.Item7);
-				// z is the midpoint of Item2 and Item3; 10 and 14 give 12.
-				dots[weapon] = new Vector3((float)sight.Item4, (float)sight.Item5, (float)(sight.Item2 + sight.Item3) / 2f);
+				tops[weapon] = (float)sight.Height - SightClearance;
+				openings[weapon] = new Vector2((float)sight.HalfWide, (float)sight.HalfHigh);
+				// z is the midpoint of Back and Front; 10 and 14 give 12.
+				dots[weapon] = new Vector3((float)sight.Across, (float)sight.Height, (float)(sight.Back + sight.Front) / 2f);
 			}
 		}
 		string summary = ((gunFiles.Count == Guns.All.Length) ? "RE5 gun models, gunshots and inventory pictures in use." : ((archives == null) ? $"Resident Evil 5 not found; {Guns.All.Length - gunFiles.Count} guns use RE4 stand-ins. Set InstallFolder in this mod's config if it is installed." : $"{Guns.All.Length - gunFiles.Count} guns use RE4 stand-ins; see the warnings above."));
@@ -507,7 +507,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 		Traverse<WeaponHandBinding[]> bindings = HandBindings();
 		foreach (var member in Cast.All)
 		{
-			string who = member.Item1;
+			string who = member.Name;
 			PlayableCharacter playableCharacter = Array.Find(PlayableCharacters.All, (PlayableCharacter x) => x.Name == who);
 			if (playableCharacter == null)
 			{
@@ -515,7 +515,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 			}
 			if (!cast.TryGetValue(who, out var suit))
 			{
-				Logger.LogWarning((object)(who + " looks like " + member.Item2 + " until the RE5 body can be converted."));
+				Logger.LogWarning((object)(who + " looks like " + member.Like + " until the RE5 body can be converted."));
 				continue;
 			}
 			// Records the bank before it is replaced by the voice below. KeepMotions puts it back
@@ -523,10 +523,10 @@ public sealed partial class Plugin : BaseUnityPlugin
 			motions[playableCharacter.Kind] = playableCharacter.Bank;
 			foreach (var height in Cast.Heights)
 			{
-				if (height.Item1 == Cast.Person(who))
+				if (height.Name == Cast.Person(who))
 				{
 					// Height over 180: a 190 entry scales by about 1.056.
-					statures[playableCharacter.Kind] = (float)(height.Item2 / 180.0);
+					statures[playableCharacter.Kind] = (float)(height.Height / 180.0);
 				}
 			}
 			// Missing wrap or clasp grips fall back, clasp to wrap and wrap to the left grip.
@@ -569,7 +569,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 				};
 			};
 			bindings.Value = first.Concat(obj.Select(selector)).ToArray();
-			Logger.LogInfo((object)string.Format("{0} ready (character {1}, RE5 body on {2}'s skeleton).", who, playableCharacter.Kind, member.Item2));
+			Logger.LogInfo((object)string.Format("{0} ready (character {1}, RE5 body on {2}'s skeleton).", who, playableCharacter.Kind, member.Like));
 		}
 	}
 
@@ -609,8 +609,8 @@ public sealed partial class Plugin : BaseUnityPlugin
 			everydayParts = (string[])who.Parts.Clone();
 			// With no controller, weapon -1 gives the plain left grip.
 			firstPersonGrip = LeftGrip(Controller.Instance?.State.Weapon ?? (-1));
-			who.Parts[1] = hands.Item1;
-			who.Parts[2] = ((firstPersonGrip != 2) ? ((firstPersonGrip == 1) ? hands.Item3 : hands.Item2) : hands.Item4);
+			who.Parts[1] = hands.Right;
+			who.Parts[2] = ((firstPersonGrip != 2) ? ((firstPersonGrip == 1) ? hands.Wrap : hands.Left) : hands.Clasp);
 		}
 	}
 
