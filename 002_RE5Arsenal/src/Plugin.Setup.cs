@@ -52,7 +52,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 		{
 			barrelsBroken = true;
 			// Invoke wraps the converter's exception, so the inner message is the useful one.
-			log.LogWarning((object)("Gatling Gun barrels not added: " + (ex.InnerException ?? ex).Message));
+			log.LogWarning("Gatling Gun barrels not added: " + (ex.InnerException ?? ex).Message);
 		}
 	}
 
@@ -100,7 +100,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 		{
 			// One failure stops all spinning rather than logging every frame.
 			spinners.Clear();
-			log.LogWarning((object)("Gatling Gun barrels stopped: " + ex.Message));
+			log.LogWarning("Gatling Gun barrels stopped: " + ex.Message);
 		}
 	}
 
@@ -123,39 +123,39 @@ public sealed partial class Plugin : BaseUnityPlugin
 		log = Logger;
 		if (!RE4Company.Plugin.Active)
 		{
-			Logger.LogError((object)"RE4Gameplay did not start; RE5 guns not set up.");
+			Logger.LogError("RE4Gameplay did not start; RE5 guns not set up.");
 			return;
 		}
 		string re4Version = Chainloader.PluginInfos[Re4Id].Metadata.Version.ToString();
 		if (re4Version != BuiltFor)
 		{
-			Logger.LogWarning((object)("Built for RE4Gameplay 0.35.1, found " + re4Version + ". RE5 guns may misbehave."));
+			Logger.LogWarning("Built for RE4Gameplay 0.35.1, found " + re4Version + ". RE5 guns may misbehave.");
 		}
 		cache = Path.Combine(Paths.CachePath, "RE5Gameplay");
 		try
 		{
 			// Unpacks the bundled archive before Repath, so the paths it fixes include the
 			// unpacked files.
-			if (Bundle.Unpack(Path.Combine(Path.GetDirectoryName(((BaseUnityPlugin)this).Info.Location), "RE5Gameplay.assets"), cache))
+			if (Bundle.Unpack(Path.Combine(Path.GetDirectoryName(Info.Location), "RE5Gameplay.assets"), cache))
 			{
-				Logger.LogInfo((object)"RE5 models and sounds unpacked from RE5Gameplay.assets.");
+				Logger.LogInfo("RE5 models and sounds unpacked from RE5Gameplay.assets.");
 			}
 		}
 		catch (Exception ex)
 		{
-			Logger.LogWarning((object)("RE5Gameplay.assets could not be unpacked; looking for an installed Resident Evil 5 instead: " + ex.Message));
+			Logger.LogWarning("RE5Gameplay.assets could not be unpacked; looking for an installed Resident Evil 5 instead: " + ex.Message);
 		}
 		try
 		{
 			int repathed = Re5.Converter.Repath(cache);
 			if (repathed > 0)
 			{
-				Logger.LogWarning((object)$"{repathed} RE5 model files named textures in another folder (a moved or copied cache); pointed at this one's.");
+				Logger.LogWarning($"{repathed} RE5 model files named textures in another folder (a moved or copied cache); pointed at this one's.");
 			}
 		}
 		catch (Exception ex)
 		{
-			Logger.LogWarning((object)("RE5 texture paths not checked: " + ex.Message));
+			Logger.LogWarning("RE5 texture paths not checked: " + ex.Message);
 		}
 		archives = Re5Folder.Archives(InstallFolder(), Paths.GameRootPath);
 		List<int> members = Enumerable.Range(0, Cast.All.Length).Where((int m) => File.Exists(Path.Combine(cache, "models", Cast.All[m].Key + ".r4m")) || (archives != null && File.Exists(Path.Combine(archives, Cast.All[m].Model + ".arc")))).ToList();
@@ -163,16 +163,16 @@ public sealed partial class Plugin : BaseUnityPlugin
 		// Registering again would duplicate it, so setup stops.
 		if (Array.Exists(WeaponSpec.All, (WeaponSpec w) => w.Name == Guns.All[0].Name))
 		{
-			Logger.LogError((object)"RE5 guns are already in RE4Gameplay's list: delete RE5Gameplay.Preload.dll (and RE5Gameplay.assets beside it) from BepInEx/patchers, left by an older RE5Gameplay.");
+			Logger.LogError("RE5 guns are already in RE4Gameplay's list: delete RE5Gameplay.Preload.dll (and RE5Gameplay.assets beside it) from BepInEx/patchers, left by an older RE5Gameplay.");
 			return;
 		}
 		try
 		{
-			Register(((BaseUnityPlugin)this).Info.Metadata.Version.ToString(), members);
+			Register(Info.Metadata.Version.ToString(), members);
 		}
 		catch (Exception ex)
 		{
-			Logger.LogError((object)$"RE5 guns and characters could not be registered with RE4Gameplay: {ex}");
+			Logger.LogError($"RE5 guns and characters could not be registered with RE4Gameplay: {ex}");
 			return;
 		}
 		WeaponSpec[] all = WeaponSpec.All;
@@ -181,7 +181,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 		baseCount = Array.FindIndex(all, (WeaponSpec w) => w.Addon != null && Tables.Ours(w.Addon.Id));
 		if (baseCount < 0 || Enumerable.Range(0, Guns.All.Length).Any((int i) => baseCount + i >= all.Length || all[baseCount + i].Name != Guns.All[i].Name))
 		{
-			Logger.LogError((object)"RE4Gameplay's weapon list does not hold the RE5 guns in one block; RE5 guns not set up.");
+			Logger.LogError("RE4Gameplay's weapon list does not hold the RE5 guns in one block; RE5 guns not set up.");
 			return;
 		}
 		templates = Guns.All.Select((g) => Array.FindIndex(all, (WeaponSpec w) => w.Name == g.Like)).ToArray();
@@ -261,24 +261,24 @@ public sealed partial class Plugin : BaseUnityPlugin
 			var (mended, unchanged) = Re5.Gait.Install(Path.Combine(RE4Company.Plugin.AssetPath, "motions"));
 			if (mended.Count > 0)
 			{
-				Logger.LogInfo((object)("Rocket launcher " + string.Join(", ", mended) + " mended (the default walk, launcher held)."));
+				Logger.LogInfo("Rocket launcher " + string.Join(", ", mended) + " mended (the default walk, launcher held).");
 			}
 			if (unchanged.Count > 0)
 			{
-				Logger.LogInfo((object)("Rocket launcher " + string.Join(", ", unchanged) + ": RE4Gameplay's own clip is no longer broken and is used as it is."));
+				Logger.LogInfo("Rocket launcher " + string.Join(", ", unchanged) + ": RE4Gameplay's own clip is no longer broken and is used as it is.");
 			}
 			if (mended.Count + unchanged.Count < Re5.Gait.Moves.Length)
 			{
-				Logger.LogWarning((object)"Rocket launcher walk: some of RE4Gameplay's motions were not found where expected; those are left as they are.");
+				Logger.LogWarning("Rocket launcher walk: some of RE4Gameplay's motions were not found where expected; those are left as they are.");
 			}
 		});
-		Logger.LogInfo((object)$"{Guns.All.Length} RE5 guns ready in RE4Gameplay {re4Version} (weapons {baseCount}-{all.Length - 1}).");
+		Logger.LogInfo($"{Guns.All.Length} RE5 guns ready in RE4Gameplay {re4Version} (weapons {baseCount}-{all.Length - 1}).");
 	}
 
 	private string InstallFolder()
 	{
 		// Empty means search beside the game in the same Steam library.
-		return ((BaseUnityPlugin)this).Config.Bind<string>("RE5", "InstallFolder", "", "Your Resident Evil 5 folder (the one containing nativePC_MT). Leave empty to look next to Lethal Company in the same Steam library.").Value;
+		return Config.Bind<string>("RE5", "InstallFolder", "", "Your Resident Evil 5 folder (the one containing nativePC_MT). Leave empty to look next to Lethal Company in the same Steam library.").Value;
 	}
 
 	private static Type Internal(string name)
@@ -295,7 +295,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 		}
 		catch (Exception ex)
 		{
-			Logger.LogError((object)$"RE5 {name} failed: {ex}");
+			Logger.LogError($"RE5 {name} failed: {ex}");
 		}
 	}
 
@@ -482,7 +482,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 		}
 		else
 		{
-			Logger.LogWarning((object)"RPG rocket model or icon missing from the cache; RPG rockets look like mine darts.");
+			Logger.LogWarning("RPG rocket model or icon missing from the cache; RPG rockets look like mine darts.");
 		}
 		foreach (var sight in Guns.Sights)
 		{
@@ -497,7 +497,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 			}
 		}
 		string summary = ((gunFiles.Count == Guns.All.Length) ? "RE5 gun models, gunshots and inventory pictures in use." : ((archives == null) ? $"Resident Evil 5 not found; {Guns.All.Length - gunFiles.Count} guns use RE4 stand-ins. Set InstallFolder in this mod's config if it is installed." : $"{Guns.All.Length - gunFiles.Count} guns use RE4 stand-ins; see the warnings above."));
-		Logger.LogInfo((object)summary);
+		Logger.LogInfo(summary);
 	}
 
 	private void Characters()
@@ -515,7 +515,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 			}
 			if (!cast.TryGetValue(who, out var suit))
 			{
-				Logger.LogWarning((object)(who + " looks like " + member.Like + " until the RE5 body can be converted."));
+				Logger.LogWarning(who + " looks like " + member.Like + " until the RE5 body can be converted.");
 				continue;
 			}
 			// Records the bank before it is replaced by the voice below. KeepMotions puts it back
@@ -530,8 +530,8 @@ public sealed partial class Plugin : BaseUnityPlugin
 				}
 			}
 			// Missing wrap or clasp grips fall back, clasp to wrap and wrap to the left grip.
-			string wrap = (File.Exists(suit.GripWrap + ".r4m") ? suit.GripWrap : suit.GripLeft);
-			string clasp = (File.Exists(suit.GripClasp + ".r4m") ? suit.GripClasp : wrap);
+			string wrap = File.Exists(suit.GripWrap + ".r4m") ? suit.GripWrap : suit.GripLeft;
+			string clasp = File.Exists(suit.GripClasp + ".r4m") ? suit.GripClasp : wrap;
 			weaponHands[playableCharacter.Kind] = (suit.GripRight, suit.GripLeft, wrap, clasp);
 			leftHands[suit.Body] = new string[3] { suit.GripLeft, wrap, clasp };
 			// Key becomes the body name here, the name leftHands and the hand swaps know the body by.
@@ -541,8 +541,6 @@ public sealed partial class Plugin : BaseUnityPlugin
 			waves[playableCharacter.Kind] = new int[2] { 1, 2 };
 			LoadCalls(who, suit);
 			WeaponHandBinding[] existing = bindings.Value;
-			IEnumerable<WeaponHandBinding> first = existing;
-			IEnumerable<int> obj = Enumerable.Range(0, WeaponSpec.All.Length);
 			// Adds one binding per weapon for this character's bank. It copies the hand placement
 			// of binding 2, so at least three bindings must exist.
 			Func<int, WeaponHandBinding> selector = delegate(int i)
@@ -568,8 +566,8 @@ public sealed partial class Plugin : BaseUnityPlugin
 					AimRotation = aimRotation
 				};
 			};
-			bindings.Value = first.Concat(obj.Select(selector)).ToArray();
-			Logger.LogInfo((object)string.Format("{0} ready (character {1}, RE5 body on {2}'s skeleton).", who, playableCharacter.Kind, member.Like));
+			bindings.Value = existing.Concat(Enumerable.Range(0, WeaponSpec.All.Length).Select(selector)).ToArray();
+			Logger.LogInfo(string.Format("{0} ready (character {1}, RE5 body on {2}'s skeleton).", who, playableCharacter.Kind, member.Like));
 		}
 	}
 
@@ -594,8 +592,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 		{
 			return;
 		}
-		Re4Rig[] componentsInChildren = __result.GetComponentsInChildren<Re4Rig>();
-		foreach (Re4Rig rig in componentsInChildren)
+		foreach (Re4Rig rig in __result.GetComponentsInChildren<Re4Rig>())
 		{
 			rig.MotionBank = bank;
 		}
@@ -608,9 +605,9 @@ public sealed partial class Plugin : BaseUnityPlugin
 			// Copy of the parts as they were before the hands are swapped below.
 			everydayParts = (string[])who.Parts.Clone();
 			// With no controller, weapon -1 gives the plain left grip.
-			firstPersonGrip = LeftGrip(Controller.Instance?.State.Weapon ?? (-1));
+			firstPersonGrip = LeftGrip(Controller.Instance?.State.Weapon ?? -1);
 			who.Parts[1] = hands.Right;
-			who.Parts[2] = ((firstPersonGrip != 2) ? ((firstPersonGrip == 1) ? hands.Wrap : hands.Left) : hands.Clasp);
+			who.Parts[2] = firstPersonGrip != 2 ? (firstPersonGrip == 1 ? hands.Wrap : hands.Left) : hands.Clasp;
 		}
 	}
 
