@@ -85,10 +85,10 @@ public sealed partial class Plugin : BaseUnityPlugin
 							firing |= pose.Armed && pose.Weapon == gatling && pose.Aiming;
 						}
 					}
-					// Speed reaches BarrelTurns in max(CrouchBack, Guns.Gatling.SpinUp) seconds and
+					// Speed reaches BarrelTurns in max(0.1, Guns.Gatling.SpinUp) seconds and
 					// runs down at half that rate. With a divisor of 0.5, spin-up takes 0.5 s and
 					// spin-down 1 s.
-					float rate = BarrelTurns / Mathf.Max(CrouchBack, Guns.Gatling.SpinUp);
+					float rate = BarrelTurns / Mathf.Max(0.1f, Guns.Gatling.SpinUp);
 					speed = Mathf.MoveTowards(speed, firing ? BarrelTurns : 0f, rate * (firing ? 1f : 0.5f) * Time.deltaTime);
 					pivot.Rotate(Vector3.right, speed * Time.deltaTime, Space.Self);
 					// The tuple is a copy, so the new speed has to be written back.
@@ -200,8 +200,8 @@ public sealed partial class Plugin : BaseUnityPlugin
 			if (holdIndex >= 0)
 			{
 				// The components are swapped: Z goes in x and X in z. Height is lowered by
-				// RingLift.
-				holds[baseCount + holdIndex] = new System.Numerics.Vector3((float)hold.Z, (float)hold.Y - RingLift, (float)hold.X);
+				// 0.04.
+				holds[baseCount + holdIndex] = new System.Numerics.Vector3((float)hold.Z, (float)hold.Y - 0.04f, (float)hold.X);
 			}
 		}
 		foreach (string grip in Guns.Foregrips)
@@ -443,8 +443,8 @@ public sealed partial class Plugin : BaseUnityPlugin
 				file = files.Icon,
 				width = weaponSpec.Width,
 				height = weaponSpec.Height,
-				pixelsPerCell = 96,
-				padding = 2
+				pixelsPerCell = Re5.Icon.PixelsPerCell,
+				padding = Re5.Icon.Padding
 			};
 		}
 		foreach (KeyValuePair<string, Re5.Converter.Files> box in Re5.Converter.Boxes(cache))
@@ -459,8 +459,8 @@ public sealed partial class Plugin : BaseUnityPlugin
 					file = box.Value.Icon,
 					width = 2,
 					height = 1,
-					pixelsPerCell = 96,
-					padding = 2
+					pixelsPerCell = Re5.Icon.PixelsPerCell,
+					padding = Re5.Icon.Padding
 				};
 			}
 		}
@@ -476,8 +476,8 @@ public sealed partial class Plugin : BaseUnityPlugin
 				file = rocketIcon,
 				width = 2,
 				height = 1,
-				pixelsPerCell = 96,
-				padding = 2
+				pixelsPerCell = Re5.Icon.PixelsPerCell,
+				padding = Re5.Icon.Padding
 			};
 		}
 		else
@@ -526,7 +526,7 @@ public sealed partial class Plugin : BaseUnityPlugin
 				if (height.Name == Cast.Person(who))
 				{
 					// Height over 180: a 190 entry scales by about 1.056.
-					statures[playableCharacter.Kind] = (float)(height.Height / 180.0);
+					statures[playableCharacter.Kind] = (float)(height.Height / Cast.Leon);
 				}
 			}
 			// Missing wrap or clasp grips fall back, clasp to wrap and wrap to the left grip.
