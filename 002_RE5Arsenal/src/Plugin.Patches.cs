@@ -44,24 +44,24 @@ namespace RE5Arsenal
             }
             try
             {
-                int consumer = root.GetInstanceID();
+                int rootId = root.GetInstanceID();
                 // A stored model that Unity has destroyed compares equal to null and counts as
                 // unbound, so it gets fitted again.
-                bool bound = clasped.TryGetValue(consumer, out var held)
-                             && held.Item1 != null;
-                bool aiming = pose.Armed && !pose.Climbing
-                              && (!pose.Acting || pose.Action != "knife")
-                              && leftHands.ContainsKey(character);
-                int grip = aiming ? LeftGrip(pose.Weapon) : -1;
-                int pose4 = aiming ? WeaponSpec.Template(pose.Weapon) : -1;
+                bool bound = clasped.TryGetValue(rootId, out var held)
+                             && held.Glove != null;
+                bool armed = pose.Armed && !pose.Climbing
+                             && (!pose.Acting || pose.Action != "knife")
+                             && leftHands.ContainsKey(character);
+                int grip = armed ? LeftGrip(pose.Weapon) : -1;
+                int template = armed ? WeaponSpec.Template(pose.Weapon) : -1;
                 // The glove applies only when grip differs from the template's default: if the
                 // template, or any Posed entry, is in wraps, grip 1 means no glove; otherwise grip
                 // 0 does.
-                bool wrapped = aiming && grip != (wraps.Contains(pose4)
-                                                  || wraps.Any(w => Posed(w) == pose4) ? 1 : 0);
+                bool gloved = armed && grip != (wraps.Contains(template)
+                                                || wraps.Any(w => Posed(w) == template) ? 1 : 0);
                 // Nothing changes when the same grip is already fitted, or when no glove is needed
                 // and none is bound, so the destroy-and-attach work runs only on a change.
-                if (wrapped ? bound && held.Item2 == grip : !bound)
+                if (gloved ? bound && held.Grip == grip : !bound)
                 {
                     return;
                 }
@@ -71,9 +71,9 @@ namespace RE5Arsenal
                     return;
                 }
                 // Forgets this root's glove and sets the component's weapon to -2.
-                if (!wrapped)                        // not our weapon's hands
+                if (!gloved)                         // not our weapon's hands
                 {
-                    clasped.Remove(consumer);
+                    clasped.Remove(rootId);
                     swapWeapon.SetValue(swap, -2);
                     return;
                 }
@@ -84,20 +84,20 @@ namespace RE5Arsenal
                 }
                 // grip must be a valid index for this character's hands; a bad one throws into the
                 // catch.
-                var parts = leftHands[character][grip];
-                GameObject model = (GameObject)attachHand.Invoke(null, new object[] { root, parts });
+                var glove = leftHands[character][grip];
+                GameObject model = (GameObject)attachHand.Invoke(null, new object[] { root, glove });
                 swapLeft.SetValue(swap, model);
                 // The cast throws if the field is null, which lands in the catch. Entries that are
                 // already destroyed are skipped.
-                foreach (var originals in (GameObject[])swapOriginals.GetValue(swap))
+                foreach (var original in (GameObject[])swapOriginals.GetValue(swap))
                 {
-                    if (originals != null)
+                    if (original != null)
                     {
-                        originals.SetActive(false);
+                        original.SetActive(false);
                     }
                 }
                 // Keyed by instance ID, so each root keeps its own glove and grip.
-                clasped[consumer] = (model, grip);
+                clasped[rootId] = (model, grip);
             }
             catch (Exception e)
             {
@@ -128,11 +128,11 @@ namespace RE5Arsenal
         {
             var bindings = Traverse.Create(Internal("WeaponHands"))
                                    .Field<WeaponHandBinding[]>("bindings");
-            string plans = Path.Combine(RE4Company.Plugin.AssetPath, "weapon_hands.json");
+            string path = Path.Combine(RE4Company.Plugin.AssetPath, "weapon_hands.json");
             // ??= reads the file only while the field is null. A missing file stores an empty
             // array, which is not null, so there is no retry.
-            bindings.Value ??= File.Exists(plans)
-                ? UiDataJson.Read<WeaponHandCatalog>(File.ReadAllText(plans), "weapon hands").bindings
+            bindings.Value ??= File.Exists(path)
+                ? UiDataJson.Read<WeaponHandCatalog>(File.ReadAllText(path), "weapon hands").bindings
                 : System.Array.Empty<WeaponHandBinding>();
             return bindings;
         }
@@ -361,7 +361,7 @@ namespace RE5Arsenal
         /// there is room for it.</summary>
         static void GrantStarter(Loadout __instance)
         {
-            int starter = baseCount + Array.FindIndex(Guns.All, g => g.Item1 == Guns.Starter);
+            int starter = baseCount + Array.FindIndex(Guns.All, g => g.Name == Guns.Starter);
             if (starter < baseCount || __instance.Owns(starter) || !__instance.Add(Guns.Starter, 1))
             {
                 return;
@@ -568,12 +568,12 @@ namespace RE5Arsenal
                     // not have them.
                     if (dotRed.HasProperty("_UnlitColor"))
                     {
-                        // Full red, with green and blue both at RingWidth.
-                        dotRed.SetColor("_UnlitColor", new Color(1f, RingWidth, RingWidth, 1f));
+                        // Full red, with green and blue both at 0.05.
+                        dotRed.SetColor("_UnlitColor", new Color(1f, 0.05f, 0.05f, 1f));
                     }
                     if (dotRed.HasProperty("_EmissiveColor"))
                     {
-                        dotRed.SetColor("_EmissiveColor", new Color(1f, RingWidth, RingWidth));
+                        dotRed.SetColor("_EmissiveColor", new Color(1f, 0.05f, 0.05f));
                     }
                 }
                 var pip = GameObject.CreatePrimitive(PrimitiveType.Sphere);
