@@ -66,12 +66,12 @@ public sealed partial class Plugin
 			request.Text = text;
 			// Warn only on the first hello from a client, or when its level changes, so repeated
 			// hellos give no repeated toast.
-			bool faded = !known.TryGetValue(client, out int was) || was != level;
+			bool changed = !known.TryGetValue(client, out int was) || was != level;
 			known[client] = level;
 			// Only clients that have the mod get our count. A client without it would not
 			// understand LobbyHello.
 			if (level > 0) __instance.Deliver(client, new Packet { Op = LobbyHello, Index = Guns.All.Length });
-			if (!faded || level >= Guns.All.Length) return;
+			if (!changed || level >= Guns.All.Length) return;
 			string who = Traverse.Create(findPlayer.Invoke(null, new object[] { client })).Field<string>("playerUsername").Value ?? "A player";
 			string sorry = level == 0 ? "does not have RE5Gameplay" : "has an older RE5Gameplay";
 			log.LogWarning(who + " " + sorry + " (" + level + " of " + Guns.All.Length
@@ -186,7 +186,7 @@ public sealed partial class Plugin
 			bool swinging = Time.time - rodSwungAt < 1f;
 			part.SetActive(swinging);
 			holding.SetActive(!swinging);
-			knives.RemoveAll(k => k.Item1 == null);
+			knives.RemoveAll(k => k.Knife == null);
 			knives.Add((holding, part));
 		}
 		catch (Exception e)
@@ -200,18 +200,18 @@ public sealed partial class Plugin
 		try
 		{
 			ActorPose them = Presentation.Get(client);
-			bool wearing = them.Armed && them.Weapon == rod;
+			bool holdingRod = them.Armed && them.Weapon == rod;
 			// -10 keeps knives spawned later by AddRod showing the knife, since the one-second
 			// swing window has long passed.
-			rodSwungAt = wearing ? Time.time : -10f;
+			rodSwungAt = holdingRod ? Time.time : -10f;
 			Component player = findPlayer.Invoke(null, new object[] { client }) as Component;
 			if (player == null) return;
-			if (wearing) PlayCue(rod, 301, player.transform.position, client == Controller.Player?.actualClientId);
+			if (holdingRod) PlayCue(rod, 301, player.transform.position, client == Controller.Player?.actualClientId);
 			foreach ((GameObject holding, GameObject part) in knives)
 				if (holding != null && part != null && (part.transform.parent.position - player.transform.position).sqrMagnitude < 9f)
 				{
-					part.SetActive(wearing);
-					holding.SetActive(!wearing);
+					part.SetActive(holdingRod);
+					holding.SetActive(!holdingRod);
 				}
 		}
 		catch (Exception e)
@@ -228,13 +228,13 @@ public sealed partial class Plugin
 			if (!Session.Instance.Players.TryGetValue(client, out Loadout has) || has.Weapon != rod
 				|| !Presentation.Get(client).Armed) return;
 			Vector3 from = (Vector3)combatOrigin.Invoke(null, new[] { __args[1] });
-			Component enemy = Physics.SphereCastAll(from, NightLift, (Vector3)__args[2], 2.2f, -1, QueryTriggerInteraction.Collide)
-				.OrderBy(h => h.distance).Select(h => h.collider.GetComponentInParent(Plugin.enemy))
+			Component target = Physics.SphereCastAll(from, NightLift, (Vector3)__args[2], 2.2f, -1, QueryTriggerInteraction.Collide)
+				.OrderBy(h => h.distance).Select(h => h.collider.GetComponentInParent(enemy))
 				.FirstOrDefault(e => e != null && !(bool)enemyDead.GetValue(e));
-			if (enemy == null) return;
+			if (target == null) return;
 			// jolt is in seconds and packets carry milliseconds, so a jolt of 1.5 sends 1500.
 			int time = (int)(Guns.Rod.jolt * 1000f);
-			Stun(enemy, time, true);
+			Stun(target, time, true);
 		}
 		catch (Exception e)
 		{
@@ -372,10 +372,10 @@ public sealed partial class Plugin
 		try
 		{
 			System.Collections.IList live = (System.Collections.IList)shots.GetValue(null);
-			object flying = round.GetValue(null);
+			object roundInstance = round.GetValue(null);
 			// Leaving the game or going into orbit drops every laid bomb and disc, so none carry
 			// over.
-			if (!Session.Connected || flying == null || (bool)inOrbit.GetValue(flying))
+			if (!Session.Connected || roundInstance == null || (bool)inOrbit.GetValue(roundInstance))
 			{
 				foreach (object each in laid) live.Remove(each);
 				laid.Clear();
@@ -495,7 +495,7 @@ public sealed partial class Plugin
 			look.renderMode = ParticleSystemRenderMode.Billboard;
 			look.sharedMaterial = FlameMaterial();
 			look.shadowCastingMode = ShadowCastingMode.Off;
-			jets.RemoveAll(j => j.Item1 == null);
+			jets.RemoveAll(j => j.Gun == null);
 			jets.Add((__result, fire));
 		}
 		catch (Exception e)
@@ -530,8 +530,8 @@ public sealed partial class Plugin
 	private static Material FlameMaterial()
 	{
 		if (flameLook != null) return flameLook;
-		Texture2D flame = new(RingPoints, RingPoints, TextureFormat.RGBA32, false);
-		flame.wrapMode = TextureWrapMode.Clamp;
+		Texture2D texture = new(RingPoints, RingPoints, TextureFormat.RGBA32, false);
+		texture.wrapMode = TextureWrapMode.Clamp;
 		// A fixed seed gives the same flame shape on every run.
 		System.Random rng = new(5);
 		(double phase, double amount)[] folds = Enumerable.Range(0, 7)
@@ -547,12 +547,12 @@ public sealed partial class Plugin
 				double edge = .82 + folds.Select((f, i) => f.amount * Math.Sin((i + 2) * angle + f.phase)).Sum() * .6;
 				double heat = Math.Max(0, 1 - distance / edge);
 				heat *= heat;
-				flame.SetPixel(x, y, new Color(1f, (float)(.35 + .6 * heat), (float)(.1 + .5 * heat * heat), (float)heat));
+				texture.SetPixel(x, y, new Color(1f, (float)(.35 + .6 * heat), (float)(.1 + .5 * heat * heat), (float)heat));
 			}
 		}
-		flame.Apply();
+		texture.Apply();
 		Material look = new Material(Shader.Find("HDRP/Unlit"));
-		look.SetTexture("_UnlitColorMap", flame);
+		look.SetTexture("_UnlitColorMap", texture);
 		look.SetColor("_UnlitColor", new Color(1f, .6f, .3f, .45f));
 		// 1 selects transparent surface and additive blend. ValidateMaterial then applies the
 		// matching shader keywords.
