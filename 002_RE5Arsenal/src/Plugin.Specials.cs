@@ -206,7 +206,7 @@ public sealed partial class Plugin
 			rodSwungAt = holdingRod ? Time.time : -10f;
 			Component player = findPlayer.Invoke(null, new object[] { client }) as Component;
 			if (player == null) return;
-			if (holdingRod) PlayCue(rod, 301, player.transform.position, client == Controller.Player?.actualClientId);
+			if (holdingRod) PlayCue(rod, Guns.SwingSound, player.transform.position, client == Controller.Player?.actualClientId);
 			foreach ((GameObject holding, GameObject part) in knives)
 				if (holding != null && part != null && (part.transform.parent.position - player.transform.position).sqrMagnitude < 9f)
 				{
@@ -228,7 +228,7 @@ public sealed partial class Plugin
 			if (!Session.Instance.Players.TryGetValue(client, out Loadout has) || has.Weapon != rod
 				|| !Presentation.Get(client).Armed) return;
 			Vector3 from = (Vector3)combatOrigin.Invoke(null, new[] { __args[1] });
-			Component target = Physics.SphereCastAll(from, NightLift, (Vector3)__args[2], 2.2f, -1, QueryTriggerInteraction.Collide)
+			Component target = Physics.SphereCastAll(from, NightLift, (Vector3)__args[2], Guns.Rod.Reach, -1, QueryTriggerInteraction.Collide)
 				.OrderBy(h => h.distance).Select(h => h.collider.GetComponentInParent(enemy))
 				.FirstOrDefault(e => e != null && !(bool)enemyDead.GetValue(e));
 			if (target == null) return;
@@ -419,7 +419,7 @@ public sealed partial class Plugin
 			try
 			{
 				Sparks(p.Point, p.Amount / 1000f);
-				PlayCue(rod, 302, p.Point, false);
+				PlayCue(rod, Guns.ShockSound, p.Point, false);
 			}
 			catch (Exception e)
 			{
@@ -436,7 +436,7 @@ public sealed partial class Plugin
 					disc.transform.position = p.Point;
 					discs.Add(disc);
 					// Without a bomb sound, use the game's drop thud.
-					if (!PlayCue(bomb, 301, p.Point, false))
+					if (!PlayCue(bomb, Guns.SetSound, p.Point, false))
 					{
 						AudioClip sound = Thud();
 						if (sound != null) AudioSource.PlayClipAtPoint(sound, p.Point);
