@@ -34,7 +34,7 @@ public sealed partial class Plugin
 				VolumeProfile profile = ScriptableObject.CreateInstance<VolumeProfile>();
 				ColorAdjustments colors = profile.Add<ColorAdjustments>(true);
 				colors.postExposure.Override(NightGain);
-				colors.colorFilter.Override(new Color(0.72f, 1f, BowDrawMax));
+				colors.colorFilter.Override(new Color(0.72f, 1f, 0.75f));
 				LiftGammaGain gain = profile.Add<LiftGammaGain>(true);
 				gain.gamma.Override(new Vector4(1f, 1f, 1f, NightLift));
 				volume.sharedProfile = profile;
@@ -228,7 +228,7 @@ public sealed partial class Plugin
 			if (!Session.Instance.Players.TryGetValue(client, out Loadout has) || has.Weapon != rod
 				|| !Presentation.Get(client).Armed) return;
 			Vector3 from = (Vector3)combatOrigin.Invoke(null, new[] { __args[1] });
-			Component target = Physics.SphereCastAll(from, NightLift, (Vector3)__args[2], Guns.Rod.Reach, -1, QueryTriggerInteraction.Collide)
+			Component target = Physics.SphereCastAll(from, 0.8f, (Vector3)__args[2], Guns.Rod.Reach, -1, QueryTriggerInteraction.Collide)
 				.OrderBy(h => h.distance).Select(h => h.collider.GetComponentInParent(enemy))
 				.FirstOrDefault(e => e != null && !(bool)enemyDead.GetValue(e));
 			if (target == null) return;
@@ -255,7 +255,7 @@ public sealed partial class Plugin
 		if (spark == null)
 		{
 			spark = new Material(WeaponEffects.Material());
-			if (spark.HasProperty("_UnlitColor")) spark.SetColor("_UnlitColor", new Color(0.55f, NightLift, 1f, 0.9f));
+			if (spark.HasProperty("_UnlitColor")) spark.SetColor("_UnlitColor", new Color(0.55f, 0.8f, 1f, 0.9f));
 			if (spark.HasProperty("_EmissiveColor")) spark.SetColor("_EmissiveColor", new Color(0.3f, 0.6f, 1f));
 		}
 		GameObject burst = new("RE5 stun sparks") { transform = { position = feet + Vector3.up } };
@@ -266,9 +266,9 @@ public sealed partial class Plugin
 		ParticleSystem.MainModule main = particles.main;
 		main.duration = seconds;
 		main.loop = false;
-		main.startLifetime = FadeOut;
+		main.startLifetime = 0.12f;
 		main.startSpeed = new ParticleSystem.MinMaxCurve(2f, 6f);
-		main.startSize = RingWidth;
+		main.startSize = 0.05f;
 		main.maxParticles = 100;
 		var emission = particles.emission;
 		emission.rateOverTime = 60f;
@@ -321,7 +321,7 @@ public sealed partial class Plugin
 			var shot = new BombRound();
 			shot.round = Activator.CreateInstance(projectile, true);
 			SetRound("Client", client, ref shot);
-			SetRound("Position", lay + Vector3.up * RingWidth, ref shot);
+			SetRound("Position", lay + Vector3.up * 0.05f, ref shot);
 			SetRound("Velocity", Vector3.zero, ref shot);
 			SetRound("Power", power, ref shot);
 			SetRound("Shot", WeaponShots.Current, ref shot);
@@ -360,7 +360,7 @@ public sealed partial class Plugin
 		if (Physics.Raycast(origin, direction, out RaycastHit stopped, Guns.Bomb.reach, Controller.WorldMask, QueryTriggerInteraction.Ignore))
 			spot = stopped.point - direction * .2f;
 		// Cast down from above the spot so the bomb rests on the floor, within 10 m.
-		if (Physics.Raycast(spot + Vector3.up * CrouchBack, Vector3.down, out RaycastHit floor, 10f, Controller.WorldMask, QueryTriggerInteraction.Ignore))
+		if (Physics.Raycast(spot + Vector3.up * 0.1f, Vector3.down, out RaycastHit floor, 10f, Controller.WorldMask, QueryTriggerInteraction.Ignore))
 			spot = floor.point;
 		return spot;
 	}
@@ -470,7 +470,7 @@ public sealed partial class Plugin
 			ParticleSystem fire = jet.AddComponent<ParticleSystem>();
 			ParticleSystem.MainModule main = fire.main;
 			main.startLifetime = .5f;
-			main.startSpeed = GuardTurn;
+			main.startSpeed = 14f;
 			main.startSize = new ParticleSystem.MinMaxCurve(.35f, .6f);
 			main.startRotation = new ParticleSystem.MinMaxCurve(0f, Mathf.PI * 2f);
 			// Local space keeps the flame attached to the moving gun.
@@ -530,15 +530,15 @@ public sealed partial class Plugin
 	private static Material FlameMaterial()
 	{
 		if (flameLook != null) return flameLook;
-		Texture2D texture = new(RingPoints, RingPoints, TextureFormat.RGBA32, false);
+		Texture2D texture = new(64, 64, TextureFormat.RGBA32, false);
 		texture.wrapMode = TextureWrapMode.Clamp;
 		// A fixed seed gives the same flame shape on every run.
 		System.Random rng = new(5);
 		(double phase, double amount)[] folds = Enumerable.Range(0, 7)
 			.Select(_ => (rng.NextDouble() * 6.283, .06 + rng.NextDouble() * .08)).ToArray();
-		for (int y = 0; y < RingPoints; y++)
+		for (int y = 0; y < 64; y++)
 		{
-			for (int x = 0; x < RingPoints; x++)
+			for (int x = 0; x < 64; x++)
 			{
 				double dx = (x + .5) / 64 * 2 - 1, dy = (y + .5) / 64 * 2 - 1;
 				double distance = Math.Sqrt(dx * dx + dy * dy), angle = Math.Atan2(dy, dx);
