@@ -182,7 +182,7 @@ namespace RE5Arsenal
                 if (character == null || CallerOf(caller) == null || p.Index < 0 || p.Index >= Cast.Calls.Length) return;
                 // The call plays entry 101 plus the index, so index 2 plays 103. The last argument
                 // is whether the caller is the local player.
-                Assets.Play(character.Bank, 101 + p.Index, caller.transform.position,
+                Assets.Play(character.Bank, Cast.CallSound + p.Index, caller.transform.position,
                     0.4f, caller == Controller.Player);
             }
             catch (Exception e) { log.LogWarning("Partner call not played: " + e.Message); }
